@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Behaviour comes entirely from GameMenu.
+/// </summary>
+public class QuestsUnlockMenu : GameMenu
+{
+}
