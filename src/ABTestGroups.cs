@@ -80,7 +80,7 @@ public class ABTestGroups {
 	/// <summary>
 	/// Adds or removes only on a change of state, so the list never holds the same id twice.
 	/// </summary>
-	public void SetPlayerInGroup(string sGroupId, bool bIsInGroup) {
+	public void SetPlayerInGroup(string sGroupId, bool bIsInGroup = true) {
 		bool bWasPlayerInGroup = IsPlayerInGroup(sGroupId);
 		if(bWasPlayerInGroup && !bIsInGroup) {
 			m_sPlayerGroupList.Remove(sGroupId);

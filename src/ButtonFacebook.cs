@@ -3,9 +3,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
-using FullSerializer;
-using elviLio;
-using com.facebook.unity;
 
 /// <summary>
 /// Login button whose behaviour depends on where it is placed (m_eType). It hides itself or locks
@@ -15,7 +12,7 @@ public class ButtonFacebook : Button
 {
     //-----------------------------------------------------------------------------------------------------
     // Inspector Tab
-    [SerializeField] private SocialManager.LoginClick m_eType = SocialManager.LoginClick.Undefined;
+    [SerializeField] private SocialManager.LoginClick m_eType = SocialManager.LoginClick.None;
 	[SerializeField] private lwLocalizedTextBase m_textlocalized = null;
 
     //-----------------------------------------------------------------------------------------------------

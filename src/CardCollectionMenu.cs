@@ -294,7 +294,7 @@ public class CardCollectionMenu : GameMenu
 
         // The current tier is updated first because its returned offset is passed to every other
         // tier.
-        float fOffset = m_tiers[m_nCurrentTier].OnScrollChanged(m_rtScroll, fVelocity, m_nCurrentTier);
+        float fOffset = m_tiers[m_nCurrentTier].OnScrollChanged(m_rtScroll, fVelocity, m_nCurrentTier, 0f);
         for (int i = 0; i < m_tiers.Length; i++)
         {
             if (i != m_nCurrentTier && m_tiers[i] != null)
@@ -827,5 +827,19 @@ public class CardCollectionMenu : GameMenu
         Upgrade,
         TierUnlock,
         Count,
+    };
+
+    // Indices into the "CardCollection" asset array; 1, 2, 3, 5, 6, 9 and 10 are read by number
+    // (tier, power details, tier knob, card grid, upgrade node, infos, rankings), 0 is the card.
+    public enum CardCollectionElementPrefabAsset
+    {
+        ClassicCard = 0,
+        CardCoins = 4,
+        CardTickets = 7,
+    };
+
+    public enum SpecialAssetType
+    {
+        CardGlitter = 8,
     };
 }

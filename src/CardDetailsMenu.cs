@@ -386,10 +386,10 @@ public class CardDetailsMenu : CardMenu
                 }
                 // Input is off during the one-second delay so the tab switch settles before the
                 // upgrade tooltip points at the button.
-                m_pGame.SetEventSystemEnabled(bEnable: false);
+                m_pGame.SetEventSystemEnabled(bEnabled: false);
                 StartCoroutine(SelreniaTools.Delay(1f, delegate
                 {
-                    m_pGame.SetEventSystemEnabled(bEnable: true);
+                    m_pGame.SetEventSystemEnabled(bEnabled: true);
                     string str2 = m_pGame.langManager.GetString(m_tutoUpgradeMessage);
                     Tooltip tooltip2 = m_pGame.GetTooltip(Tooltip.Type.Tutorial);
                     tooltip2.ResetParameters();
@@ -412,7 +412,7 @@ public class CardDetailsMenu : CardMenu
         }
         // Sorting is applied whether or not a tutorial started, so the popup draws on the popup
         // layer either way.
-        SelreniaTools.SetSorting(base.gameObject, "Popup", -1, bForce: false);
+        SelreniaTools.SetSorting(base.gameObject, "Popup", -1, bEnableInputs: false);
     }
 
     private void RefreshPopup(bool bDisplayTooltip)
@@ -631,7 +631,7 @@ public class CardDetailsMenu : CardMenu
         // Same speed as a swipe: distance over five canvas widths per second, e.g. 216 units on a
         // 1080 canvas takes 0.04 s.
         float fTimePlaying = Mathf.Abs(newx - fStartValue) / fSpeed / GetCanvasSize().x;
-        StartCoroutine(SelreniaTools.LerpRoutine(fStartValue, newx, fTimePlaying, bUseSmoothStep: true, delegate (float fValue)
+        StartCoroutine(SelreniaTools.LerpRoutine(fStartValue, newx, fTimePlaying, bSmooth: true, delegate (float fValue)
         {
             m_rtPopup.anchoredPosition = new Vector2(fValue, m_rtPopup.anchoredPosition.y);
         }, null));

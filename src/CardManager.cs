@@ -53,6 +53,13 @@ public class CardManager
 	}
 
     //----------------------------------------------------------
+    // Bits of nNewCardNotif other than the one bit per tier
+    public static class NewCardNotif
+    {
+        public const int NewSlot = 1 << 30;
+    }
+
+    //----------------------------------------------------------
     public int nNewCardNotif
     {
         get { return m_nNewCardNotif; }
@@ -591,13 +598,13 @@ public class CardManager
         {
             // must be unlocked and upgradable
             CardModel card = cards[i];
-            // Among upgradable unlocked cards in tier 0, a Standard card is returned at once.
+            // Among upgradable unlocked cards in tier 0, a Common card is returned at once.
             // Otherwise the card with the lowest Quality value wins, and the first one found keeps
             // a tie.
             if (card.bIsLocked == false && card.HasEnoughOccurrencesToLevelUp())
             {
                 // higher priority
-                if (card.eQuality == CardAsset.Quality.Standard)
+                if (card.eQuality == CardAsset.Quality.Common)
                     return card;
 
                 // default priority

@@ -70,7 +70,7 @@ public class CardMenu : GameMenu
         for (int k = 0; k < list.Count; k++)
         {
             GameBrickView gameBrickView = UnityEngine.Object.Instantiate(lwAssetHolder.GetArrayAssetElement<GameBrickView>("MenuMisc", 4));
-            gameBrickView.Init(list[k], bIsDeck: false, bCanInteract: true, m_dragLayer);
+            gameBrickView.Init(list[k], bEnableBkg: false, bAddTooltip: true, m_dragLayer);
             // The details popup lays bricks in two columns, other card menus in one.
             int columns = ((this is CardDetailsMenu) ? 2 : 1);
             RectTransform component = gameBrickView.GetComponent<RectTransform>();

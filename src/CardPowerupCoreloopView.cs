@@ -77,16 +77,16 @@ public class CardPowerupCoreloopView : MonoBehaviour {
 	public void Init(GameObject buttonContent, string sTip, int nPowerIdx) {
 		m_powerUpButtonContent = buttonContent;
 		m_tooltippable = null;
-		// A null content leaves the tooltip null, so the Manual branch below then needs content
+		// A null content leaves the tooltip null, so the Automatic branch below then needs content
 		// carrying a TooltippableImage.
 		if (m_powerUpButtonContent != null) {
 			m_powerUpButtonContent.transform.SetParent(m_powerUpParent, false);
 			m_tooltippable = m_powerUpButtonContent.GetComponentInChildren<TooltippableImage>();
 		}
 		m_nNumPowerIdx = nPowerIdx;
-		// Manual keeps the tooltip and turns off click and drag; other trigger types drop the
+		// Automatic keeps the tooltip and turns off click and drag; other trigger types drop the
 		// tooltip and fire on click.
-		if (GameParams.POWER_TRIGGER_TYPE == GameEnums.PowerTriggertype.Manual) {
+		if (GameParams.POWER_TRIGGER_TYPE == GameEnums.PowerTriggertype.Automatic) {
 			m_tooltippable.ForceDescription(sTip);
 			m_button.enabled = false;
 			m_powerUpDragHandler.enabled = false;
@@ -311,7 +311,7 @@ public class CardPowerupCoreloopView : MonoBehaviour {
 			m_fillRoutine = StartCoroutine(FillRoutine(fProgress, fDuration, 0f, true));
 			// A full gauge that is not auto-launched blinks and allows dragging, so the player can
 			// fire it.
-			if (GameParams.POWER_TRIGGER_TYPE != GameEnums.PowerTriggertype.Manual && fProgress == 1f) {
+			if (GameParams.POWER_TRIGGER_TYPE != GameEnums.PowerTriggertype.Automatic && fProgress == 1f) {
 				TriggerAnim("GaugeBlink");
 				if (m_powerUpDragHandler != null) {
 					m_powerUpDragHandler.SetDragEnable(true);

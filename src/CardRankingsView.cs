@@ -54,7 +54,7 @@ public class CardRankingsView : MonoBehaviour, IBeginDragHandler, IDragHandler, 
 			values[0]=winRatio;
 			values[1]= (float)stats.m_nPlayed;
 			values[2]= stats.m_nScoreCumul;
-			m_statsItems[1].Init(values);
+			m_statsItems[1].Init(values, new float[] { values[1] });
 			m_statsItems[1].Refresh(null, StatsMenu.StatsParts.WinRatioAndSessionGrid);
 
 			float sessionCount = (float)stats.m_nPlayed;

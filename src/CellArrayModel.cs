@@ -1,8 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 using System;
-using GameEnums;
-using GameFlags;
+using static GameEnums;
 
 public class CellArrayModel : lwBase
 {

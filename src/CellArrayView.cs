@@ -41,15 +41,15 @@ public class CellArrayView : BaseView<CellArrayModel>
 		
 		float rowMargin = 0;
 		
-		m_nWidth = model.nWidth;
-		m_nHeight = model.nHeight;
+		m_nWidth = (int)model.nWidth;
+		m_nHeight = (int)model.nHeight;
 		
 		m_cells = new CellView[model.nArraySize];
 		for (byte y = 0; y < model.nHeight; y++)
 		{
 			for (byte x = 0; x < model.nWidth; x++)
 			{
-				int nRowOffset = y * model.nWidth;
+				int nRowOffset = y * (int)model.nWidth;
 				int nId = nRowOffset + x;
 
 				m_cells[nId] = gameInstance.poolManager.GetInstance<CellView>(PoolManager.PoolType.Cell);

@@ -7,7 +7,7 @@ public class CellFullView : MonoBehaviour
 {
 	public Sprite m_spriteWhite;
 	public TileController m_tileCtrl;
-	private ConstantColorPalette.ColorTile m_colorTile = null;
+	private ConstantColorPalette.ColorTile m_colorTile;
 
 	// FUNCTIONS
 

@@ -14,6 +14,7 @@ public class CellModel : lwBase
 
 	private const int FLAGS_SHIFT_COLORS = 0;
 	private const int FLAGS_SHIFT_ID = 8;
+	public const byte kNullCellColor = FLAGS_MASK;
 
 	public enum BonusType
 	{
@@ -27,6 +28,7 @@ public class CellModel : lwBase
 	[System.Flags]
 	public enum FreeFlags
 	{
+		None			= 0,
 		AllowLocked		= (1 << 0),
 		TestSpecials	= (1 << 1),
 		AllowPattern	= (1 << 2),

@@ -89,6 +89,7 @@ public class ChainedBombData : BombData
 	[Flags]
 	public enum BombLink
 	{
+		None = 0,
 		Left = (1 << 0),
 		Right = (1 << 1),
 		Up = (1 << 2),

@@ -334,6 +334,7 @@ public class CellView : BaseView<CellModel> {
         m_bomb = null;
     }
 
+    public bool SetState(CellViewState state) { return SetState(state, Color.white); }
     public bool SetState(CellViewState state, Color color) {
         bool isForcedColoration = false;
         GameSingleton gameMgr = GameSingleton.instance;
@@ -540,25 +541,25 @@ public class CellView : BaseView<CellModel> {
                                 }
 
                                 // Pool resources for points are consecutive, offset from
-                                // CellBonusPoints by rarity.
-                                nResId = (int)PoolManager.PoolType.CellBonusPoints + nRarity;
+                                // BonusPointCell1 by rarity.
+                                nResId = (int)GameEnums.ViewPrefabs.BonusPointCell1 + nRarity;
                                 break;
                             }
                             case GameEnums.BonusType.Multipliers: {
-                                nResId = (int)PoolManager.PoolType.CellBonusMultipliers;
+                                nResId = (int)GameEnums.ViewPrefabs.BonusMultiplier;
                                 break;
                             }
                             case GameEnums.BonusType.Extra: {
                                 LevelModel levelModel = lwSingletonMonoBehaviour<GameSingleton>.instance.context.currentLevelModel;
                                 if (levelModel.HasOptionsDefined(Level.Options.Timed)) {
-                                    nResId = (int)PoolManager.PoolType.CellBonusExtraTime;
+                                    nResId = (int)GameEnums.ViewPrefabs.BonusTime;
                                 } else {
-                                    nResId = (int)PoolManager.PoolType.CellBonusExtraMoves;
+                                    nResId = (int)GameEnums.ViewPrefabs.BonusMoves;
                                 }
                                 break;
                             }
                             default: {
-                                nResId = (int)PoolManager.PoolType.CellBonusPoints;
+                                nResId = (int)GameEnums.ViewPrefabs.BonusPointCell1;
                                 break;
                             }
                         }

@@ -1,7 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
-using GameInventory;
+using static GameInventory;
 
 /// <summary>
 /// Popup for one chest slot that shows contents and timers and routes the main button by the slot's
@@ -444,7 +444,7 @@ public class ChestSlotInfoPopup : GameMenu
             // Vec2i addition sums ranges per component; only the upper bound, the most cards
             // possible, is shown.
             vRangeTotal += manager.GetItemValueRange(eType, ItemType.Card, (int)Card.Common);
-            vRangeTotal += manager.GetItemValueRange(eType, ItemType.Card, (int)Card.Uncommon);
+            vRangeTotal += manager.GetItemValueRange(eType, ItemType.Card, (int)Card.Random);
             vRangeTotal += manager.GetItemValueRange(eType, ItemType.Card, (int)Card.Rare);
             vRangeTotal += manager.GetItemValueRange(eType, ItemType.Card, (int)Card.Legendary);
             m_txtCards.text = vRangeTotal.y.ToString();

@@ -39,7 +39,7 @@ public class ChestSlotManager
 	/// <summary>
 	/// Returns the slot used, or -1 when all are full; the chest is dropped in that case.
 	/// </summary>
-	public int AddItem(GameInventory.Chest eChest, uint nTimer)
+	public int AddItem(GameInventory.Chest eChest, uint nTimer = 0)
 	{
 		int nFreeSlot = GetFirstAvailableSlotIndex();
 		if (nFreeSlot != -1)

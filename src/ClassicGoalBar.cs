@@ -242,9 +242,9 @@ public class ClassicGoalBar : UIBehaviour
 
         if (goalReached)
         {
-            // The reach sounds must follow the SCORE_GOAL_REACH_BRONZE entry in the same order as
+            // The reach sounds must follow the ScoreGoalReached entry in the same order as
             // LevelGoals.Kind.
-            var eSoundIngame = (SoundManager.Ingame)((int)SoundManager.Ingame.SCORE_GOAL_REACH_BRONZE + (int)levelGoal);
+            var eSoundIngame = (SoundManager.Ingame)((int)SoundManager.Ingame.ScoreGoalReached + (int)levelGoal);
             m_pGame.sound.PlayIngame(eSoundIngame, false, true);
 
             m_mainAnimator.SetLayerWeight(1, 0);

@@ -3,11 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using Status = Grid.Status;
-using BRDLib;
 using TMPro;
-using CoreLoop;
-using lwCheatCodes;
 
 /// <summary>
 /// View of the HUD (gauge, score counter...).
@@ -538,7 +534,7 @@ public sealed class ClassicHUD : HUD
         {
             // Quick play uses its own continue popup prefab, and the same init call is used for
             // both.
-            GameEnums.MenuPrefab prefab = context.bIsInQuickPlay ? GameEnums.MenuPrefab.QuickPlayContinue : GameEnums.MenuPrefab.Continue;
+            GameEnums.MenuPrefab prefab = context.bIsInQuickPlay ? GameEnums.MenuPrefab.ContinuePractice : GameEnums.MenuPrefab.Continue;
             menu.OpenPopup<ContinueMenu>(prefab, (ContinueMenu a_menu) => 
             {
                 a_menu.Init(this, initParams, bInTuto, false);

@@ -77,8 +77,8 @@ public class ClueArrayView : BaseView<ClueArrayModel>
             int correctedModelIndex = i;
             // The invert flags mirror which model clue each view shows; view indices and their
             // positions stay the same.
-            if (((m_bRowTable && (initFlags & GridView.ClueViewInitFlags.InvertRowsDisplay) > 0)
-                || (!m_bRowTable && (initFlags & GridView.ClueViewInitFlags.InvertColsDisplay) > 0)))
+            if (((m_bRowTable && (initFlags & GridView.ClueViewInitFlags.InverseRowCluesOrder) > 0)
+                || (!m_bRowTable && (initFlags & GridView.ClueViewInitFlags.InverseColCluesOrder) > 0)))
             {
                 correctedModelIndex = (nClueCount - 1) - i;
             }
@@ -190,10 +190,10 @@ public class ClueArrayView : BaseView<ClueArrayModel>
                     // Mask 0 means the whole line: it is set to LineDone. Otherwise only the
                     // masked clues are set to ClueDone. Bit i maps to view i, so only the first 8
                     // clues can be addressed.
-                    ClueView.ClueState eNextState = bFinish ? (nClueMask == 0 ? ClueView.ClueState.LineDone : ClueView.ClueState.ClueDone) : ClueView.ClueState.Idle;
-                    // An Idle clue is first moved to ClueDone, so LineDone is never entered
-                    // straight from Idle.
-                    if (eNextState == ClueView.ClueState.LineDone && m_views[i].clueState == ClueView.ClueState.Idle)
+                    ClueView.ClueState eNextState = bFinish ? (nClueMask == 0 ? ClueView.ClueState.LineDone : ClueView.ClueState.ClueDone) : ClueView.ClueState.Normal;
+                    // A Normal clue is first moved to ClueDone, so LineDone is never entered
+                    // straight from Normal.
+                    if (eNextState == ClueView.ClueState.LineDone && m_views[i].clueState == ClueView.ClueState.Normal)
                     {
                         m_views[i].SetHintState(ClueView.ClueState.ClueDone, false);
                     }
@@ -207,7 +207,7 @@ public class ClueArrayView : BaseView<ClueArrayModel>
             if (bFinish)
             {
                 m_bIsFinish = true;
-                m_cluesShape.SetState(nClueMask == 0 ? CluesShapeManager.State.Completed : CluesShapeManager.State.ClueCompleted,
+                m_cluesShape.SetState(nClueMask == 0 ? CluesShapeManager.State.Win : CluesShapeManager.State.Validation,
                     bPlayAnimation);
             }
             else if (m_bIsFinish)
@@ -350,7 +350,7 @@ public class ClueArrayView : BaseView<ClueArrayModel>
             // closed.
             for (int i = 0; i <= nViewCount; ++i)
             {
-                if (i < nViewCount && m_views[i].shouldHide && m_views[i].clueState == ClueView.ClueState.Idle)
+                if (i < nViewCount && m_views[i].shouldHide && m_views[i].clueState == ClueView.ClueState.Normal)
                 {
                     // Check if start index already marked, if not then new sequence
                     if (currentHiddenGroupTransform == null)
@@ -412,7 +412,7 @@ public class ClueArrayView : BaseView<ClueArrayModel>
             // Cols don't have sequence unification, per specifications, hence much simpler code
             for (int i = 0; i < nViewCount; i++)
             {
-                if (m_views[i].shouldHide && m_views[i].clueState == ClueView.ClueState.Idle)
+                if (m_views[i].shouldHide && m_views[i].clueState == ClueView.ClueState.Normal)
                 {
                     // Create new merged-hidden-clues image
                     Image newHiddenMarkImage = GameObject.Instantiate(hiddenMarkImageBase);

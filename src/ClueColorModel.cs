@@ -37,15 +37,15 @@ public class ClueColorModel : lwBase
 
 	public ClueColorModel(CellArrayModel cells, byte nColor)
 	{
-		m_rowClue = new ClueTableModel((int)cells.nHeight);
-		m_colClue = new ClueTableModel((int)cells.nWidth);
+		m_rowClue = new ClueTableModel(cells.nHeight);
+		m_colClue = new ClueTableModel(cells.nWidth);
 		for(uint i = 0; i < cells.nHeight; ++i)
 		{
-			m_rowClue.ComputeAndAddSequence((int)i, cells.GetRowCellArray(i), nColor);
+			m_rowClue.ComputeAndAddSequence((int)i, cells.GetRowCellArray((int)i), nColor);
 		}
 		for(uint i = 0; i < cells.nWidth; ++i)
 		{
-			m_colClue.ComputeAndAddSequence((int)i, cells.GetColCellArray(i), nColor);
+			m_colClue.ComputeAndAddSequence((int)i, cells.GetColCellArray((int)i), nColor);
 		}
 	}
 

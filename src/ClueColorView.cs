@@ -32,18 +32,18 @@ public class ClueColorView : BaseView<ClueColorModel>
 
         ClueTableModel rowClue = model.rowClue;
         ClueTableModel colClue = model.colClue;
-        // InvertedClues feeds the column model into the row table and the row model into the
+        // InverseRowsAndCols feeds the column model into the row table and the row model into the
         // column table.
-        if ((initFlags & GridView.ClueViewInitFlags.InvertedClues) > 0)
+        if ((initFlags & GridView.ClueViewInitFlags.InverseRowsAndCols) > 0)
         {
             rowClue = model.colClue;
             colClue = model.rowClue;
         }
 
         m_clueTables[0] = CreateClueTable(rowClue, color, nCellSize, true, vTopLeft,
-            usedClues == GameEnums.UsedClues.Any || usedClues == GameEnums.UsedClues.Row, initFlags);
+            usedClues == GameEnums.UsedClues.All || usedClues == GameEnums.UsedClues.Row, initFlags);
         m_clueTables[1] = CreateClueTable(colClue, color, nCellSize, false, vTopLeft,
-            usedClues == GameEnums.UsedClues.Any || usedClues == GameEnums.UsedClues.Col, initFlags);
+            usedClues == GameEnums.UsedClues.All || usedClues == GameEnums.UsedClues.Col, initFlags);
     }   // End Init
 
     public void RecreateClues(ClueColorModel model, Color color, int nCellSize, Vector2 vTopLeft,
@@ -51,7 +51,7 @@ public class ClueColorView : BaseView<ClueColorModel>
     {
         ClueTableModel rowClue = model.rowClue;
         ClueTableModel colClue = model.colClue;
-        if ((initFlags & GridView.ClueViewInitFlags.InvertedClues) > 0)
+        if ((initFlags & GridView.ClueViewInitFlags.InverseRowsAndCols) > 0)
         {
             rowClue = model.colClue;
             colClue = model.rowClue;

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using lw;
 using UnityEngine;
 
 /// <summary>
@@ -21,8 +20,8 @@ public class ClueTableView : BaseView<ClueTableModel>
             int nIndex = i;
 
             // we change the indexes for inverted clues
-            if ((bRowTable && (initFlags & GridView.ClueViewInitFlags.rowInverted) > 0)
-             || (!bRowTable && (initFlags & GridView.ClueViewInitFlags.colInverted) > 0))
+            if ((bRowTable && (initFlags & GridView.ClueViewInitFlags.InverseRowOrder) > 0)
+             || (!bRowTable && (initFlags & GridView.ClueViewInitFlags.InverseColOrder) > 0))
             {
                 // Inverted tables read the model back to front: with 10 lines, view slot 0 shows
                 // model line 9 and slot 9 shows model line 0.

@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using lw;
 using TMPro;
 
 public class ClueView : BaseView<ClueModel>

@@ -1,6 +1,5 @@
 using System.Collections;
 using System.Collections.Generic;
-using lw;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -413,7 +412,7 @@ public class ColorStack : MonoBehaviour
         bool bIsTileSelected = false;
 
         // A press is handled even when dragging is disabled, so tapping still selects the stack.
-        if (evt == HUD.DragEvents.Down)
+        if (evt == HUD.DragEvents.Select)
         {
             OnPress();
             return true;

@@ -294,7 +294,7 @@ public class ColorStackManager : MonoBehaviour
 
         int nStackId = 0;
 
-        int nStackBiggestDimension = (Mathf.Max(grid.nGridWidth, grid.nGridHeight));
+        int nStackBiggestDimension = (Mathf.Max((int)grid.nGridWidth, (int)grid.nGridHeight));
         // Grids whose larger side is 8 use the Height8 entry; every other size uses OtherHeight.
         float halfHeight = nStackBiggestDimension == 8 ? m_fHeightPosArray[(int)HeightPosType.Height8] : m_fHeightPosArray[(int)HeightPosType.OtherHeight];
 

@@ -522,7 +522,7 @@ public class CurtainsTransition : MonoBehaviour {
             m_pGame.headMenu.PlayState(HeadMenu.AnimState.Hide);
         }
 
-        m_pGame.sound.PlayMenuUI(bShow ? SoundManager.Menu.CurtainsClose : SoundManager.Menu.CurtainsOpen, false, true);
+        m_pGame.sound.PlayMenuUI(bShow ? SoundManager.Menu.CloseWindow : SoundManager.Menu.OpenWindow, false, true);
 
         if (bShow)
         {

@@ -5,6 +5,13 @@ using UnityEngine;
 public class CurveFunctionParameter : ScriptableObject {
 
 	//----------------------------------------------------------------------
+	// Index into the "CurveFunctions" asset array (3 and 4 are read by number, GridShapeView:505-506).
+	public enum Type
+	{
+		TypeCircleIn2 = 0,
+	}
+
+	//----------------------------------------------------------------------
 	public float GetValue(float f)
 	{
 		// Returns the curve value at f; outside the keyed range Unity applies the curve's wrap

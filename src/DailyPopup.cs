@@ -28,7 +28,7 @@ public class DailyPopup : GameMenu
     /// </summary>
     void OnRewardClaimed(NetworkManager.RequestError eError)
     {
-        if (eError == NetworkManager.RequestError.OK)
+        if (eError == NetworkManager.RequestError.None)
         {
             if (m_dailyItems != null)
             {

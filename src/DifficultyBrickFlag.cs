@@ -1,7 +1,5 @@
 using UnityEngine;
 
-using Serializable = System.Serializable;
-using Dbg = irDebug.Dbg;
 
 /// <summary>
 /// Bit set of difficulty options; a bit index is taken modulo 32.

@@ -354,6 +354,16 @@ public class FlowLayout : LayoutGroup
     }
 
     /// <summary>
+    /// Every child is anchored on the one point that childAlignment names: x 0, 0.5 or 1 from left
+    /// to right, y 1, 0.5 or 0 from upper to lower.
+    /// </summary>
+    private void GetChildAnchors(out Vector2 anchorMin, out Vector2 anchorMax)
+    {
+        anchorMin = new Vector2(GetAlignmentOnAxis(0), 1.0f - GetAlignmentOnAxis(1));
+        anchorMax = anchorMin;
+    }
+
+    /// <summary>
     /// Children are placed line by line in the order they appear in rectChildren.
     /// </summary>
     private void UpdateChildrenTransformUsingSizes(int mainAxis, int mainAxisDirection, float mainAxisStartOffset, float mainAxisStopOffset,

@@ -50,7 +50,7 @@ public class FxManagerView : MonoBehaviour
 	#region Draw Fx
 	// Status FX
 	public void PlayDrawAnim(Vector3 vPos, int nCellSize, Color c, bool bIsInLastColor) {
-		GetViewFxInstance<FxCellDraw>(bIsInLastColor == true ? GameEnums.ViewFxPrefab.DrawFxLastColor : GameEnums.ViewFxPrefab.FxDraw, vPos, m_trFxRoot, new FxCellDraw.FxCellDrawData(c, nCellSize, true, false));
+		GetViewFxInstance<FxCellDraw>(bIsInLastColor == true ? GameEnums.ViewFxPrefab.DrawFxLastColor : GameEnums.ViewFxPrefab.DrawFxNormal, vPos, m_trFxRoot, new FxCellDraw.FxCellDrawData(c, nCellSize, true, false));
 	}
 
 	public void PlayMissAnim(Vector3 vPos, int nCellSize, Color c, bool bInPowerUpSelection) {

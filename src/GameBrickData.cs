@@ -33,11 +33,11 @@ public class GameBrickData
 		// Freeze reads the raw payload because it has its own ';' and '|' format rather than '#'
 		// fields.
 		case (int)GameEnums.CellSpecialState.Freeze: m_data = new FreezeParameterData(deserializationStringType[1]); break;
-		case (int)GameEnums.CellSpecialState.Countdown:
+		case (int)GameEnums.CellSpecialState.PoisonBomb: case (int)GameEnums.CellSpecialState.RemoveBomb:
 		case (int)GameEnums.CellSpecialState.Bomb: m_data = new CountdownParameterData(deserializationString); break;
 		case (int)GameEnums.CellSpecialState.GameOverBomb: m_data = new GameOverBombParameterData(deserializationString); break;
-		case (int)GameEnums.CellSpecialState.Image:
-		case (int)GameEnums.CellSpecialState.Content: m_data = new FileListData(deserializationString); break;
+		case (int)GameEnums.CellSpecialState.Pattern:
+		m_data = new FileListData(deserializationString); break;
 		case DIFFBRICK_HIDDENCLUE_ID: m_data = new HiddenCluesData(deserializationString); break;
 		case DIFFBRICK_NOGREY_ID: m_data = new NoGreyData(deserializationString); break;
 		// GameEnums.CellSpecialState.NONE: no initialization.

@@ -35,7 +35,7 @@ public class GameBrickView : MonoBehaviour
 
         switch (gameBrickData.eType)
         {
-            case GameEnums.GridBrick.FreezeOverride:
+            case GameEnums.GridBrick.Freeze:
 
                 FreezeParameterData freezeData = new FreezeParameterData(gameBrickData.sParams);
                 // Levels are assumed ordered to match m_freezeDetails indices.

@@ -1,4 +1,3 @@
-using CommandoCore;
 using System;
 using System.Collections.Generic;
 using System.Text;

@@ -399,6 +399,7 @@ public static class GameEnums
 		Automatic,
 		ManualRandom,
 		ManualSelection,
+		AllPowerThenBack,
 		Count
 	}
 
@@ -633,6 +634,7 @@ public static class GameEnums
         ,GridRotationFx
 		,CellErrorAnimation
 		,PowerUpReadyToUseGridFX
+		,BonusMoves
 		,Count
 	}
 

@@ -9,7 +9,6 @@ using System.Runtime.InteropServices;
 using UnityEngine;
 using UnityEngine.UI;
 
-using lw.Benchmark;
 
 using TMPro;
 
@@ -395,7 +394,7 @@ public class GameManager : lwBaseBehaviour
 			}
 
 			// Use the current Card View
-			bool bUsePowerUps = ( lwSingletonMonoBehaviour<GameSingleton>.instance.context.gameMode == GameConstants.GameMode.CLASSIC )
+			bool bUsePowerUps = ( lwSingletonMonoBehaviour<GameSingleton>.instance.context.gameMode == GameContext.GameMode.Classic )
 									&& ( !context.bTutoLevel || m_pGame.tutoManager.NeedHudTutoPart(ClassicHUD.HudTutoPart.PowerUps) )
 									// Some time old Level are not updated, the check the card !
 									&& m_pGame.context.currentCardModel != null;
@@ -470,7 +469,7 @@ public class GameManager : lwBaseBehaviour
 		}
 
 		// Start Sequence
-		m_levelController.ShowGrid();
+		m_levelController.ShowGrid( 0 );
 		// Wait end of curtain opening
 		while( ! m_pGame.curtains.isOpened && !bTutoAnimation) yield return null;
 
@@ -529,7 +528,7 @@ public class GameManager : lwBaseBehaviour
 		m_cellErrorAnim.transform.SetParent( m_levelView.hud.transform, false );
 
 		// Init Text Manager
-		if( lwSingletonMonoBehaviour<GameSingleton>.instance.context.gameMode == GameConstants.GameMode.CLASSIC )
+		if( lwSingletonMonoBehaviour<GameSingleton>.instance.context.gameMode == GameContext.GameMode.Classic )
 		{
 			m_textManager = new GameObject("TextManager").AddComponent<GameTextManager>();
 			lwTools.SetParent( m_textManager.transform, transform, Vector3.zero, Vector3.one );
@@ -834,7 +833,7 @@ public class GameManager : lwBaseBehaviour
 
 			case LevelController.LevelEvent.ROWS:
 			case LevelController.LevelEvent.COLS:
-				if( m_pGame.context.gameMode == GameConstants.GameMode.CLASSIC )
+				if( m_pGame.context.gameMode == GameContext.GameMode.Classic )
 				{
 					DisplayAndAddScore( m_pGame.GetScoreLineEndPoints(), Color.white );
 				}
@@ -864,7 +863,7 @@ public class GameManager : lwBaseBehaviour
 					}
 				}
 
-				if( m_pGame.context.gameMode == GameConstants.GameMode.CLASSIC )
+				if( m_pGame.context.gameMode == GameContext.GameMode.Classic )
 				{
 					DisplayAndAddScore( m_pGame.GetScoreColorEndPoints(), Color.white );
 				}
@@ -1141,7 +1140,7 @@ public class GameManager : lwBaseBehaviour
 			case LevelController.LevelEvent.REVEAL:
 				if( ! gridCtrl.bIsInLastColor )
 				{
-					List<int> freeCells = cellModel.GetRandomFreeCells( gridCtrl.nCurrentColor, 1, false );
+					List<int> freeCells = cellModel.GetRandomFreeCells( gridCtrl.nCurrentColor, 1, false, false, false );
 					// If exploding cell has already been drawn, we need to make a non-optimal random reveal.
 					if( freeCells.Count == 0 )
 					{
@@ -1623,7 +1622,7 @@ public class GameManager : lwBaseBehaviour
 			m_levelView.hud.colorStackMng.UpdateStackCount( gridModel );
 		}
 
-		if( drawnData.bUpdateScore && lwSingletonMonoBehaviour<GameSingleton>.instance.context.gameMode == GameConstants.GameMode.CLASSIC )
+		if( drawnData.bUpdateScore && lwSingletonMonoBehaviour<GameSingleton>.instance.context.gameMode == GameContext.GameMode.Classic )
 		{
 			AddCellsScore( nDrawnCount, reallyDrawnIds[nDrawnCount - 1], Vector2.up * 100f, timePlayAnimation, 60, 1f, gridCtrl.bIsInLastColor, drawnData.bForceDraw );
 		}
@@ -1850,7 +1849,7 @@ public class GameManager : lwBaseBehaviour
 
 		if( errorData.bValidError )
 		{
-			if( lwSingletonMonoBehaviour<GameSingleton>.instance.context.gameMode == GameConstants.GameMode.CLASSIC )
+			if( lwSingletonMonoBehaviour<GameSingleton>.instance.context.gameMode == GameContext.GameMode.Classic )
 			{
 				DisplayAndAddScore(
 					-m_pGame.GetScoreErrorPenaltyPoints(),
@@ -1976,7 +1975,7 @@ public class GameManager : lwBaseBehaviour
 
 		if( m_pGame.context.bDamagePatternWhenDrawing )
 		{
-			gridView.DamagePattern( forceRevealAll: true );
+			gridView.DamagePattern( bPlaySound: true );
 		}
 	}
 
@@ -2097,9 +2096,9 @@ public class GameManager : lwBaseBehaviour
 			// Damage the pattern some
 			for( int i = 0; i < gridView.nPatternCellCount; ++i )
 			{
-				// One pattern cell is damaged per frame. Every tenth step forces a full reveal
-				// refresh.
-				gridView.DamagePattern( forceRevealAll : ( i % 10 == 0 ) );
+				// One pattern cell is damaged per frame. Every tenth step plays the
+				// damage sound.
+				gridView.DamagePattern( bPlaySound : ( i % 10 == 0 ) );
 				yield return null;
 			}
 
@@ -2774,7 +2773,7 @@ public class GameManager : lwBaseBehaviour
 
 						int nCurrentChestSlot			= m_pGame.chestSlotManager.AddItem( eChestType );
 						// Call Network
-						m_pGame.network.ChestSlotUpdate(nCurrentChestSlot, m_pGame.chestSlotManager.GetItem(nCurrentChestSlot));
+						m_pGame.network.ChestSlotUpdate(nCurrentChestSlot, m_pGame.chestSlotManager.GetItem(nCurrentChestSlot), 0);
 
 						// Tuto Bag : ADD ID_SLOT to Tuto !
 						if( eChestType == GameInventory.Chest.Tutorial )
@@ -3693,7 +3692,7 @@ public class GameManager : lwBaseBehaviour
 		// Mask First if needed
 		if( visualData.m_maskObject.Count > 0 )
 		{
-			m_levelView.GetHud<ClassicHUD>().AddMask( fDuration : visualData.m_bMaskFadeIn ? FTUE_MASK_FADE_TIME : 0 );
+			m_levelView.GetHud<ClassicHUD>().AddMask( null, visualData.m_bMaskFadeIn ? FTUE_MASK_FADE_TIME : 0 );
 		}
 
 		// Progress bar initialisation
@@ -5547,7 +5546,7 @@ public class GameManager : lwBaseBehaviour
 				int nCurrentCellId				= nCellsId[ i ];
 				if( nCurrentCellId >= 0 )
 				{
-					PowerUpRevealView.AddHighlight(nCurrentCellId, 0, false, cellsView);
+					PowerUpRevealView.AddHighlight(nCurrentCellId, 0, false, cellsView, null);
 					// Each random cell reveals 0.15 s after the previous one, starting at 0.4 s.
 					// The final wait covers the last cell plus 0.1 s.
 					fRevealDelay				= 0.4f + 0.15f * i;

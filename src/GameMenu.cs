@@ -532,7 +532,7 @@ public class GameMenu : lwBaseBehaviour
       anim.runtimeAnimatorController = m_animatorController;
       anim.Play( bIntro ? "PopupBase_In" : "PopupBase_Out" );
 
-      m_pGame.sound.PlayMenuUI( bIntro ? SoundManager.Menu.PopUp : SoundManager.Menu.PopClose );
+      m_pGame.sound.PlayMenuUI( bIntro ? SoundManager.Menu.OpenWindow : SoundManager.Menu.CloseWindow );
     }
   }
 
@@ -682,7 +682,7 @@ public class GameMenu : lwBaseBehaviour
   }
 
   //-----------------------------------------------------------------
-  public virtual void ClosePopup( bool bDestroyMenu )
+  public virtual void ClosePopup( bool bDestroyMenu = true )
   {
     if( m_pGame != null )
     {
@@ -1020,7 +1020,7 @@ public class GameMenu : lwBaseBehaviour
   }
 
   //-----------------------------------------------------------------
-  protected virtual void CloseMenu( bool bDestroyMenu, System.Action action = null, float fDelayAfterFade = 0.0f )
+  protected virtual void CloseMenu( bool bDestroyMenu = true, System.Action action = null, float fDelayAfterFade = 0.0f )
   {
     PlayPopupAnimation( false );
 

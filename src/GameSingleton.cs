@@ -8,7 +8,6 @@ using System.Text;
 using System;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
-using BestHTTP.JSON;
 
 //==============================================================
 /// <summary>
@@ -679,7 +678,7 @@ public class GameSingleton : lwSingletonMonoBehaviour<GameSingleton>
 
 			// Grid scenes and exits from loading always use the wipe animation, whatever the
 			// caller asked for.
-			if( nextScene == CurtainsTransition.TargetScene.Game || m_gameState.currentState == GameState.StateType.LOADING )
+			if( nextScene == CurtainsTransition.TargetScene.Game || m_gameState.currentState == GameState.StateType.Count )
 				curtainsAnimType = CurtainsTransition.AnimType.Wipe;
 
 			bool bUseBgLoading = false;
@@ -687,7 +686,7 @@ public class GameSingleton : lwSingletonMonoBehaviour<GameSingleton>
 			// exit from coreloop
 			if( 		( eNextState == GameState.StateType.CORELOOP && m_gameState.currentState != GameState.StateType.CORELOOP )
 					// first start 
-					|| 	( eNextState == GameState.StateType.LAUNCH && ( m_gameState.currentState == GameState.StateType.LOADING || m_gameState.currentState == GameState.StateType.CORELOOP ) )
+					|| 	( eNextState == GameState.StateType.LAUNCH && ( m_gameState.currentState == GameState.StateType.Count || m_gameState.currentState == GameState.StateType.CORELOOP ) )
 				)
 				bUseBgLoading = true;
 			
@@ -956,7 +955,7 @@ public class GameSingleton : lwSingletonMonoBehaviour<GameSingleton>
 					}
 					else
 					{
-						eNextState = eContext == MetaTutoStep.Context.LaunchMenuSuccess ?
+						eNextState = eContext == MetaTutoStep.Context.WaitCurtainsAndLaunchMenu ?
 							GameState.StateType.LAUNCH :
 							GameState.StateType.MAIN_MENU ;
 					}
@@ -1703,7 +1702,7 @@ public class GameSingleton : lwSingletonMonoBehaviour<GameSingleton>
 	{
 		string sXml = String.Empty;
 
-		yield return StartCoroutine( SelreniaTools.LoadText( "LevelDesign", (int)LevelDesignDocuments.Column.GameParam, delegate( string value ) { sXml = value; }, bJustCache) );
+		yield return StartCoroutine( SelreniaTools.LoadText( "LevelDesign", (int)GameEnums.LevelDesignDocument.GameParams, delegate( string value ) { sXml = value; }, bJustCache) );
 		
 		GameParams.ReadString( sXml, sGroupList );
 	}
@@ -2236,7 +2235,7 @@ public class GameSingleton : lwSingletonMonoBehaviour<GameSingleton>
 
 			switch( progress.definition.eCategory )
 			{
-				case ObjectiveManager.ObjectiveCategory.Quests:
+				case ObjectiveManager.ObjectiveCategory.Quest:
 					m_objectiveManager.AddProgressValue( ObjectiveManager.ObjectiveType.WinMission, 1, progress.sId );
 					break;
 
@@ -2975,8 +2974,8 @@ public class GameSingleton : lwSingletonMonoBehaviour<GameSingleton>
 				if( int.TryParse( sRight, out nXpAddValue ) )
 				{
 					GameInventory.ItemType eType = GameInventory.ItemType.Experience;
-					int nIndex = (int)GameParams.ItemSelector.PlayerLevelUp;
-					int nXpIndex = (int)GameParams.ItemSelector.PlayerXP;
+					int nIndex = (int)GameInventory.Experience.Level;
+					int nXpIndex = (int)GameInventory.Experience.Points;
 
 					// Add XP from the inventory
 					GameInventory.GameItem gameItem = new GameInventory.GameItem( eType, nXpIndex, nXpAddValue, GameInventory.ItemSource.QACheat );
@@ -3004,8 +3003,8 @@ public class GameSingleton : lwSingletonMonoBehaviour<GameSingleton>
 
 					int nXpToAdd;
 					GameInventory.ItemType eItemType = GameInventory.ItemType.Experience;
-					int nLevelUpIndex = (int)GameParams.ItemSelector.PlayerLevelUp;
-					int nItemIndex = (int)GameParams.ItemSelector.PlayerXP;
+					int nLevelUpIndex = (int)GameInventory.Experience.Level;
+					int nItemIndex = (int)GameInventory.Experience.Points;
 					int nLevel = m_xpManager.GetCurrentLevel();
 
 					// Reset first if already glt
@@ -3042,7 +3041,7 @@ public class GameSingleton : lwSingletonMonoBehaviour<GameSingleton>
 						GiveRewards( ref rewards, "LevelUp", "LevelUpReward_" + nLevel, "LevelUp", false, true );
 
 						GameInventory.GameItem levelUpBonus = new GameInventory.GameItem( GameInventory.ItemType.Experience
-							, (int)GameParams.ItemSelector.PlayerLevelUp, 1, GameInventory.ItemSource.PlayerLevelUp );
+							, (int)GameInventory.Experience.Level, 1, GameInventory.ItemSource.PlayerLevelUp );
 						m_gameInventory.AddItem( levelUpBonus );
 
 						++nLevel;
@@ -3184,7 +3183,7 @@ public class GameSingleton : lwSingletonMonoBehaviour<GameSingleton>
 		else
 			sTutoName += "00E";
 		
-		m_tutoManager.SkipToTutorials( new String[]{ sTutoName } );
+		m_tutoManager.SkipToTutorials( new String[]{ sTutoName }, true );
 
 		return true;
 	}
@@ -3282,7 +3281,7 @@ public class GameSingleton : lwSingletonMonoBehaviour<GameSingleton>
 		Save( GameSave.Context.OpenChestMenu );
 
 		// Can't open a popup outside a menu
-		if( m_gameContext.currentMenu == null || m_gameState.currentState == GameState.StateType.LOADING )
+		if( m_gameContext.currentMenu == null || m_gameState.currentState == GameState.StateType.Count )
 			return false;
 
 		// Open crate menu in a popin
@@ -3350,7 +3349,7 @@ public class GameSingleton : lwSingletonMonoBehaviour<GameSingleton>
 				// The coin doubler applies only to non-shop coin rewards. For example, 100 coins
 				// become 200.
 				if( !bShop && gameItem.eType == GameInventory.ItemType.Currency
-					&& gameItem.nIndex == (int) GameInventory.Currency.Coins
+					&& gameItem.nIndex == (int) GameInventory.Currency.Virtual
 					&& m_gameInventory.IsCoinsDoublerOwned() )
 				{
 					gameItem.nValue = gameItem.nValue * 2;
@@ -3429,7 +3428,7 @@ public class GameSingleton : lwSingletonMonoBehaviour<GameSingleton>
 		if( bNewTierGiven )
 		{
 			if( m_footMenu != null )
-				m_footMenu.EnableSpecialOffer( ShopManager.SpecialOfferType.Bundle );
+				m_footMenu.EnableSpecialOffer( ShopManager.SpecialOfferType.Bundle, true );
 
 			if( shopMenu != null )
 				shopMenu.OnTierUnlocked();
@@ -3545,7 +3544,7 @@ public class GameSingleton : lwSingletonMonoBehaviour<GameSingleton>
 		if( m_gameContext.currentCardModel != null )
 		{
 			if(bBaseValue)
-				anCellPoints = m_gameContext.currentCardModel.GetLevelScorePointsCellPoints();
+				anCellPoints = m_gameContext.currentCardModel.GetLevelScorePointsCellPoints( 0 );
 			else
 				anCellPoints = m_gameContext.currentCardModel.GetCurrentScorePointsCellPoints();
 		}

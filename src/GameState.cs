@@ -190,7 +190,7 @@ public class GameState : MonoBehaviour
 
         if(eFirstState != StateType.MAIN_MENU)
         {
-            m_game.curtains.RemoveSplashScreen();
+            m_game.curtains.RemoveSplashScreen(0.5f);
         }
 
         m_methodPerState[m_eCurrentState]();
@@ -335,7 +335,7 @@ public class GameState : MonoBehaviour
         {
             m_game.tutoManager.SkipAllTutos();
             GameContext context = m_game.context;
-            context.SetCurrentLevelModel();
+            context.SetCurrentLevelModel(null);
 
             if (context.currentLevelModel == null)
             {

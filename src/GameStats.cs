@@ -140,7 +140,7 @@ public class GameStats
             if (nContinueCountArray != null)
             {
                
-                return nContinueCountArray[(int)GameEnums.GameContinueType.Time];
+                return nContinueCountArray[(int)GameEnums.GameContinueType.OutOfTime];
             }
 
             return 0;

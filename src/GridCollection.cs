@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
-using GameEnums;
+using static GameEnums;
 using UnityEngine;
 
 [CreateAssetMenu(fileName = "new GridCollection", menuName = "Selrenia/Grid/Grid Collection")]
@@ -553,9 +553,9 @@ public class GridCollection : ScriptableObject, ISerializationCallbackReceiver
 
             // read gameplay flag 
             DifficultyBrickFlag brickFlag = (DifficultyBrickFlag) oldBitField.ReadNext (10);
-            // The UnknownBrick flag is cleared before writing so it does not survive into the new
+            // The old UnknownBrick flag (bit 8, now Count/None) is cleared before writing so it does not survive into the new
             // layout.
-            brickFlag.ClearFlag (CellSpecialState.UnknownBrick);
+            brickFlag.ClearFlag ((int)CellSpecialState.None);
             // write gameplay flag
             newBitField.WriteBitsRange ((int) brickFlag, GRID_SERIALIZATION_GAMEPLAY_BRICKS);
 

@@ -348,7 +348,7 @@ public class GridCollectionManager : MonoBehaviour
 				, nAskedWidth, nAskedHeight
 				, 2, 7
 				, 0, 250
-				, DifficultyBrickFlag.None
+				, (DifficultyBrickFlag)0
 				, Constants.noTactics
 				, Constants.allTactics
 				, (int a, int nGridIndex, GridModel gridModelFound) =>

@@ -1012,6 +1012,20 @@ public partial class GridController : lwBase
 		}
 		return m_currentGridModel.cellArray.GetCellModelCopy(nX, nY);
 	}
+
+	// The position is turned into model cell coordinates by the view (m_getCellGridFromPos). They
+	// are floored, so a point just left of or above the grid gives -1 and counts as outside. A
+	// point outside the grid goes through TestCellFastMove, which clamps a fast move along the over
+	// cell's row or column to the edge cell. Like TestCellFastMove it returns a copy of the cell.
+	private CellModel GetCellModelFromPos(Vector3 vPos, ref Vec2i vCellPos)
+	{
+		Vector2 vCellGrid = m_getCellGridFromPos(vPos);
+		vCellPos = new Vec2i(Mathf.FloorToInt(vCellGrid.x), Mathf.FloorToInt(vCellGrid.y));
+		if (IsCancelCellPosition(vCellPos, 0))
+			return TestCellFastMove(vCellPos.x, vCellPos.y);
+
+		return m_currentGridModel.cellArray.GetCellModelCopy(vCellPos.x, vCellPos.y);
+	}
 	
 	/// <summary>
 	/// A press or move over a free cell starts an action. In last-colour mode the single cell is

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using System;
 using System.Linq;
-using Tac;
 
 public class GridModel : lwBase
 {
@@ -551,7 +550,7 @@ public class GridModel : lwBase
         {
             for (uint x = 0; x < nWidth; ++x)
             {
-                CellModel cellModel = m_cellArray.GetCellModel(x, y);
+                CellModel cellModel = m_cellArray.GetCellModel((int)x, (int)y);
                 cellModel.colorIndex = (byte)UnityEngine.Random.Range(0, colorCount);
             }
         }
@@ -597,7 +596,7 @@ public class GridModel : lwBase
             {
                 for (uint x = 0; x < nWidth; ++x)
                 {
-                    CellModel cellModel = m_cellArray.GetCellModel(x, y);
+                    CellModel cellModel = m_cellArray.GetCellModel((int)x, (int)y);
                     int color = UnityEngine.Random.Range(0, nColorCount);
                     cellModel.colorIndex = (byte)color;
                 }
@@ -695,7 +694,7 @@ public class GridModel : lwBase
     /// Returns at most nCount available cells. When more are found, random entries are dropped
     /// until nCount remain, and fewer are returned unchanged.
     /// </summary>
-    public List<int> GetBonusRandomFreeCellId(int nCount, byte nColorIndex, PointsCellManager pointsCellMgr, PowerCellManager powerCellMgr, CellModel.FreeFlags flags = CellModel.FreeFlags.FF_NONE)
+    public List<int> GetBonusRandomFreeCellId(int nCount, byte nColorIndex, PointsCellManager pointsCellMgr, PowerCellManager powerCellMgr, CellModel.FreeFlags flags = CellModel.FreeFlags.None)
     {
         List<int> ret;
 
@@ -1006,7 +1005,7 @@ public class GridModel : lwBase
     /// Clue arrays are held in edit mode while cells and clues are rotated, then released so
     /// updates happen after both are consistent. Only row-clue arrays are put into edit mode.
     /// </summary>
-    public void RotateAndFlip(int rotationAngle, bool flipHorizontal, bool flipVertical)
+    public void RotateAndFlip(int rotationAngle, bool flipHorizontal = false, bool flipVertical = false)
     {
         // stop listening columns updates
         for(int colorIndex = 0; colorIndex < this.clues.colorCount; colorIndex++)

@@ -1841,6 +1841,25 @@ public partial class GridView : BaseView<GridModel>
         return Mathf.Min(nCellSizeMaxForCluesY, nCellSizeMaxForCluesX);
     }
 
+    // The grid and its clue bands (sized as in ComputeCellSize) are centred in the nWidth x nHeight
+    // canvas, clues on the left and top. The result is the centre of the top-left cell. With
+    // bSwapAxes (a grid turned a quarter) width and height, and the left and top clue depths, trade
+    // places.
+    private void ComputeTopLeftPos (GridModel model, int nWidth, int nHeight, int nCellSize, out Vector2 topLeftScreenPos, bool bSwapAxes = false) {
+        int nCellCountX = (int)(bSwapAxes ? model.nGridHeight : model.nGridWidth);
+        int nCellCountY = (int)(bSwapAxes ? model.nGridWidth : model.nGridHeight);
+        int nCluesLeft = bSwapAxes ? m_nMaxTopClueCount : m_nMaxLeftClueCount;
+        int nCluesTop = bSwapAxes ? m_nMaxLeftClueCount : m_nMaxTopClueCount;
+
+        float fCluesSizeX = ((nCluesLeft * GetReducedCoefForRows(nCluesLeft)) + 0.29f) * nCellSize;
+        float fCluesSizeY = ((nCluesTop * GetReducedCoefForCols(nCluesTop)) + 0.29f) * nCellSize;
+
+        float fLeft = Mathf.Min(fCluesSizeX + nCellCountX * nCellSize, nWidth) * -0.5f + fCluesSizeX;
+        float fTop = Mathf.Min(fCluesSizeY + nCellCountY * nCellSize, nHeight) * 0.5f - fCluesSizeY;
+
+        topLeftScreenPos = new Vector2(fLeft + nCellSize * 0.5f, fTop - nCellSize * 0.5f);
+    }
+
     private void CreateGridMesh (uint nWidth, uint nHeight, Color color) {
         // When separators are disabled m_gridMeshImageList stays null. UpdateGridMeshColor checks
         // the same flag before it touches the list.
@@ -1950,7 +1969,7 @@ public partial class GridView : BaseView<GridModel>
         }
         else
         {
-            SpriteArray spriteArray = lwAssetHolder.GetArrayAssetElement<SpriteArray>("Grid_Sprites", (int)GameEnums.GridSprites.PatternDamaged);
+            SpriteArray spriteArray = lwAssetHolder.GetArrayAssetElement<SpriteArray>("Grid_Sprites", (int)GameEnums.GridSprites.DamagedPattern);
             m_damagedPatternSprites = spriteArray.assets;
         }
     }

@@ -67,7 +67,7 @@ public class InboxMenu : GameMenu
     protected override void Start()
     {
         base.Start();
-        m_pGame.curtains.Open();
+        m_pGame.curtains.Open(CurtainsTransition.TargetScene.Menu);
         Init();
     }
 

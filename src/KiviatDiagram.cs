@@ -1,4 +1,3 @@
-using lw.Framework.UI.Extern;
 using System;
 using System.Collections;
 using UnityEngine;

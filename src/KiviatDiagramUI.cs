@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using lw.Framework.UI.Extern;
 using TMPro;
 
 /// <summary>

@@ -1,5 +1,4 @@
 using System.Collections;
-using lw.Framework.UI.Extern;
 using UnityEngine;
 
 public class KiviatStats : StatsItem

@@ -778,7 +778,7 @@ public class LaunchMenu : GameMenu
 						string[] sSplit = sParam.Split('|');
 						m_pGame.tutoManager.ForceShuffle(sSplit[0], lwParseTools.ParseEnumSafe<GameInventory.Chest>(sSplit[1], GameInventory.Chest.Tutorial),
 						                                 sSplit.Length > 2 ? lwParseTools.ParseIntSafe(sSplit[2], 0) : 0,
-						                                 sSplit.Length > 3 ? SelreniaTools.GetSkillRanksFromString(sSplit[3]) : null,
+						                                 sSplit.Length > 3 ? SelreniaTools.GetSkillRanksFromString(sSplit[3], '-') : null,
 						                                 sSplit.Length > 4 && lwParseTools.ParseBoolSafe(sSplit[4], false));
 						if (sSplit.Length > 5)
 							bAnimateShuffle = lwParseTools.ParseBoolSafe(sSplit[5], false);

@@ -964,7 +964,7 @@ public class LeaderboardManager : ILoadLevelDesignFile
 	{
 		GameSingleton game = GameSingleton.instance;
 
-		GameEnums.Leaderboard eType = m_unclaimedRewards[0].m_itemRewards.Count > 0 ? GameEnums.Leaderboard.LeaderboardMenuEnd : GameEnums.Leaderboard.LeaderboardMenuEndNoReward;
+		GameEnums.Leaderboard eType = m_unclaimedRewards[0].m_itemRewards.Count > 0 ? GameEnums.Leaderboard.WorldEndPopup : GameEnums.Leaderboard.WorldEndPopup;
 		game.popupManager.AddPopupToQueue(eType, (object)m_unclaimedRewards[0], new PopupManager.ShowConditions(GameState.StateMask.Launch | GameState.StateMask.Multi));
 
 		if((game.context.currentMenu as LaunchMenu) != null || (game.context.currentMenu as TreasureHuntMenu) != null)

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Dbg = irDebug.Dbg;
 
 /// <summary>
 /// LevelController class

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections;
-using SelreniaGames;
 
 /// <summary>
 /// Drives the level intro on the same GameObject as LevelView, and reports each step to the HUD
@@ -161,7 +160,7 @@ public class LevelTransitionManager : MonoBehaviour
 				ClueArrayView[] arrClueArrayView = pClueColorView.GetComponentsInChildren<ClueArrayView>(true);
 				for(int c = 0; c < arrClueArrayView.Length; c++)
 				{
-					arrClueArrayView[c].FadeTo(0f);
+					arrClueArrayView[c].FadeTo(0f, 0f);
 				}
 			}
 		}

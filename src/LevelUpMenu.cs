@@ -127,7 +127,7 @@ public class LevelUpMenu : GameMenu
                     }
                     break;
                 case GameInventory.ItemType.DeckSlot:
-                    if (rewardItem.nIndex == 0) m_pGame.cardManager.nNewCardNotif |= GameCardManager.NewCardNotif.NewSlot;
+                    if (rewardItem.nIndex == 0) m_pGame.cardManager.nNewCardNotif |= CardManager.NewCardNotif.NewSlot;
                     break;
             }
         }

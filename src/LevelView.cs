@@ -3,7 +3,6 @@ using UnityEngine.UI;
 using System.Collections;
 using System.Collections.Generic;
 using System;
-using SelreniaGames;
 
 /// <summary>
 /// Owns the grid view, palette, HUD and transition manager for one level screen.

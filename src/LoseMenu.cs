@@ -14,7 +14,7 @@ public class LoseMenu : WinLoseMenu
         GameContext context = m_pGame.context;
         switch (context.eGameLevelType)
         {
-            case GameContext.GameLevelType.Classic:
+            case GameContext.GameLevelType.Solo:
                 {
                     // With no friends playing, the ranking shows only the local player at rank 0.
                     if (m_pGame.social.friendsPlaying.Count == 0)

@@ -234,7 +234,7 @@ public class MainMenu : GameMenu
         }
         else if(m_blinkRoutine == null)
         {
-            m_blinkRoutine = StartCoroutine(SelreniaTools.BlinkTextRoutine(m_loadingText));
+            m_blinkRoutine = StartCoroutine(SelreniaTools.BlinkTextRoutine(m_loadingText, -1f, 1f));
         }
     }
 

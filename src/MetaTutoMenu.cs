@@ -1,10 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
-using GameLogic;
 using System.Collections.Generic;
-using GameEnums;
 using TMPro;
-using GameGraphic;
 
 /// <summary>
 /// Runs a scripted list of onboarding steps read from MENU_STEP elements, advancing at most one

@@ -1,6 +1,4 @@
 using UnityEngine;
-using GameLogic;
-using GameEnums;
 using System;
 
 /// <summary>

@@ -18,6 +18,6 @@ public class MultiTmpMenu : GameMenu
         base.WakeUpMenu();
         m_pGame.curtains.Open(CurtainsTransition.TargetScene.Menu, 0.0f);
         m_pGame.StopSample(WatchTimers.Context.TreasureHunt);
-        if (!m_pGame.tutoManager.bShuffleUnlocked) ShowTutoHomeFinger();
+        if (!m_pGame.tutoManager.bShuffleUnlocked) ShowTutoHomeFinger(5f);
     }
 }

@@ -84,7 +84,7 @@ public class NotEnoughMenu : GameMenu
         {
             switch ((GameInventory.Currency)nSubType)
             {
-                case GameInventory.Currency.Hard:
+                case GameInventory.Currency.Real:
                     {
                         m_textPopupTitle.SetTextId(m_notEnoughGemsTitle);
                         m_buttonYes.onClick.AddListener(OpenHardCurrency);
@@ -111,7 +111,7 @@ public class NotEnoughMenu : GameMenu
         {
             switch ((GameInventory.Ticket)nSubType)
             {
-                case GameInventory.Ticket.Hunt:
+                case GameInventory.Ticket.Multiplayer:
                     {
                         m_textPopupTitle.SetTextId(m_notEnoughTicketsTitle);
                         m_buttonYes.onClick.AddListener(OpenTickets);
@@ -158,7 +158,7 @@ public class NotEnoughMenu : GameMenu
 
         m_pGame.sound.PlayMenuUI(SoundManager.Menu.GeneralAccept, false, true);
 
-        GameInventory.GameItem gemItem = new GameInventory.GameItem(GameInventory.ItemType.Currency, (int)GameInventory.Currency.Hard, GameParams.ConvertCoinsToGems(m_nMissingCoins), GameInventory.ItemSource.InApp);
+        GameInventory.GameItem gemItem = new GameInventory.GameItem(GameInventory.ItemType.Currency, (int)GameInventory.Currency.Real, GameParams.ConvertCoinsToGems(m_nMissingCoins), GameInventory.ItemSource.InApp);
         if (m_pGame.inventory.HasItems(gemItem))
         {
             // The missing coin count is passed on to the purchase.
@@ -166,7 +166,7 @@ public class NotEnoughMenu : GameMenu
         }
         else
         {
-            m_pGame.OpenNotEnoughMenu(GameInventory.ItemType.Currency, (int)GameInventory.Currency.Hard, null, m_sAdditionalData);
+            m_pGame.OpenNotEnoughMenu(GameInventory.ItemType.Currency, (int)GameInventory.Currency.Real, null, m_sAdditionalData);
         }
     }
 }

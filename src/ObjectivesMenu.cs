@@ -237,7 +237,7 @@ public class ObjectivesMenu : GameMenu
             return;
         }
 
-        List<ObjectiveManager.Progress> progressList = m_pGame.objectives.GetProgressList(m_eCategory);
+        List<ObjectiveManager.Progress> progressList = m_pGame.objectives.GetProgressList(m_eCategory, false);
         // At least MAX_QUESTS slots are always shown; slots beyond the progress list get a null
         // progress and are drawn as empty quest items.
         int count = Mathf.Max(progressList.Count, MAX_QUESTS);

@@ -53,7 +53,7 @@ public class PauseMenu : GameMenu
 		SetToggleValue( false, (m_pGame.save.m_fVolSfx > 0.5f) );
 		SetToggleValue( true, (m_pGame.save.m_fVolMusic > 0.5f) );
         
-        if (m_pGame.context.eGameLevelType == GameContext.GameLevelType.MACRO)
+        if (m_pGame.context.eGameLevelType == GameContext.GameLevelType.Solo)
         {
             m_txtScore.text = m_pGame.stats.nScore.ToString();
             // The array index is cast to LevelGoals.Kind, so the text fields must be in the same

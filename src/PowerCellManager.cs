@@ -115,7 +115,7 @@ public class PowerCellManager : BonusCellManager<int>
         {
             // Triggering a single power asks for one free cell, except in AllPowerThenBack mode,
             // where every power is placed at once.
-            int nCellCount = ((nPowerIdx >= 0) && ((GameEnums.PowerTriggers)GameParams.POWER_TRIGGER_TYPE != GameEnums.PowerTriggers.AllPowerThenBack)) ?
+            int nCellCount = ((nPowerIdx >= 0) && (GameParams.POWER_TRIGGER_TYPE != GameEnums.PowerTriggertype.AllPowerThenBack)) ?
                 1 : m_nPowerCount;
             // The free cells may be delivered later through the callback, yet the method still
             // returns true straight away.
@@ -214,8 +214,8 @@ public class PowerCellManager : BonusCellManager<int>
             return false;
 
         int nDistanceToTrigger = m_card.GetCurrentPowerPace();
-        GameEnums.PowerTriggers eTriggerType = (GameEnums.PowerTriggers)GameParams.POWER_TRIGGER_TYPE;
-        if (eTriggerType == GameEnums.PowerTriggers.AllPowerThenBack)
+        GameEnums.PowerTriggertype eTriggerType = GameParams.POWER_TRIGGER_TYPE;
+        if (eTriggerType == GameEnums.PowerTriggertype.AllPowerThenBack)
         {
             // Counter 0 is not capped in this mode, so extra cells stay counted after a trigger
             // through the subtraction in SubPowerCycleCell.
@@ -243,8 +243,8 @@ public class PowerCellManager : BonusCellManager<int>
     //Update Cell
     protected override void UpdateBonusCell(CellData cellData, CellAction eAction)
     {
-        // Every action except Hidding marks the model cell Hidden; Hidding marks it Dead.
-        m_cellsModel.UpdateBonusCell(cellData.nId, eAction != CellAction.Hidding ? CellModel.BonusType.Hidden : CellModel.BonusType.Dead);
+        // Any action but None clears the power bonus from the model.
+        m_cellsModel.UpdateBonusCell(cellData.nId, eAction == CellAction.None ? CellModel.BonusType.Power : CellModel.BonusType.None);
         m_cellsView.UpdatePowerCell(cellData, eAction, m_powerManager.InstantiatePowerView);
     }
 

@@ -85,7 +85,7 @@ public class PowerUpManager
             case Event.AddShield:
                 // The data must be a boxed int, or the cast throws.
                 m_nShieldCharges += (int) data;
-                result.nUsedPowerUps[ (int) GameEnums.BonusType.Shield ] ++;
+                result.nUsedPowerUps[ (int) GameEnums.Power.Shield ] ++;
                 break;
 
             case Event.ShieldLand:
@@ -95,7 +95,7 @@ public class PowerUpManager
                 break;
 
             case Event.Reveal:
-                result.nUsedPowerUps[ (int) GameEnums.BonusType.Reveal ] ++;
+                result.nUsedPowerUps[ (int) GameEnums.Power.Reveal ] ++;
                 // Reveal events must carry a PowerData whose parameters are
                 // PowerUpRevealParameters.
                 PowerData powerData = (PowerData) data;

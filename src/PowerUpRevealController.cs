@@ -26,8 +26,8 @@ public class PowerUpRevealController
 		if (eDirection == PowerUpRevealParameters.Direction.Random)
 			return -1;
 
-		int nGridWidth = gridModel.nGridWidth;
-		int nGridHeight = gridModel.nGridHeight;
+		int nGridWidth = (int)gridModel.nGridWidth;
+		int nGridHeight = (int)gridModel.nGridHeight;
 		int nOriginCellX = gridModel.GetCellX(nOriginCellId);
 		int nOriginCellY = gridModel.GetCellY(nOriginCellId);
 		bool bTransposeGrid = (turningFlags & GridView.ClueViewInitFlags.InverseRowsAndCols) != 0;

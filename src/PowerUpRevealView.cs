@@ -31,7 +31,7 @@ public class PowerUpRevealView
 		if (rtParent == null)
 			rtParent = cellsView.GetCell(nCellId).GetComponent<RectTransform>();
 
-        var image = UnityEngine.Object.Instantiate(lwAssetHolder.GetArrayAssetElement<Image>("PowerUpExtras", (int)PowerUpExtras.Highlight));
+        var image = UnityEngine.Object.Instantiate(lwAssetHolder.GetArrayAssetElement<Image>("PowerUpExtras", (int)GameEnums.PowerUpExtraPrefabs.RevealHighlight));
         var rt = image.rectTransform;
 
         lwTools.SetParent(rt, rtParent);

@@ -1,5 +1,4 @@
 using UnityEngine;
-using elviLio;
 using TMPro;
 
 public class RewardLineItem : MonoBehaviour

@@ -1,7 +1,7 @@
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using GameInventory;
+using static GameInventory;
 using System.Collections.Generic;
 using System.Collections;
 

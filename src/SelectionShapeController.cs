@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
 
-using Dbg = irDebug.Dbg;
 
 /// <summary>
 /// Tracks one shape from the table, which shape cell is anchored on which grid cell, and whether a

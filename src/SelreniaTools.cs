@@ -497,7 +497,7 @@ public static class SelreniaTools
 		int nFilterThemeId = -1;
 		int nMaxDifficulty = 0;
 		
-		GameSingleton.instance.gridCollectionManager.SearchWithCriteria(nFilterThemeId, nMaxDifficulty, -1, -1, GridModel.StripType.Square, GridModel.StripType.WideLongRetro, 0, 250, onGridModelFoundCbk);
+		GameSingleton.instance.gridCollectionManager.SearchWithCriteria(nFilterThemeId, nMaxDifficulty, -1, -1, 0, int.MaxValue, 0, 250, onGridModelFoundCbk);
 	}
 	#endregion level_functions
 
@@ -1312,7 +1312,7 @@ public static class SelreniaTools
 	/// <param name="usedClues">Used clues.</param>
 	public static bool IsRowColUsedClue(bool bRow, GameEnums.UsedClues usedClues)
 	{
-		if (usedClues == GameEnums.UsedClues.Both)
+		if (usedClues == GameEnums.UsedClues.All)
 		{
 			return true;
 		}
@@ -2255,7 +2255,7 @@ public static class SelreniaTools
 		return pos;
 	}
 
-	public static void SetAllOverrideSortingInChildren(GameObject go, bool bOverride)
+	public static void SetAllOverrideSortingInChildren(GameObject go, bool bOverride = false)
 	{
 		Canvas[] cs = go.GetComponentsInChildren<Canvas>();
 		for (int i = 0, count = cs.Length; i < count; ++i)
@@ -2365,7 +2365,7 @@ public static class SelreniaTools
 		}
 	}
 
-	public static void SetAnimParamBool(Animator animator, string sParamName, bool bValue)
+	public static void SetAnimParamBool(this Animator animator, string sParamName, bool bValue)
 	{
 		if (animator != null && animator.isInitialized && animator.gameObject.activeInHierarchy && animator.GetBool(sParamName) != bValue)
 		{
@@ -2633,7 +2633,7 @@ public static class SelreniaTools
 	{
 		int nNewC = nC;
 
-		if (eAngle != GridView.TurningAngle.Rotation0)
+		if (eAngle != GridView.TurningAngle.NoRotation)
 		{
 			int nX = 0, nY = 0;
 			

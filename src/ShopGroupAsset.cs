@@ -1,5 +1,5 @@
 using UnityEngine;
-using GameEnums;
+using static GameEnums;
 
 [CreateAssetMenu(fileName = "new ShopItemGroup", menuName = "Selrenia/Shop/Group")]
 public class ShopGroupAsset : ScriptableObject {

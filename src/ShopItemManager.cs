@@ -108,7 +108,7 @@ public class ShopItemManager
                 case (int)GameInventory.Currency.Virtual:
                     sTextKey = GameParams.localizationKeys.GetShopCoinsLocalizedKey(itemModel.GetItemImageIndex(0));
                     break;
-                case (int)GameInventory.Currency.Virtual2:
+                case (int)GameInventory.Currency.VirtualDoubler:
                     sTextKey = GameParams.localizationKeys.shopCoinsDoubler;
                     break;
             }

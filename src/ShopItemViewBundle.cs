@@ -52,9 +52,9 @@ public class ShopItemViewBundle : ShopItemView
 		m_imgChest.sprite = nCards > 1? m_MultipleCardsBundle : m_SingleCardBundle;
 
 		// Chest content will be set on language refresh
-		int gemIndex = m_pGame.shopItemManager.GetClosestCurrencyPackIndex(eType: ShopManager.ContextType.RealPacks, nAmount: m_nGems);
+		int gemIndex = m_pGame.shopItemManager.GetClosestCurrencyPackIndex(eCurrency: ShopManager.ContextType.RealPacks, nQuantity: m_nGems);
 		// Picks the pack image whose amount is closest to the bundle's gems or coins.
-		int coinIndex = m_pGame.shopItemManager.GetClosestCurrencyPackIndex(eType: ShopManager.ContextType.SoftPacks, nAmount: m_nCoins);
+		int coinIndex = m_pGame.shopItemManager.GetClosestCurrencyPackIndex(eCurrency: ShopManager.ContextType.SoftPacks, nQuantity: m_nCoins);
         
 		m_imgCoins.sprite= m_pGame.shopItemManager.coinsSpriteArray[coinIndex];
 		m_imgGems.sprite= m_pGame.shopItemManager.gemsSpriteArray[gemIndex];

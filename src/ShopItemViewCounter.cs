@@ -32,7 +32,7 @@ public class ShopItemViewCounter : ShopItemView
 		case GameInventory.ItemType.Ticket:
 			switch ((GameInventory.Ticket)m_itemInfo.itemsGet[0].nIndex)
 			{
-			case GameInventory.Ticket.Tourney:
+			case GameInventory.Ticket.Multiplayer:
 				sColorHTML = "#ff9d11";
 				break;
 			}

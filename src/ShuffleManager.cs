@@ -151,7 +151,7 @@ public class ShuffleManager
 	{
 		GameSingleton gameSingleton = lwSingletonMonoBehaviour<GameSingleton>.instance;
 		uint nCur = (uint)UnbiasedTime.Instance.GetTimeSinceUnixEpochTime();
-		int nCur_Budget = gameSingleton.inventory.GetItemValue(GameInventory.ItemType.Shuffle);
+		int nCur_Budget = gameSingleton.inventory.GetItemValue(GameInventory.ItemType.Shuffle, 0);
 		nFreeShuffleAdd = 0;
 		// A zero timer means no countdown is running; it only starts once the budget is below the
 		// cap, and this call never grants anything.
@@ -173,7 +173,7 @@ public class ShuffleManager
 			if (nFreeShuffleAdd > 0) {
 				GameInventory.GameItem gameItem = new GameInventory.GameItem(GameInventory.ItemType.Shuffle, 0, nFreeShuffleAdd, GameInventory.ItemSource.Time);
 				GameInventory.GameItem[] gameItemArray = new GameInventory.GameItem[]{gameItem};
-				gameSingleton.GiveRewards(ref gameItemArray, "Shuffle", null, "ShuffleTimer", false);
+				gameSingleton.GiveRewards(ref gameItemArray, "Shuffle", null, "ShuffleTimer", false, false);
 				gameSingleton.network.ShuffleAddFree(nFreeShuffleAdd, GameInventory.ItemSource.Time);
 				nCur_Budget += nFreeShuffleAdd;
 			}
@@ -368,11 +368,11 @@ public class ShuffleManager
             GameEnums.GridBrick eGameBrick = m_shuffleInfos.m_cardModel.gameBricks[i].eType;
             switch (eGameBrick)
             {
-                case GameEnums.GridBrick.Freeze: difficultyBrickFlag.SetFlag((int)DifficultyBrick.ColorFreeze); break;
-                case GameEnums.GridBrick.Hidden: difficultyBrickFlag.SetFlag((int)DifficultyBrick.Hidden); break;
-                case GameEnums.GridBrick.Bomb: difficultyBrickFlag.SetFlag((int)DifficultyBrick.Bomb); break;
-                case GameEnums.GridBrick.Pattern: difficultyBrickFlag.SetFlag((int)DifficultyBrick.Pattern); break;
-                case GameEnums.GridBrick.Shape: difficultyBrickFlag.SetFlag((int)DifficultyBrick.Shape); break;
+                case GameEnums.GridBrick.Freeze: difficultyBrickFlag.SetFlag((int)GameEnums.CellSpecialState.Freeze); break;
+                case GameEnums.GridBrick.Hidden: difficultyBrickFlag.SetFlag(DifficultyBrickFlag.hiddenCluesflagIndex); break;
+                case GameEnums.GridBrick.Bomb: difficultyBrickFlag.SetFlag((int)GameEnums.CellSpecialState.Bomb); break;
+                case GameEnums.GridBrick.Pattern: difficultyBrickFlag.SetFlag((int)GameEnums.CellSpecialState.Pattern); break;
+                case GameEnums.GridBrick.Shape: difficultyBrickFlag.SetFlag((int)GameEnums.CellSpecialState.Hole); break;
             }
         }
 

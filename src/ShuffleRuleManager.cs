@@ -942,7 +942,7 @@ public class ShuffleRuleManager : ILoadLevelDesignFile
 				{
 					ShuffleManager.ShuffleResult shuffleResult = ruleContext.shuffleResults[nAggregatedShuffleCount - 1 - i];
 
-					if(shuffleResult.eGameResult == GameContext.GameResult.Won)
+					if(shuffleResult.eGameResult == GameContext.GameResult.Win)
 					{
 						WonGrids.Add(shuffleResult.nGridDifficulty);
 					}

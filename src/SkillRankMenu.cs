@@ -1,4 +1,3 @@
-using Garneto;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -526,7 +526,7 @@ public class SoundManager : lwSoundManager
 					for(int i=0,imax=instances.Length; i<imax; ++i)
 					{
 						FMOD.Studio.PLAYBACK_STATE state = default(FMOD.Studio.PLAYBACK_STATE);
-						instances[i].getPlaybackState(ref state);
+						instances[i].getPlaybackState(out state);
 						if(state == FMOD.Studio.PLAYBACK_STATE.PLAYING)
 						{
 							//already a playing instance created

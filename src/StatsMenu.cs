@@ -318,7 +318,7 @@ public class StatsMenu : ProfileMenuChild
             bool bCheckForAnimation = false;
             for (int i = 0; i < m_statsItems.Length; i++)
             {
-                if(m_statsItems[i].animState == StatsItem.AnimationState.OFF)
+                if(m_statsItems[i].animState == StatsItem.AnimState.wait)
                 {
                     bCheckForAnimation = true;
                     bool bIsVisible = m_statsItems[i].CheckClipping(m_rtScroll);
@@ -350,7 +350,7 @@ public class StatsMenu : ProfileMenuChild
         if(m_statsToPlayList.Count > 0)
         {
             int i = m_partList.IndexOf(m_statsToPlayList[0]);
-            if(m_statsItems[i].animState == StatsItem.AnimationState.OFF)
+            if(m_statsItems[i].animState == StatsItem.AnimState.wait)
                 m_statsItems[i].Refresh(OnEndItemAnimation, m_statsToPlayList[0]);
         }
     }

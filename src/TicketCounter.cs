@@ -34,7 +34,7 @@ public class TicketCounter : CurrencyCounter
     #endregion //ACCESSORS
 
     #region PUBLIC_INTERFACE
-    public void ShowCounter(bool bShow, bool bShop)
+    public void ShowCounter(bool bShow, bool bShop = false)
     {
         m_bShow = bShow;
 

@@ -530,7 +530,7 @@ public class TreasureHuntController
                 TreasureCellStatus treasureCellStatus = (TreasureCellStatus)nCellStatusArray[i];
                 // Status index i matches m_nCellIndexList[i], the order in which the cells were
                 // sent.
-                if (treasureCellStatus != TreasureCellStatus.Playable)
+                if (treasureCellStatus != TreasureCellStatus.Free)
                 {
                     notPlayableCells.Add(i);
                     nFailed++;
@@ -642,7 +642,7 @@ public class TreasureHuntController
 		// last chest is flagged so its popup doesn't offer a next one.
 		if(m_treasureLst != null && m_nCurrentOpenChest < m_treasureLst.Count)
 		{
-			if(m_treasureLst[m_nCurrentOpenChest].m_eTreasureType == TreasureType.Chest || m_treasureLst[m_nCurrentOpenChest].m_eTreasureType == TreasureType.RareChest)
+			if(m_treasureLst[m_nCurrentOpenChest].m_eTreasureType == TreasureType.CommonChest || m_treasureLst[m_nCurrentOpenChest].m_eTreasureType == TreasureType.RareChest)
 			{
 				OpenTreasure(m_treasureLst[m_nCurrentOpenChest], (m_nCurrentOpenChest + 1 >= m_treasureLst.Count));
 				m_nCurrentOpenChest++;
@@ -738,7 +738,7 @@ public class TreasureHuntController
         {
             for (int i = m_treasureLst.Count - 1; i >= 0; i--)
             {
-                if (m_treasureLst[i].m_eTreasureType != TreasureType.Chest && m_treasureLst[i].m_eTreasureType != TreasureType.RareChest)
+                if (m_treasureLst[i].m_eTreasureType != TreasureType.CommonChest && m_treasureLst[i].m_eTreasureType != TreasureType.RareChest)
                 {
                     m_treasureLst.RemoveAt(i);
                 }
@@ -751,7 +751,7 @@ public class TreasureHuntController
     {
         if (m_bMustShowBigChestFound)
         {
-            ShowGenericPopup(!m_bBigChestFoundByPlayer ? GameEnums.MenuPrefab.GenericTreasureHuntEnd : GameEnums.MenuPrefab.GenericTreasureHuntWin, OnCloseEndTreasureHuntPopup);
+            ShowGenericPopup(!m_bBigChestFoundByPlayer ? GameEnums.MenuPrefab.TH_BigChestFound : GameEnums.MenuPrefab.TH_BigChestFoundByPlayer, OnCloseEndTreasureHuntPopup);
         }
         else
         {

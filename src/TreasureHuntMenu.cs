@@ -1258,12 +1258,12 @@ public class TreasureHuntMenu : GameMenu, IPointerClickHandler
             // CrossFadeButtons.
             CardModel c = m_pGame.cardManager.GetCardModel((uint)treasure.m_gameItems[0].nIndex);
             m_imgSingleCardBack.sprite = m_cardBackArray[c.eQuality];
-            CardMetagameView cardMetagameView = m_thController.shuffleController.view.CreateCardMetagameView(c.GetId(), m_imgSingleCard.rectTransform);
+            CardMetagameView cardMetagameView = m_thController.shuffleController.view.CreateCardMetagameView(c.GetId(), m_imgSingleCard.rectTransform, null);
             RectTransform rtCard = cardMetagameView.GetComponent<RectTransform>();
             Texture2D texCard = new Texture2D((int)rtCard.sizeDelta.x, (int)rtCard.sizeDelta.y, TextureFormat.ARGB32, false);
             Debug.Log("Created texture for single card : " + (int)rtCard.sizeDelta.x + " x " + (int)rtCard.sizeDelta.y);
 
-            m_thController.shuffleController.view.CaptureCard(cardMetagameView, texCard);
+            m_thController.shuffleController.view.CaptureCard(cardMetagameView, texCard, null);
 
             m_imgSingleCard.texture = texCard;
             GameObject.DestroyObject(cardMetagameView.gameObject);
@@ -1396,7 +1396,7 @@ public class TreasureHuntMenu : GameMenu, IPointerClickHandler
         int nOwned = m_pGame.inventory.GetItemValue(itemSpend.eType, itemSpend.nIndex);
         if (nOwned < itemSpend.nValue)
         {
-            m_pGame.OpenNotEnoughMenu(GameInventory.ItemType.Ticket);
+            m_pGame.OpenNotEnoughMenu(GameInventory.ItemType.Ticket, itemSpend.nIndex, m_thController.shopInfo);
         }
         else
         {
@@ -1450,7 +1450,7 @@ public class TreasureHuntMenu : GameMenu, IPointerClickHandler
     public void OnScrollChanged(Vector2 v)
     {
         // Passes whether no post-game crossfade is running, since the timer is 0 only then.
-        m_thController.view.OnScrollChanged(m_fStartFadeTime == 0f);
+        m_thController.view.OnScrollChanged(m_fStartFadeTime == 0f, -1);
     }
 
     private int m_nTreasureShown = 0;

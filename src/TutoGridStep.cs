@@ -341,8 +341,8 @@ public class TutoGridStep
 
                 switch (nType)
                 {
-                    case TutoConditionData.TutoConditionType.CountDown: continue;
-                    case TutoConditionData.TutoConditionType.Event:
+                    case TutoConditionData.TutoConditionType.Timer: continue;
+                    case TutoConditionData.TutoConditionType.LevelEvent:
                         m_unblockConditions[i].m_bDone = true;
                         return (m_unblockConditions[i].m_sTypeId);
                 }
@@ -439,7 +439,7 @@ public class TutoGridStep
     {
         // Close popup, resume, menu, restart and pen are always allowed, whatever the step's list
         // says.
-        bool bAllowed = evt == HUD.Events.CloseTextPopup || evt == HUD.Events.Resume || evt == HUD.Events.Menu || evt == HUD.Events.Restart || evt == HUD.Events.Pen || m_allowedHudEvent == null || m_allowedHudEvent.Count == 0 || m_allowedHudEvent.Contains(evt);
+        bool bAllowed = evt == HUD.Events.CloseTextPopup || evt == HUD.Events.Resume || evt == HUD.Events.Menu || evt == HUD.Events.Restart || evt == HUD.Events.Color || m_allowedHudEvent == null || m_allowedHudEvent.Count == 0 || m_allowedHudEvent.Contains(evt);
         return (bAllowed);
     }
 

@@ -600,7 +600,7 @@ public class TutoManager : MonoBehaviour
         if (lvlEvent == LevelController.LevelEvent.COUNTER_CHANGE)
             return;
 
-        if (lvlEvent == LevelController.LevelEvent.UI_RELEASE_CELL)
+        if (lvlEvent == LevelController.LevelEvent.SLCT)
         {
             if (IsTutoBehavior(BooleanBehavior.TUTO_CLUE_HELP))
             {

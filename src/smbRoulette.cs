@@ -39,7 +39,7 @@ public class smbRoulette : StateMachineBehaviour
 			// blur end, so blur stays on.
 			float animationPercentage = Mathf.Clamp01((float) animLoopCount / maxAnimLoopCount);
 			
-			roulette.SetBlur(animationPercentage < m_blurEnd);
+			roulette.SetBlur(animationPercentage < m_blurEnd, false);
 			animator.SetFloat(s_sSpeedMultiplyerParam, m_speedCurve.Evaluate(animationPercentage));
 		}
 		roulette.ShiftSlotsContent(animLoopCount);

@@ -1,7 +1,6 @@
 using System.Diagnostics;
 using System.Text;
-using GameModel;
-using GameModel.Utils;
+using Debug = UnityEngine.Debug;
 using UnityEngine;
 
 namespace Solver

@@ -281,8 +281,8 @@ namespace Solver
         protected override float GetPoints()
         {
             float points = base.GetPoints();
-            // Only the plain Split tactic is scaled; other tactics keep their configured points.
-            if (tactic == Tactic.Split)
+            // Only the SplitByDeadCell tactic is scaled; other tactics keep their configured points.
+            if (tactic == Tactic.SplitByDeadCell)
             {
                 // A split that gives a single sub-sequence gets the dead-cell reduction.
                 if (subSequences.Length == 1)

@@ -5,13 +5,9 @@ using System.Collections.Generic;
 using System.Threading;
 
 using Solver;
-using Solver.Order;
-using Solver.Network;
-using Solver.Solver;
 
 using UnityEngine;
 
-using GameEnums = SudokuConstants.GameEnums;
 
 namespace Solver
 {

@@ -4,6 +4,7 @@ namespace Solver
 	{
 		IgnoreBombPreference = 0,
 		IgnoreOtherColors = 1,
+		IgnoreLastColor = 2,
 	}
 
 	/// <summary>

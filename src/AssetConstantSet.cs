@@ -1,0 +1,8 @@
+//----------------------------------------------------------------------------
+// AssetConstantSet
+// Names of the asset arrays of lwAssetHolder.
+//----------------------------------------------------------------------------
+public static class AssetConstantSet
+{
+	public const string CardCollection = "CardCollection";
+}

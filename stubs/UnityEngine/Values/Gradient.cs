@@ -1,0 +1,46 @@
+// Stand-in for the Unity engine (UnityEngine.Gradient, GradientColorKey, GradientAlphaKey): colour and alpha keys.
+using System;
+
+namespace UnityEngine
+{
+	public struct GradientColorKey
+	{
+		public Color color;
+		public float time;
+
+		public GradientColorKey(Color col, float time) { color = col; this.time = time; }
+	}
+
+	public struct GradientAlphaKey
+	{
+		public float alpha;
+		public float time;
+
+		public GradientAlphaKey(float alpha, float time) { this.alpha = alpha; this.time = time; }
+	}
+
+	[Serializable]
+	public class Gradient
+	{
+		GradientColorKey[] m_ColorKeys = { new GradientColorKey(Color.white, 0f), new GradientColorKey(Color.white, 1f) };
+		GradientAlphaKey[] m_AlphaKeys = { new GradientAlphaKey(1f, 0f), new GradientAlphaKey(1f, 1f) };
+
+		public GradientColorKey[] colorKeys
+		{
+			get { return (GradientColorKey[])m_ColorKeys.Clone(); }
+			set { m_ColorKeys = (GradientColorKey[])value.Clone(); }
+		}
+
+		public GradientAlphaKey[] alphaKeys
+		{
+			get { return (GradientAlphaKey[])m_AlphaKeys.Clone(); }
+			set { m_AlphaKeys = (GradientAlphaKey[])value.Clone(); }
+		}
+
+		public void SetKeys(GradientColorKey[] colorKeys, GradientAlphaKey[] alphaKeys)
+		{
+			this.colorKeys = colorKeys;
+			this.alphaKeys = alphaKeys;
+		}
+	}
+}
