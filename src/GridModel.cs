@@ -345,7 +345,7 @@ public class GridModel : lwBase
                 int health = bf.ReadNext(2) + 1;
                 int generatedIceHealth = bf.ReadNext(2) + 1;
                 CellModel cellModel = grid.m_cellArray.GetCellModel(index);
-                cellModel.InitSpecialState(GameEnums.CellSpecialState.Freeze, new FreezeGeneratorData(health, generatedIceHealth));
+                cellModel.InitSpecialState(GameEnums.CellSpecialState.FreezeGenerator, new FreezeGeneratorData(health, generatedIceHealth));
             }
         }
 

@@ -1563,9 +1563,9 @@ public class ObjectiveManager : ILoadLevelDesignFile
 				this.m_nDifficulty = lwParseTools.ParseIntSafe( sDatas[6], 0 );
 				// An empty end time loads as 0, which means no expiry.
 				this.m_nTimeEnd = string.IsNullOrEmpty(sDatas[7]) ? 0 : lwParseTools.ParseUIntSafe( sDatas[7], 0 );
-				if (!bFromSync && sDatas.Length >= 9)
+				if (!bFromSync && sDatas.Length >= 10)
 				{
-					DeserializeSyncState(sDatas[8]);
+					DeserializeSyncState(sDatas[9]);
 				}
 			}
 		}

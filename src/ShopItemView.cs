@@ -268,7 +268,7 @@ public class ShopItemView : MonoBehaviour
 		{
 			// Permanent or unique items can be bought only once, so the entry is removed after
 			// purchase.
-			if ((m_itemModel.getItemType() == GameEnums.ShopMenuItemType.Permanent) || m_itemInfo.eUnique != ShopManager.ShopPackUnique.None)
+			if ((m_itemModel.getItemType() == GameEnums.ShopMenuItemType.Permanent) || m_itemInfo.eUnique != GameInventory.UniquePurchase.None)
 			{
 				Destroy(gameObject);
 			}

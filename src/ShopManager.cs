@@ -62,21 +62,6 @@ public class ShopManager : ILoadLevelDesignFile
 		ShopAd,
 	}
 
-	// Same values as GameInventory.UniquePurchase: owning that inventory item
-	// means the offer was bought.
-	public enum ShopPackUnique
-	{
-		None = 0,
-		Bundle1,
-		CoinsDoubler,
-		TierBundle2,
-		TierBundle3,
-		TierBundle4,
-		TierBundle5,
-		TierBundle6,
-		StarterPackBundle
-	}
-
 	private const string TIER_BUNDLE_PREFIX		= "TierBundle";
 	private const string STARTER_BUNDLE_ID		= "StarterPackBundle";
 	private const uint   SECONDS_PER_HOUR		= 3600;
@@ -91,7 +76,7 @@ public class ShopManager : ILoadLevelDesignFile
 		public string					sItemId			= string.Empty;
 		public string					sInAppId		= string.Empty;
 		public string					sTextId			= string.Empty;
-		public ShopPackUnique			eUnique			= ShopPackUnique.None;
+		public GameInventory.UniquePurchase			eUnique			= GameInventory.UniquePurchase.None;
 		public bool						bMostPopular	= false;
 		public bool						bBestDeal		= false;
 		public float					fSaleRatio		= 1.0f;
@@ -115,7 +100,7 @@ public class ShopManager : ILoadLevelDesignFile
 			sItemId			= xr.GetAttribute( "sItemId", string.Empty );
 			sInAppId		= xr.GetAttribute( "sInAppId", string.Empty );
 			sTextId			= xr.GetAttribute( "sTextId", string.Empty );
-			eUnique			= lwParseTools.ParseEnumSafe<ShopPackUnique>( xr.GetAttribute( "eUnique", "None" ), ShopPackUnique.None );
+			eUnique			= lwParseTools.ParseEnumSafe<GameInventory.UniquePurchase>( xr.GetAttribute( "eUnique", "None" ), GameInventory.UniquePurchase.None );
 			bMostPopular	= xr.GetAttributeBool( "bMostPopular", false );
 			bBestDeal		= xr.GetAttributeBool( "bBestDeal", false );
 			fSaleRatio		= xr.GetAttributeFloat( "fSaleRatio", 1.0f );
@@ -129,7 +114,7 @@ public class ShopManager : ILoadLevelDesignFile
 			sItemId			= lwDicTools.GetValueString( dic, "sItemId" ) ?? string.Empty;
 			sInAppId		= lwDicTools.GetValueString( dic, "sInAppId" ) ?? string.Empty;
 			sTextId			= lwDicTools.GetValueString( dic, "sTextId" ) ?? string.Empty;
-			eUnique			= (ShopPackUnique)lwDicTools.GetValueInt32( dic, "eUnique", 0 );
+			eUnique			= (GameInventory.UniquePurchase)lwDicTools.GetValueInt32( dic, "eUnique", 0 );
 			bMostPopular	= lwDicTools.GetValueBool( dic, "bMostPopular", false );
 			bBestDeal		= lwDicTools.GetValueBool( dic, "bBestDeal", false );
 			fSaleRatio		= lwDicTools.GetValueFloat( dic, "fSaleRatio", 1.0f );
@@ -597,7 +582,7 @@ public class ShopManager : ILoadLevelDesignFile
 		for( int i = 0; i < shopContext.shopInfos.Count; ++i )
 		{
 			ShopInfo info = shopContext.shopInfos[i];
-			if( info.eUnique != ShopPackUnique.None && game.inventory.GetItemValue( GameInventory.ItemType.UniquePurchase, (int)info.eUnique ) > 0 )
+			if( info.eUnique != GameInventory.UniquePurchase.None && game.inventory.GetItemValue( GameInventory.ItemType.UniquePurchase, (int)info.eUnique ) > 0 )
 				continue;
 
 			if( info.sItemId.StartsWith( TIER_BUNDLE_PREFIX ) )
@@ -788,7 +773,7 @@ public class ShopManager : ILoadLevelDesignFile
 		GameInventory.GameItem[] gets = GetGetItems( info, sAdditionalData, eSource );
 		game.GiveRewards( ref gets, info.sContextId, sItemId, "Shop", true, true );
 
-		if( info.eUnique != ShopPackUnique.None && inventory.GetItemValue( GameInventory.ItemType.UniquePurchase, (int)info.eUnique ) == 0 )
+		if( info.eUnique != GameInventory.UniquePurchase.None && inventory.GetItemValue( GameInventory.ItemType.UniquePurchase, (int)info.eUnique ) == 0 )
 			inventory.AddItemValue( GameInventory.ItemType.UniquePurchase, (int)info.eUnique, 1, eSource );
 
 		if( ParseContext( info.sContextId ) == ContextType.Cards )

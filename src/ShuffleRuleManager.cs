@@ -458,16 +458,16 @@ public class ShuffleRuleManager : ILoadLevelDesignFile
 				Item item = m_items[i];
 				if(nConsecutiveShuffles >= item.v2ShufflesRange.x && nConsecutiveShuffles <= item.v2ShufflesRange.y)
 				{
-					// The draw is in 0..99. Subtracting each rarity rate and stopping at <= 0
-					// means a draw of 0 always selects index 0, even when its rate is 0. Example:
-					// rates [60,30,10] and a draw of 70 give index 1.
+					// The draw is in 0..99. Subtracting each rarity rate and stopping below 0
+					// gives each index exactly its rate. Example: rates [60,30,10] and a draw of
+					// 70 give index 1.
 					int nRandomRate = UnityEngine.Random.Range(0, 100);
 					
 					int nCardRarityCount = item.nCardRarityRates.Length;
 					for(int j=0; j<nCardRarityCount; ++j)
 					{
 						nRandomRate -= item.nCardRarityRates[j];
-						if(nRandomRate <= 0)
+						if(nRandomRate < 0)
 						{
 							// Rule applies:
 							// -------------
@@ -476,7 +476,7 @@ public class ShuffleRuleManager : ILoadLevelDesignFile
 							CardAsset.Quality eCardRarity = (CardAsset.Quality)j;
 							
 							// If the drawn rarity has no available card, the walk continues to the
-							// next rarity with a non-positive remainder, so the first higher
+							// next rarity with a negative remainder, so the first higher
 							// rarity index that is available gets forced.
 							if(HasAvailableCardRarity(ruleContext, eCardRarity))
 							{
@@ -1151,14 +1151,15 @@ public class ShuffleRuleManager : ILoadLevelDesignFile
 
 		// Pick up weighted card:
 		int nRandomWeight = UnityEngine.Random.Range(0, nCardWeight);
-		// This default stands when the total weight never brings the draw down to zero or below.
+		// This default stands when the total weight never brings the draw below zero (all
+		// weights 0).
 		// The list must not be empty here, because indexing [0] would throw.
 		cardModel = ruleContext.availableCards[0].cardModel;
 		for(int i=0; i<nAvailableCardCount; ++i)
 		{
 			WeightedCard weightedCard = ruleContext.availableCards[i];
 			nRandomWeight -= weightedCard.nWeight;
-			if(nRandomWeight <= 0)
+			if(nRandomWeight < 0)
 			{
 				cardModel = weightedCard.cardModel;
 				break;

@@ -10,7 +10,8 @@ using UnityEngine;
 // Forward-only reader over an XML string. Init parses the whole text; Read
 // then walks its elements in document order: an element with content gives an
 // Element node and, after its content, an EndElement node; an empty element
-// (<X/>) gives only its Element node (HasEndElement is false). Text, comments
+// (<X/>) gives only its Element node (HasEndElement is true: the element
+// holds its own end). Text, comments
 // and declarations are skipped. Attribute getters read the current element
 // and give the default for a missing or malformed value.
 //----------------------------------------------------------------------------
@@ -233,12 +234,13 @@ public class lwXmlReader
 	}
 
 	/// <summary>
-	/// True for an element with content (it will give an EndElement), false for <X/>.
+	/// True for <X/>, which holds its own end; false for an element with content (callers
+	/// read its children only then: XpManager LEVELDEF, UnlockData UNLOCK).
 	/// </summary>
 	public bool HasEndElement()
 	{
 		Node node = GetCurrentNode();
-		return node != null && node.m_eType == lwXmlNodeType.Element && !node.m_bEmpty;
+		return node != null && node.m_eType == lwXmlNodeType.Element && node.m_bEmpty;
 	}
 
 	//------------------------------------------------

@@ -463,10 +463,10 @@ namespace Solver
                 {
                     Solver.MemoryEngine.And andBranch = null;
 
-                    // FindLastIndex with start 0 and a count scans backwards only up to endIndex -
-                    // 1. The mirrored bounds must be kept when this is changed.
-                    int lastIndex = Array.FindLastIndex(sequence.cells, 0, endIndex, item => item.id == sequence.clues[i].lastCell.id);
-                    int firstIndex = Array.FindLastIndex(sequence.cells, 0, lastIndex, item => item.id == sequence.clues[i].firstCell.id);
+                    // Each search scans the cells before its bound backwards (from endIndex - 1,
+                    // then from lastIndex - 1, down to 0). The mirrored bounds must be kept when this is changed.
+                    int lastIndex = endIndex > 0 ? Array.FindLastIndex(sequence.cells, endIndex - 1, endIndex, item => item.id == sequence.clues[i].lastCell.id) : -1;
+                    int firstIndex = lastIndex > 0 ? Array.FindLastIndex(sequence.cells, lastIndex - 1, lastIndex, item => item.id == sequence.clues[i].firstCell.id) : -1;
                     int j = lastIndex;
                     int firstFreeCell = -1;
                     int freeCellCount = 0;
