@@ -32,7 +32,10 @@ public static class Program
 		// or the game quits.
 		EngineLoop.Frame();
 		bool bDone = EngineLoop.RunUntil( () => EngineLoop.nRunningCoroutines == 0 || EngineLoop.bQuitRequested, 36000 );
-		Console.WriteLine( bDone ? "init finished" : "init did not finish" );
+		if( !bDone )
+			Console.WriteLine( "init did not finish" );
+		else
+			Console.WriteLine( nErrors == 0 ? "init finished" : "init stopped: " + nErrors + " error(s) logged" );
 		return nErrors == 0 && bDone ? 0 : 1;
 	}
 }
