@@ -335,8 +335,8 @@ public class GameSave
 		m_pGame.shop.Deserialize(m_gameSave.GetString("Online_ShopManager", string.Empty));
 		m_pGame.adsManager.Deserialize(m_gameSave.GetString("Online_Ads", string.Empty));
 		
-		m_nTreasureHuntCardId = m_gameSave.GetInt("Online_nTreasureHuntCardId", -1);
-		m_nTreasureHuntId = m_gameSave.GetInt("Online_nTreasureHuntId", -1);
+		m_nTreasureHuntCardId = m_gameSave.GetInt("Online_TreasureHuntCardId", -1);
+		m_nTreasureHuntId = m_gameSave.GetInt("Online_TreasureHuntId", -1);
 		
 		m_nTreasureHuntUnlockTime = (uint)m_gameSave.GetInt("Online_TreasureHuntUnlockTime", (int)m_nTreasureHuntUnlockTime);
 		m_bMultiAvailableFromServer = m_gameSave.GetBool("Online_MultiAvailableFromServer", false);

@@ -602,7 +602,7 @@ public class GameSingleton : lwSingletonMonoBehaviour<GameSingleton>
 	{
 		if( m_tutoManager.IsMetaTutorialFinished() )
 		{
-			OnMetaTutoStepApplied( null , m_gameContext.bIsInQuickPlay ? GameState.StateType.CORELOOP : GameState.StateType.MAIN_MENU , curtainsAnimType );
+			OnMetaTutoStepApplied( null , m_gameContext.bIsInQuickPlay ? GameState.StateType.CORELOOP : GameState.StateType.LAUNCH , curtainsAnimType );
 			return false;
 		}
 
