@@ -1079,7 +1079,7 @@ public class CellArrayModel : lwBase
 
                             int nCellId = int.Parse(str[0]);
                             CellSpecialState prevState = m_cellArray[nCellId].specialState;
-                            PoisonBombData data = new PoisonBombData(int.Parse(comaSeparated[j]));
+                            PoisonBombData data = new PoisonBombData(int.Parse(str[1]));
 
                             m_cellArray[nCellId].SetSpecialState(CellSpecialState.PoisonBomb, data);
                             InsertModifiedSpecialState(ref modifList, CellSpecialState.PoisonBomb, data, prevState, m_cellArray[nCellId].specialData, nCellId);
@@ -1092,7 +1092,7 @@ public class CellArrayModel : lwBase
 
                             int nCellId = int.Parse(str[0]);
                             CellSpecialState prevState = m_cellArray[nCellId].specialState;
-                            RemoveBombData data = new RemoveBombData(int.Parse(comaSeparated[j]));
+                            RemoveBombData data = new RemoveBombData(int.Parse(str[1]));
 
                             m_cellArray[nCellId].SetSpecialState(CellSpecialState.RemoveBomb, data);
                             InsertModifiedSpecialState(ref modifList, CellSpecialState.RemoveBomb, data, prevState, m_cellArray[nCellId].specialData, nCellId);

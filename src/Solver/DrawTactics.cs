@@ -1233,6 +1233,7 @@ namespace Solver
             if (sequence.isBalanced && (sequence.clues.Length > 0) && (sequence.cells.Length >= 3))
             {
                 byte nextColor = processData.gridModel.GetNextColor(sequence.color);
+                byte firstOtherColor = nextColor;
                 while (nextColor != sequence.color)
                 {
                     Sequence.Key otherColorSequenceKey = new Sequence.Key(sequence.isRow, sequence.index, nextColor);
@@ -1297,6 +1298,10 @@ namespace Solver
                     }
 
                     nextColor = processData.gridModel.GetNextColor(nextColor);
+                    // A completed colour is skipped by GetNextColor, so the walk never comes back
+                    // to it: stop once every other colour was visited.
+                    if (nextColor == firstOtherColor)
+                        break;
                 }
             }
         }

@@ -95,13 +95,11 @@ namespace UnityEngine
 			set { s_targetFrameRate = value; }
 		}
 
-		// No browser: the URL is recorded (openedURLs) and nothing else happens.
+		// No browser: the URL is recorded and nothing else happens.
 		public static void OpenURL(string url)
 		{
 			s_openedURLs.Add(url);
 		}
-
-		public static IList<string> openedURLs { get { return s_openedURLs.AsReadOnly(); } }
 
 		// The frame loop reads the flag: OnApplicationQuit runs at the end of the frame and EngineLoop.RunUntil stops.
 		public static void Quit()
@@ -134,12 +132,6 @@ namespace UnityEngine
 		{
 			get { return s_sleepTimeout; }
 			set { s_sleepTimeout = value; }
-		}
-
-		public static void SetResolution(int width, int height, bool fullscreen)
-		{
-			s_width = width;
-			s_height = height;
 		}
 	}
 

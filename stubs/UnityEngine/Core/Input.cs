@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine (UnityEngine.Input, Touch, TouchPhase, KeyCode): no device; nothing is pressed unless a test presses a key for one frame.
+// Stand-in for the Unity engine (UnityEngine.Input, Touch, TouchPhase, KeyCode): no device; nothing is pressed.
 using System;
 using System.Collections.Generic;
 
@@ -51,12 +51,6 @@ namespace UnityEngine
 	public sealed class Input
 	{
 		private static readonly HashSet<KeyCode> s_keysDown = new HashSet<KeyCode>();
-
-		// Stand-in hook: the key reads as pressed down (GetKeyDown, GetKey, anyKeyDown) during the next frame only.
-		public static void SimulateKeyDown(KeyCode key)
-		{
-			s_keysDown.Add(key);
-		}
 
 		internal static void EndFrame()
 		{
