@@ -151,7 +151,7 @@ public class GridCollectionManager : MonoBehaviour
 			, nDiffMin, nDiffMax
 			, default(DifficultyBrickFlag)
 			, Constants.noTactics
-			, Constants.allTactics
+			, Constants.noTactics
 			, onGridModelFoundCbk);
 	}
 
@@ -211,7 +211,7 @@ public class GridCollectionManager : MonoBehaviour
 		SearchWithCriteria(nResultGridCollectionIndex, nResultGridIndex, nAskedWidth, nAskedHeight, nColorsMin, nColorsMax, nDiffMin, nDiffMax
 			, requestedBrickFlags
 			, Constants.noTactics
-			, Constants.allTactics
+			, Constants.noTactics
 			, onGridModelFoundCbk);
 	}
 
@@ -350,7 +350,7 @@ public class GridCollectionManager : MonoBehaviour
 				, 0, 250
 				, (DifficultyBrickFlag)0
 				, Constants.noTactics
-				, Constants.allTactics
+				, Constants.noTactics
 				, (int a, int nGridIndex, GridModel gridModelFound) =>
 				{ nResultGridCollectionIndex = a;
 					nResultGridIndex = nGridIndex;

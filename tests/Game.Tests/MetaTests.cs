@@ -426,4 +426,19 @@ public class MetaTests
 
 		Assert.Equal( nExpected, data.GetSkillPoints( nSkill, nDifficulty ) );
 	}
+
+	// The search the CORELOOP start uses for a random grid (SelreniaTools.GetRandomLevel) sets no tactic
+	// requirement: it finds a shipped grid even though the solver used tactics on it.
+	[Fact]
+	public void SearchWithNoTacticRequirementFindsAGridOfTheAskedSize()
+	{
+		GameSingleton game = MetaBoot.Start();
+		GridModel found = null;
+		game.gridCollectionManager.SearchWithCriteria( 5, 5, 2, 7, 0, 250, delegate( int nCollection, int nGrid, GridModel grid ) { found = grid; } );
+		EngineLoop.RunUntil( () => found != null, 200 );
+
+		Assert.NotNull( found );
+		Assert.Equal( 5u, found.nGridWidth );
+		Assert.Equal( 5u, found.nGridHeight );
+	}
 }
