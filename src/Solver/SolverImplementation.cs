@@ -415,13 +415,14 @@ namespace Solver
 
 		/// <summary>
 		/// Starts at the given colour and, when colour changes are allowed, walks every colour
-		/// through GetNextColor until it comes back to the starting one. That loop only ends if
-		/// GetNextColor is cyclic. A null is yielded after each colour so that long scans still
-		/// give up the frame.
+		/// through GetNextColor until it comes back to the starting one, or, when the starting
+		/// colour is finished (GetNextColor skips it), to the first colour after it. A null is
+		/// yielded after each colour so that long scans still give up the frame.
 		/// </summary>
 		private static IEnumerable<MoveDetails> FindMovesInTacticPool(ProcessData processData, byte color, Tactic[] tactics)
 		{
 			var referenceColor = color;
+			byte? firstNextColor = null;
 			var colorLoopDone = false;
 			while (colorLoopDone == false)
 			{
@@ -435,7 +436,9 @@ namespace Solver
 				{
 					color = processData.gridModel.GetNextColor(color);
 
-					colorLoopDone = (color == referenceColor);
+					colorLoopDone = (color == referenceColor || color == firstNextColor);
+					if (firstNextColor == null)
+						firstNextColor = color;
 				}
 				else
 				{

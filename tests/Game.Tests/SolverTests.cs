@@ -112,6 +112,28 @@ public class SolverTests
 		Assert.Equal( Solver.Result.Status.NotSolvable, result.status );
 	}
 
+	// A hint asked on a finished colour walks the other colours once: with nothing to deduce in any of
+	// them (rows 0 and 1 are a two-colour checkerboard), it answers Failure instead of searching forever.
+	[Fact]
+	public void HintOnAFinishedColourWithNoMoveAnywhereFails()
+	{
+		GameBoot.Start();
+		BitField bits = new BitField();
+		bits.WriteBitsRange( 3, GridCollection.GRID_SERIALIZATION_COLORS );
+		bits.WriteBitsRange( 0, GridCollection.GRID_SERIALIZATION_GAMEPLAY_BRICKS );
+		foreach( int nColor in new[] { 0, 1, 1, 0, 2, 2 } )
+			bits.WriteBitsRange( nColor, GridCollection.GRID_SERIALIZATION_COLOR_INDEX );
+		GridModel grid = GridModel.DeserializeUnsafe( 2, 3, bits.ToArray() );
+		Draw( grid, new[] { 4, 5 }, 2 );
+
+		Solver.MoveResult move = null;
+		System.Threading.Tasks.Task hint = System.Threading.Tasks.Task.Run( () =>
+			move = Solver.API.TrySolveNextStep( grid, Solver.TacticPoolList.Normal, 2, false ) );
+
+		Assert.True( hint.Wait( System.TimeSpan.FromSeconds( 30 ) ) );
+		Assert.Equal( Solver.MoveResult.Status.Failure, move.status );
+	}
+
 	//--------------------------------------------------------------------------------------------
 	// J4 bonus placement (USE_SOLVER_TO_PLACE_BONUS): ComputeBonusFreeCellIdFromReliefResult takes the free
 	// cells that the relief map reaches in one move before any other.

@@ -61,7 +61,6 @@ namespace UnityEngine
 
 		public static void LogError(object message) { Emit(LogType.Error, Text(message), Stack(LogType.Error)); }
 		public static void LogError(object message, Object context) { Emit(LogType.Error, Text(message), Stack(LogType.Error)); }
-		public static void LogErrorFormat(string format, params object[] args) { Emit(LogType.Error, string.Format(format, args), Stack(LogType.Error)); }
 
 		public static void LogException(Exception exception) { LogException(exception, null); }
 

@@ -17,12 +17,10 @@ namespace UnityEngine
 	{
 		private int m_FingerId;
 		private Vector2 m_Position;
-		private Vector2 m_PositionDelta;
 		private TouchPhase m_Phase;
 
 		public int fingerId { get { return m_FingerId; } set { m_FingerId = value; } }
 		public Vector2 position { get { return m_Position; } set { m_Position = value; } }
-		public Vector2 deltaPosition { get { return m_PositionDelta; } set { m_PositionDelta = value; } }
 		public TouchPhase phase { get { return m_Phase; } set { m_Phase = value; } }
 	}
 
@@ -70,13 +68,10 @@ namespace UnityEngine
 		public static bool anyKey { get { return s_keysDown.Count > 0; } }
 		public static bool anyKeyDown { get { return s_keysDown.Count > 0; } }
 
-		public static bool GetKey(KeyCode key) { return s_keysDown.Contains(key); }
 		public static bool GetKeyDown(KeyCode key) { return s_keysDown.Contains(key); }
-		public static bool GetKeyUp(KeyCode key) { return false; }
 
 		public static bool GetMouseButton(int button) { return false; }
 		public static bool GetMouseButtonDown(int button) { return false; }
-		public static bool GetMouseButtonUp(int button) { return false; }
 
 		public static int touchCount { get { return 0; } }
 

@@ -20,10 +20,7 @@ namespace UnityEngine
 
 		public static float time { get { return (float)s_time; } }
 		public static float deltaTime { get { return EngineLoop.frameDuration * s_timeScale; } }
-		public static float unscaledTime { get { return (float)s_unscaledTime; } }
-		public static float unscaledDeltaTime { get { return EngineLoop.frameDuration; } }
 		public static float realtimeSinceStartup { get { return (float)s_unscaledTime; } }
-		public static int frameCount { get { return s_frameCount; } }
 
 		public static float timeScale
 		{

@@ -93,7 +93,6 @@ namespace UnityEngine
 		}
 
 		public Vector3 TransformDirection(Vector3 direction) { return rotation * direction; }
-		public Vector3 InverseTransformDirection(Vector3 direction) { return Quaternion.Inverse(rotation) * direction; }
 
 		private static float SafeDiv(float a, float b) { return b == 0f ? 0f : a / b; }
 
