@@ -1,6 +1,7 @@
 // Boots the game as Player/ does: the scene's GameSingleton object on the engine stand-in's frame loop.
 using System;
 using System.IO;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -32,5 +33,30 @@ public static class GameBoot
 		EngineLoop.Frame();
 		EngineLoop.RunUntil( () => EngineLoop.nRunningCoroutines == 0, nMaxFrames );
 		return game;
+	}
+
+	// Sets the private field of GameSingleton that a line of GameSingleton.Init assigns (the caller names the line).
+	public static void Set( GameSingleton game, string sField, object value )
+	{
+		typeof( GameSingleton ).GetField( sField, BindingFlags.NonPublic | BindingFlags.Instance ).SetValue( game, value );
+	}
+
+	// As GameSingleton.LoadTierAssets: every TierAsset of the "Tiers" array.
+	public static TierAsset[] LoadTierAssets()
+	{
+		TierAsset[] tierAssets = new TierAsset[ lwAssetHolder.GetAssetArrayCount( "Tiers", false ) ];
+		for( int i = 0; i < tierAssets.Length; ++i )
+			tierAssets[ i ] = lwAssetHolder.GetArrayAssetElement<TierAsset>( "Tiers", i );
+		return tierAssets;
+	}
+
+	// As GameSingleton.LoadDataManager: the manager's LevelDesign document through SelreniaTools.LoadText.
+	public static T Load<T>( GameSingleton game, T manager ) where T : ILoadLevelDesignFile
+	{
+		string sData = null;
+		game.StartCoroutine( SelreniaTools.LoadText( "LevelDesign", (int)manager.eDesignDocument, delegate( string value ) { sData = value; }, true ) );
+		EngineLoop.RunUntil( () => sData != null, 100 );
+		manager.LoadDefinitions( sData );
+		return manager;
 	}
 }

@@ -13,47 +13,24 @@ public static class MetaBoot
 	public static GameSingleton Start()
 	{
 		GameSingleton game = GameBoot.Start();
-		TierAsset[] tierAssets = LoadTierAssets();											// Init 1342 (LoadTierAssets 1681)
-		Set( game, "m_cardManager", new CardManager( tierAssets ) );						// Init 1345
-		Set( game, "m_shuffleManager", new ShuffleManager() );								// Init 1352
-		Set( game, "m_shuffleRuleManager", Load( game, new ShuffleRuleManager() ) );		// Init 1355-1356
-		Set( game, "m_chestRewardManager", Load( game, new ChestRewardManager() ) );		// Init 1359-1360
-		Set( game, "m_skillRankManager", Load( game, new SkillRankManager() ) );			// Init 1363-1364
-		Set( game, "m_unlockManager", Load( game, new UnlockManager() ) );					// Init 1367-1368
-		Set( game, "m_chestSlotManager", new ChestSlotManager() );							// Init 1371
-		Set( game, "m_tutoManager", game.gameObject.AddComponent<TutoManager>() );			// Init 1385
-		Set( game, "m_offlineActionManager", new OfflineActionManager() );					// Init 1392
-		Set( game, "m_xpManager", new XpManager() );										// Init 1401
-		Set( game, "m_popupManager", new PopupManager() );									// Init 1403
-		Set( game, "m_networkManager", game.gameObject.AddComponent<NetworkManager>() );	// Init 1442
+		TierAsset[] tierAssets = GameBoot.LoadTierAssets();											// Init 1342 (LoadTierAssets 1681)
+		GameBoot.Set( game, "m_cardManager", new CardManager( tierAssets ) );						// Init 1345
+		GameBoot.Set( game, "m_shuffleManager", new ShuffleManager() );								// Init 1352
+		GameBoot.Set( game, "m_shuffleRuleManager", GameBoot.Load( game, new ShuffleRuleManager() ) );		// Init 1355-1356
+		GameBoot.Set( game, "m_chestRewardManager", GameBoot.Load( game, new ChestRewardManager() ) );		// Init 1359-1360
+		GameBoot.Set( game, "m_skillRankManager", GameBoot.Load( game, new SkillRankManager() ) );			// Init 1363-1364
+		GameBoot.Set( game, "m_unlockManager", GameBoot.Load( game, new UnlockManager() ) );					// Init 1367-1368
+		GameBoot.Set( game, "m_chestSlotManager", new ChestSlotManager() );							// Init 1371
+		GameBoot.Set( game, "m_tutoManager", game.gameObject.AddComponent<TutoManager>() );			// Init 1385
+		GameBoot.Set( game, "m_offlineActionManager", new OfflineActionManager() );					// Init 1392
+		GameBoot.Set( game, "m_xpManager", new XpManager() );										// Init 1401
+		GameBoot.Set( game, "m_popupManager", new PopupManager() );									// Init 1403
+		GameBoot.Set( game, "m_networkManager", game.gameObject.AddComponent<NetworkManager>() );	// Init 1442
 		game.skillRankManager.Setup();														// Init 1446
 		game.xpManager.Init( game.inventory );												// Init 1448
-		Set( game, "m_gridCollectionManager", game.gameObject.AddComponent<GridCollectionManager>() );	// Init 1510
-		Set( game, "m_trackingManager", game.gameObject.AddComponent<TrackingManager>() );	// Init 1517
+		GameBoot.Set( game, "m_gridCollectionManager", game.gameObject.AddComponent<GridCollectionManager>() );	// Init 1510
+		GameBoot.Set( game, "m_trackingManager", game.gameObject.AddComponent<TrackingManager>() );	// Init 1517
 		return game;
-	}
-
-	static void Set( GameSingleton game, string sField, object value )
-	{
-		typeof( GameSingleton ).GetField( sField, BindingFlags.NonPublic | BindingFlags.Instance ).SetValue( game, value );
-	}
-
-	static TierAsset[] LoadTierAssets()
-	{
-		TierAsset[] tierAssets = new TierAsset[ lwAssetHolder.GetAssetArrayCount( "Tiers", false ) ];
-		for( int i = 0; i < tierAssets.Length; ++i )
-			tierAssets[ i ] = lwAssetHolder.GetArrayAssetElement<TierAsset>( "Tiers", i );
-		return tierAssets;
-	}
-
-	// As GameSingleton.LoadDataManager: the manager's LevelDesign document through SelreniaTools.LoadText.
-	public static T Load<T>( GameSingleton game, T manager ) where T : ILoadLevelDesignFile
-	{
-		string sData = null;
-		game.StartCoroutine( SelreniaTools.LoadText( "LevelDesign", (int)manager.eDesignDocument, delegate( string value ) { sData = value; }, true ) );
-		EngineLoop.RunUntil( () => sData != null, 100 );
-		manager.LoadDefinitions( sData );
-		return manager;
 	}
 
 	// Runs a coroutine of the game on the frame loop to its end.
@@ -189,7 +166,7 @@ public class MetaTests
 	public void XpLevelsLoadToLevelOneAndLevelUpReachesTheNextThreshold()
 	{
 		GameSingleton game = MetaBoot.Start();
-		XpManager xp = MetaBoot.Load( game, game.xpManager );
+		XpManager xp = GameBoot.Load( game, game.xpManager );
 
 		Assert.Equal( 1, xp.GetCurrentLevel() );
 		Assert.Equal( 1, xp.GetLevelForXp( 99 ) );

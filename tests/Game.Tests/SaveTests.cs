@@ -97,11 +97,11 @@ public class SaveTests
 	static ShopManager RestartShop( GameSingleton game )
 	{
 		ShopManager shop = new ShopManager();
-		ServBoot.Set( game, "m_shopManager", shop );
+		GameBoot.Set( game, "m_shopManager", shop );
 		new GameSave( game ).Load();
 		shop.Init( game.network, game.payment, game.tracking );
 		string sShopList = shop.GetShopList();
-		ServBoot.Load( game, shop );
+		GameBoot.Load( game, shop );
 		if( !string.IsNullOrEmpty( sShopList ) )
 			shop.DeserializeAndCompleteShopList( sShopList, false );
 		return shop;
