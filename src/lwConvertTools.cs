@@ -9,10 +9,7 @@ public static class lwConvertTools
 {
 	public static float ToFloat( string sValue, float fDefault )
 	{
-		float fValue;
-		if( sValue != null && float.TryParse( sValue, NumberStyles.Float, CultureInfo.InvariantCulture, out fValue ) )
-			return fValue;
-		return fDefault;
+		return lwParseTools.ParseFloatSafe( sValue, fDefault );
 	}
 
 	public static int ToInt32( object value, int nDefault )

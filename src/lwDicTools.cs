@@ -31,17 +31,7 @@ public static class lwDicTools
 
 	public static int GetValueInt32( this Dictionary<string, object> dic, string sKey, int nDefault = 0 )
 	{
-		object value = GetValue( dic, sKey );
-		if( value == null )
-			return nDefault;
-		try
-		{
-			return Convert.ToInt32( value, CultureInfo.InvariantCulture );
-		}
-		catch( Exception )
-		{
-			return nDefault;
-		}
+		return lwConvertTools.ToInt32( GetValue( dic, sKey ), nDefault );
 	}
 
 	public static uint GetValueUInt32( this Dictionary<string, object> dic, string sKey, uint nDefault = 0 )
