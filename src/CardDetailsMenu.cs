@@ -224,10 +224,8 @@ public class CardDetailsMenu : CardMenu
         }
         m_pGame.sound.PlayMenuUI(SoundManager.Menu.ColUpgradeBtn, false, true);
         m_pGame.sound.ChangeAmbianceVolume(0.25f, 2.5f);
-        // The cost for tracking is read after LevelUp, so it reflects the next level's price, not
-        // the one just paid.
-        m_cardModel.LevelUp(!m_bIsInTutorial);
         int currentVirtualCost = (m_bIsInTutorial ? 0 : m_cardModel.GetCurrentVirtualCost(1));
+        m_cardModel.LevelUp(!m_bIsInTutorial);
         GameInventory.GameItem item = new GameInventory.GameItem(GameInventory.ItemType.Currency, 1, currentVirtualCost, GameInventory.ItemSource.CardLevelUp);
         string id = $"Card_{m_cardModel.GetId()}";
         m_pGame.tracking.EventItemOut("CardUpgrade", id, item, "CardUpgrade", null);

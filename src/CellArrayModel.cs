@@ -964,6 +964,7 @@ public class CellArrayModel : lwBase
         List<CellModifiedSpecialState> list = new List<CellModifiedSpecialState>();
 
         var cellsLocations = new List<int>();
+        List<int> generators = GetFreezeGenerator();
         for(int n = 0; n < nGeneratorsCount; ++n)
         {
             cellsLocations.Clear();
@@ -983,7 +984,7 @@ public class CellArrayModel : lwBase
             int ii = UnityEngine.Random.Range(0, cellsLocations.Count);
             
             int nCellId = cellsLocations[ii];
-            FreezeData data = new  FreezeData(0);
+            FreezeData data = new  FreezeData((m_cellArray[generators[n]].specialData as FreezeGeneratorData).generatedIceHealth);
 
             m_cellArray[nCellId].SetSpecialState(CellSpecialState.Freeze, data);
 

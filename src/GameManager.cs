@@ -3273,8 +3273,7 @@ public class GameManager : lwBaseBehaviour
 					case GameEnums.CellSpecialState.GameOverBomb:
 						if( cellIdDrawn == state.nCellId )
 						{
-							var cell = m_levelModel.gridModel.cellArray[state.nCellId];
-							var data = cell.specialData as GameOverBombData;
+							var data = state.previousData as GameOverBombData;
 							if( data != null )
 							{
 								// A game over bomb pays per remaining countdown step.

@@ -528,7 +528,7 @@ public class GameSave
 		
 		infos.Add("sShuffleData", m_pGame.shuffleManager.SerializeStatus());
 		
-		infos.Add("sChestSlotData", m_pGame.chestSlotManager.Serialize(true));
+		infos.Add("sChestSlots", m_pGame.chestSlotManager.Serialize(true));
 		
 		infos.Add("sPlayerStatsData", m_playerStatsData.Serialize());
 		

@@ -66,7 +66,7 @@ public static class Level
         //--------------------------------------------------
         public override void Serialize( ref StringBuilder sbData )
         {
-            sbData.Append( m_fDurationInSeconds.ToString( ) );
+            sbData.Append( m_fDurationInSeconds.ToString( System.Globalization.CultureInfo.InvariantCulture ) );
         }
 
         //--------------------------------------------------

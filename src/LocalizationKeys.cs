@@ -145,12 +145,8 @@ public class LocalizationKeys : ScriptableObject {
 	public string notifShuffleAvailableDesc { get { return m_notifShuffleAvailableDesc; } }
 	public string notifNewQuestTitle {get{return m_notifNewQuestTitle;}}
 	public string notifNewQuestDesc {get{return m_notifNewQuestDesc;}}
-	/// <summary>
-	/// These two properties return the daily-available texts, not the has-quest fields declared
-	/// above.
-	/// </summary>
-	public string notifHasQuestTitle {get{return m_notifDailyAvailableTitle;}}
-	public string notifHasQuestDesc {get{return m_notifDailyAvailableDesc;}}
+	public string notifHasQuestTitle {get{return m_notifHasQuestTitle;}}
+	public string notifHasQuestDesc {get{return m_notifHasQuestDesc;}}
 	public string notifDailyAvailableTitle {get{return m_notifDailyAvailableTitle;}}
 	public string notifDailyAvailableDesc {get{return m_notifDailyAvailableDesc;}}
 

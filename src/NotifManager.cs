@@ -81,10 +81,8 @@ public class NotifManager
         if (game.tutoManager.IsMultiUnlocked())
         {
             uint nDailyRewTime = game.dailyRewardManager.nNextDailyRewardTime;
-            if (nDailyRewTime > 0)
+            if (nDailyRewTime > 0 && nActualTime < nDailyRewTime)
             {
-                // No past-time check here: if the reward time has already passed, the uint
-                // difference wraps and the int cast turns it negative.
                 int nS = (int)(nDailyRewTime - nActualTime);
 
                 string sQuestTitle = game.langManager.GetString(GameParams.localizationKeys.notifDailyAvailableTitle);

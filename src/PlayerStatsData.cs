@@ -51,7 +51,7 @@ public class PlayerStatsData
             serializationBuilder.Append(SERIALIZATION_ATTRIBUTE_SEPARATOR);
             serializationBuilder.Append(m_nCellsRevealed);
             serializationBuilder.Append(SERIALIZATION_ATTRIBUTE_SEPARATOR);
-            serializationBuilder.Append(m_fTotalGridGameTime);
+            serializationBuilder.Append(m_fTotalGridGameTime.ToString(CultureInfo.InvariantCulture));
             serializationBuilder.Append(SERIALIZATION_ATTRIBUTE_SEPARATOR);
             serializationBuilder.Append(m_nTotalScore);
             serializationBuilder.Append(SERIALIZATION_ATTRIBUTE_SEPARATOR);

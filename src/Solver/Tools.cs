@@ -199,12 +199,14 @@ namespace Solver
             }
             else
             {
-                // This always starts a new list, so any blocks already collected by the loop are
-                // dropped and only the prefix before the open run is copied.
-                mergedBlockList = new List<Sequence.CellBlock>();
-                for (int mergedIndex = 0; mergedIndex < mergedBlockStartIndex; mergedIndex++)
+                // As in the loop, the prefix before the open run is copied only when no list exists yet.
+                if (mergedBlockList == null)
                 {
-                    mergedBlockList.Add(blockList[mergedIndex]);
+                    mergedBlockList = new List<Sequence.CellBlock>();
+                    for (int mergedIndex = 0; mergedIndex < mergedBlockStartIndex; mergedIndex++)
+                    {
+                        mergedBlockList.Add(blockList[mergedIndex]);
+                    }
                 }
                 mergedBlockList.Add(new Sequence.CellBlock(parentSequence, blockList[mergedBlockStartIndex].startIndex, blockList[lastBlockIndex].startIndex + blockList[lastBlockIndex].cellCount - blockList[mergedBlockStartIndex].startIndex));
             }

@@ -249,7 +249,7 @@ public class GridTests
 	{
 		GameBoot.Start();
 		GridModel grid = LoadGrid( 0, GRID_5X5_04 );
-		grid.cellArray.GetCellModel( 12 ).InitSpecialState( GameEnums.CellSpecialState.FreezeGenerator, new FreezeGeneratorData( 1, 1 ) );
+		grid.cellArray.GetCellModel( 12 ).InitSpecialState( GameEnums.CellSpecialState.FreezeGenerator, new FreezeGeneratorData( 1, 3 ) );
 		GridModel stored = GridModel.DeserializeUnsafe( 5, 5, GridModel.Serialize( grid ) );
 
 		List<int> generators = stored.cellArray.GetFreezeGenerator();
@@ -258,6 +258,7 @@ public class GridTests
 		Assert.Equal( new List<int> { 12 }, generators );
 		Assert.Single( spawned );
 		Assert.Equal( GameEnums.CellSpecialState.Freeze, stored.cellArray.GetCellModel( spawned[0].nCellId ).specialState );
+		Assert.Equal( 3, ( (FreezeData)spawned[0].data ).health );	// the generator's ice health
 	}
 
 	//--------------------------------------------------------------------------------------------
