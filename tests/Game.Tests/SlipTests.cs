@@ -103,19 +103,16 @@ public class SlipTests
 
 	//------------------------------------------------------------------ J10 profile
 	// The login sends the profile (GameSave.ToDictionary), which marks the chest slots in flight; the server's answer,
-	// the profile it holds, completes their sync: the saved slot says done (0), not in flight (2).
+	// the profile it keeps, completes their sync: the saved slot says done (0), not in flight (2).
 	[Fact]
 	public void LoginAnswerCompletesTheSyncOfTheChestSlotsSent()
 	{
-		GameSingleton game = ServBoot.Start();
+		string sUrl = "http://127.0.0.1:" + ServBoot.FreePort() + "/request.php";
+		GameSingleton game = ServBoot.Start( sUrl );
 		uint nTimer = lwTools.GetTimeSinceUnixEpoch() + 600;
 		game.chestSlotManager.AddItem( GameInventory.Chest.Rare, nTimer );
-		Dictionary<string, object> profile = game.save.ToDictionary( NetworkManager.RequestMethod.UserLogin );
-		profile.Add( "nUserId", 7 );
-		profile.Add( "sSession", "s1" );
-		using( TinyRpcServer server = new TinyRpcServer( new Dictionary<string, string> { { "user.login", lwJSON.Serialize( profile ) } } ) )
+		using( GameServer server = new GameServer( sUrl, GameServer.LoadData() ) )
 		{
-			game.network.SetServerUrl( server.sUrl );
 			game.network.UserLogin();
 			Assert.True( ServBoot.RunFor( () => game.network.bLoggedIn ) );
 		}
