@@ -269,8 +269,8 @@ public class CardTests
 	{
 		GameSingleton game = MetaBoot.Start();
 		game.unlockManager.CheckUnlocks();
-		game.cardManager.AddCardOccurrence( 0u, 1 );
 		game.cardManager.AddCardOccurrence( 1u, 1 );
+		game.cardManager.AddCardOccurrence( 2u, 1 );
 		GameParams.MIN_CHESTS_FOR_NEW_CARDS = new[] { nMinChests };
 		game.chestRewardManager.LoadDefinitions( "<CARDS_RARITY><ITEM nTierId='0' sOccurences='100;0;0;0'/></CARDS_RARITY>"
 			+ "<CHEST_REWARD><CHEST nId='1' nTimeWait='60'><TIER nId='0'><ITEM eType='Card' eIndex='Random' nValue='2'/></TIER></CHEST></CHEST_REWARD>" );
@@ -318,7 +318,7 @@ public class CardTests
 			+ "<UNLOCK eConditionType='UniqueCardsInTier' nConditionParam='1' nConditionValue='2'><REWARD eType='TierCard' nIndex='2' nValue='1'/></UNLOCK>"
 			+ "</UNLOCKS>" );
 		game.unlockManager.CheckUnlocks();
-		game.cardManager.AddCardOccurrence( 0u, 1 );
+		game.cardManager.AddCardOccurrence( 2u, 1 );
 		Assert.True( game.cardManager.IsTierLocked( 1 ) );
 		GameInventory.GameItem[] rewards = { new GameInventory.GameItem( GameInventory.ItemType.Card, 1, 1, GameInventory.ItemSource.Chest ) };
 

@@ -424,9 +424,9 @@ public class GridTests
 		+ "<TIMED_LEVEL sFormula=\"GRID_WIDTH * (GRID_HEIGHT - 1) - ERROR_PENALTY_POINTS\"/>"
 		+ "</GAME_PARAMS>";
 
-	// The level of card 0 (5 cells points, goal factors 0.5/0.75/1, bonus points 50/100/150) on 5x5_04 with
+	// The level of card 2 (5 cells points, goal factors 0.5/0.75/1, bonus points 50/100/150) on 5x5_04 with
 	// one hole, set as LaunchMenu.SetLevel does (GameContext.SetCurrentLevelModel builds the LevelGoals).
-	static LevelGoals SetLevelWithCard0( out LevelModel level )
+	static LevelGoals SetLevelWithCard2( out LevelModel level )
 	{
 		GameSingleton game = GameSingleton.instance;
 		// GameSingleton.Init 1342-1345: tier assets, then m_cardManager = new CardManager( tierAssets );
@@ -439,7 +439,7 @@ public class GridTests
 		grid.cellArray.GetCellModel( 0 ).InitSpecialState( GameEnums.CellSpecialState.Hole );
 		level = new LevelModel();
 		level.Init( GridModel.DeserializeUnsafe( 5, 5, GridModel.Serialize( grid ) ) );
-		game.context.SetCurrentLevelModel( level, game.cardManager.GetCardModel( 0u ) );
+		game.context.SetCurrentLevelModel( level, game.cardManager.GetCardModel( 2u ) );
 		return game.context.levelGoals;
 	}
 
@@ -474,7 +474,7 @@ public class GridTests
 		WithScoreParams( delegate
 		{
 			LevelModel level;
-			LevelGoals goals = SetLevelWithCard0( out level );
+			LevelGoals goals = SetLevelWithCard2( out level );
 			int nBonusHalf = ( goals.nTotalBonusPoints + goals.nTotalBonusMultiplier ) / 2;
 
 			Assert.Equal( 24 * 10 * 0.5 + nBonusHalf, goals.nScoreGoals[ LevelGoals.Kind.Bronze ], 0 );
@@ -500,7 +500,7 @@ public class GridTests
 		WithScoreParams( delegate
 		{
 			LevelModel level;
-			SetLevelWithCard0( out level );
+			SetLevelWithCard2( out level );
 			if( fTimedOption > 0 )
 				level.optionsDataDictionary.AddData( Level.Options.Timed, new Level.TimedOptionData( fTimedOption ) );
 			GameParams.TIMED_LEVEL.sFormula = sFormula;
@@ -523,7 +523,7 @@ public class GridTests
 		{
 			UnityEngine.Random.InitState( 3 );
 			LevelModel level;
-			LevelGoals goals = SetLevelWithCard0( out level );
+			LevelGoals goals = SetLevelWithCard2( out level );
 			PointsCellManager points = new PointsCellManager( null, PointsCellManager.Type.Standard, goals );
 
 			GameEnums.BonusType P = GameEnums.BonusType.Points, M = GameEnums.BonusType.Multipliers;
