@@ -148,7 +148,7 @@ public class MetaTests
 		{
 			if( item.eType == GameInventory.ItemType.Card )
 				nCards += item.nValue;
-			else
+			else if( item.eType != GameInventory.ItemType.Experience )
 			{
 				Assert.Equal( GameInventory.ItemType.Currency, item.eType );
 				Assert.Equal( (int)GameInventory.Currency.Virtual, item.nIndex );
