@@ -133,6 +133,7 @@ public class DataTests
 			GameInventory.GameItem[] items = game.chestRewardManager.GetRewards( GameInventory.Chest.Common );
 			game.GiveRewards( ref items, "Chest", null, "Chest", false, false );
 		}
+		Assert.True( xp.CanLevelUp() );
 		int nGems = game.inventory.GetItemValue( GameInventory.ItemType.Currency, (int)GameInventory.Currency.Real );
 
 		xp.LevelUp();
