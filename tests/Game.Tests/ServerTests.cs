@@ -36,7 +36,7 @@ public class ServerTests
 
 	//------------------------------------------------------------------ J10 login
 	// The first login makes the user (bNewUser), the next finds it again; the profile the game sent comes back into the
-	// save, and the offline actions the server counted are dropped.
+	// save, the chest slots sent end their sync (0, not in flight 2), and the offline actions the server counted are dropped.
 	[Fact]
 	public void LoginMakesTheUserOnceAndHandsItsProfileBack()
 	{
@@ -48,8 +48,11 @@ public class ServerTests
 			GameInventory.GameItem gems = new GameInventory.GameItem( GameInventory.ItemType.Currency, (int)GameInventory.Currency.Real, 7, GameInventory.ItemSource.QACheat );
 			game.inventory.AddItemValue( gems.eType, gems.nIndex, gems.nValue, gems.eSource );
 			game.offlineActions.AddItemAdd( gems );
+			uint nTimer = lwTools.GetTimeSinceUnixEpoch() + 600;
+			game.chestSlotManager.AddItem( GameInventory.Chest.Rare, nTimer );
 
 			LogIn( game );
+			Assert.StartsWith( (int)GameInventory.Chest.Rare + "_" + nTimer + "_0;", game.chestSlotManager.Serialize( false ) );
 			Assert.True( game.network.bNewUser );
 			Assert.Equal( 7, game.inventory.GetItemValue( GameInventory.ItemType.Currency, (int)GameInventory.Currency.Real ) );
 			Assert.Equal( "[]", game.offlineActions.Serialize() );

@@ -1,5 +1,5 @@
 // Slips that gave a wrong result in a job: notifications (J20), game-over bomb points (J3), block merging of the
-// solver (J5), the profile sent and read back (J10), card upgrade tracking (J8), floats saved under a comma-decimal
+// solver (J5), card upgrade tracking (J8), floats saved under a comma-decimal
 // culture (J16, J3 Timed).
 using System;
 using System.Collections;
@@ -99,25 +99,6 @@ public class SlipTests
 		foreach( object block in (IList)args[ 0 ] )
 			merged.Add( tBlock.GetField( "startIndex", ANY ).GetValue( block ) + "+" + tBlock.GetField( "cellCount", ANY ).GetValue( block ) );
 		Assert.Equal( new[] { "0+3", "4+3" }, merged );
-	}
-
-	//------------------------------------------------------------------ J10 profile
-	// The login sends the profile (GameSave.ToDictionary), which marks the chest slots in flight; the server's answer,
-	// the profile it keeps, completes their sync: the saved slot says done (0), not in flight (2).
-	[Fact]
-	public void LoginAnswerCompletesTheSyncOfTheChestSlotsSent()
-	{
-		string sUrl = "http://127.0.0.1:" + ServBoot.FreePort() + "/request.php";
-		GameSingleton game = ServBoot.Start( sUrl );
-		uint nTimer = lwTools.GetTimeSinceUnixEpoch() + 600;
-		game.chestSlotManager.AddItem( GameInventory.Chest.Rare, nTimer );
-		using( GameServer server = new GameServer( sUrl, GameServer.LoadData() ) )
-		{
-			game.network.UserLogin();
-			Assert.True( ServBoot.RunFor( () => game.network.bLoggedIn ) );
-		}
-
-		Assert.StartsWith( (int)GameInventory.Chest.Rare + "_" + nTimer + "_0;", game.chestSlotManager.Serialize( false ) );
 	}
 
 	//------------------------------------------------------------------ J8 card upgrade tracking
