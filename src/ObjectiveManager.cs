@@ -495,6 +495,11 @@ public class ObjectiveManager : ILoadLevelDesignFile
 
 	public void DeserializeProgress(string sData, bool bFromSync)
 	{
+		// A local load reseeds achievements, then the saved entries replace them by id. A sync
+		// merges into existing entries by id and appends unknown ones.
+		if (!bFromSync)
+			ResetProgress();
+
 		if (String.IsNullOrEmpty(sData))
 			return;
 
@@ -505,11 +510,6 @@ public class ObjectiveManager : ILoadLevelDesignFile
 			string[] sDatas = sData.Split(SERIALIZATION_SEPARATOR);
 			if (sDatas != null)
 			{
-				// A local load replaces the whole list after reseeding achievements. A sync merges
-				// into existing entries by id and appends unknown ones.
-				if (!bFromSync)
-					ResetProgress();
-
 				for (int i = 0; i < sDatas.Length; ++i)
 				{
 					string sProgress = sDatas[i];
@@ -518,7 +518,12 @@ public class ObjectiveManager : ILoadLevelDesignFile
 					var progress = new Progress(sProgress, bFromSync);
 					if (progress.sId != null)
 					{
-						Progress progressInternal = bFromSync ? GetProgress(progress.sId) : null;
+						Progress progressInternal = GetProgress(progress.sId);
+						if (progressInternal != null && !bFromSync)
+						{
+							m_progressList.Remove(progressInternal);
+							progressInternal = null;
+						}
 						if (progressInternal == null)
 						{
 							progress.definition = GetDefinition(progress.sId);

@@ -193,19 +193,25 @@ public class DataTests
 	}
 
 	//------------------------------------------------------------------ J12 objectives
-	// A new or reset player (ObjectiveManager.ResetProgress, as CheatResetUser) has the achievement, with no server.
+	// A new player, no server: the save's load (Init 1413) seeds the achievement; its progress is saved and read back
+	// once, after a restart, and it completes with won levels.
 	[Fact]
-	public void TheAchievementIsSeededAndCompletesWithWonLevels()
+	public void TheAchievementIsSeededKeptAndCompletesWithWonLevels()
 	{
-		GameSingleton game = MetaBoot.Start();
+		GameSingleton game = ServBoot.Start();
+		Assert.Equal( ObjectiveManager.ObjectiveCategory.Achievement, game.objectives.GetProgress( "a1" ).definition.eCategory );
+		game.objectives.AddProgressValue( ObjectiveManager.ObjectiveType.WinLevel );
+		game.save.InternalSave();
+
+		game.save.Load();
+		Assert.Equal( 1, game.objectives.GetProgress( "a1" ).nValue );
 		List<string> completed = new List<string>();
 		game.objectives.AddCallback( delegate( ObjectiveManager.Progress p ) { completed.Add( p.sId ); } );
-
-		game.objectives.ResetProgress();
 		for( int i = 0; i < 100 && completed.Count == 0; ++i )
 			game.objectives.AddProgressValue( ObjectiveManager.ObjectiveType.WinLevel );
 
-		Assert.Equal( ObjectiveManager.ObjectiveCategory.Achievement, game.objectives.GetDefinition( Assert.Single( completed ) ).eCategory );
+		Assert.Equal( "a1", Assert.Single( completed ) );
+		Assert.Single( game.objectives.SerializeProgress( false ).Split( '|' ), e => e.StartsWith( "a1#" ) );
 	}
 
 	//------------------------------------------------------------------ J21 unlocks
