@@ -260,9 +260,6 @@ public sealed class GameServer : IDisposable
 				result["nLevel"] = other.nLevel;
 				result["nCardLevel"] = nCardLevel;
 				break;
-			case "bag.getItems":
-				result["sInventory"] = Str( user.profile, "sInventory" );
-				break;
 			default:
 				// Every other method: what it was sent, with the counts of the items it was sent.
 				if( sMethod == "user.setName" )
