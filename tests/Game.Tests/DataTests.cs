@@ -4,6 +4,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -41,28 +42,36 @@ public class DataTests
 	}
 
 	//------------------------------------------------------------------ J6 tutorials
-	// A new player: the first meta step is the grid tutorial (GameState.WaitCurtainsAndLaunchMenu), its grid found
-	// by name and set as ApplyMetaTutoStepInternal does; it starts at the coreloop with its help data, its steps end
-	// with the win; back in the menu the flag steps follow (GameManager.BackToMenu, each Flag step testing the next).
+	// A new player, through GameSingleton.TestMetaTutoStep in the contexts the game calls it in: the first launch
+	// (GameState MAIN_MENU) gives card 1 and starts the treasure-hunt timer; the launch menu's start takes no step;
+	// the Play button sets the grid tutorial with that card, played to the win; back from the grid
+	// (GameManager.BackToMenu) every flag step runs, then the launch menu's tutorial is started.
+	// Each state change asked for (OnMetaTutoStepApplied: curtains and menus, prefabs that don't ship) stops there,
+	// as does the launch menu tutorial, which the LaunchMenu prefab would run: the test checks the step it would run.
 	[Fact]
-	public void GridTutorialIsPlayedToTheWinThenEveryFlagIsReached()
+	public void NewPlayerTutorialGivesCardOnePlaysTheGridReachesEveryFlagThenStartsTheShuffleUnlock()
 	{
 		GameSingleton game = MetaBoot.Start();
-		GameBoot.Set( game, "m_gameContext", new GameContext() );
+		GameBoot.Set( game, "m_gameStats", new GameStats() );										// Init 1455
+		GameBoot.Set( game, "m_gameContext", new GameContext() );									// Init 1478
 		TutoManager tuto = game.tutoManager;
 		MetaBoot.Run( game, tuto.ReadTutoXml() );
 		Assert.False( tuto.bFirstStepsDone );
+		var stops = new List<string>();
+		Application.LogCallback onLog = delegate( string sCondition, string sStack, LogType eType ) { if( eType == LogType.Exception ) stops.Add( sStack ); };
+		Application.logMessageReceived += onLog;
 
-		string sLevelName;
-		int nAngle;
-		bool bIncrement = false;
-		MetaTutoStep step = tuto.GetNextMetaTutoStep( out sLevelName, out nAngle, MetaTutoStep.Context.WaitCurtainsAndLaunchMenu, ref bIncrement );
-		Assert.Equal( MetaTutoType.GridTuto, step.eType );
-		LevelModel level = new LevelModel();
-		level.Init( LoadGrid( game, sLevelName ) );
-		level.sLevelName = sLevelName;
-		level.sTutoName = step.sParam;
-		game.context.SetCurrentLevelModel( level, null, -1, -1, true );
+		game.TestMetaTutoStep( MetaTutoStep.Context.WaitCurtainsAndLaunchMenu, false );
+		Assert.Equal( 1u, game.shuffleManager.cardModel.GetId() );
+		Assert.False( game.cardManager.GetCardModel( 1 ).bIsLocked );
+		Assert.True( game.save.GetRemainingTimeBeforeTHUnlock() > 0 );
+		Assert.False( game.TestMetaTutoStep( MetaTutoStep.Context.LaunchMenuStart ) );
+
+		Assert.True( game.TestMetaTutoStep( MetaTutoStep.Context.PlayButton ) );
+		EngineLoop.RunUntil( () => game.context.currentLevelModel != null, 100 );
+		LevelModel level = game.context.currentLevelModel;
+		Assert.Equal( "TUTO_000", level.sTutoName );
+		Assert.Equal( 1u, game.context.currentCardModel.GetId() );
 
 		tuto.CheckTutoOnEnterCoreloop();
 		Assert.NotNull( tuto.GetCurrentHelpData() );
@@ -79,17 +88,24 @@ public class DataTests
 			ctrl.TryToDraw( Enumerable.Range( 0, grid.cellArray.nArraySize ).Where( i => grid.cellArray.GetCellModel( i ).colorIndex == c ).ToList() );
 		}
 		Assert.Contains( events, e => e.Key == LevelController.LevelEvent.WIN );
-		Assert.True( tuto.IsTutoComplete( step.sParam ) );
+		Assert.True( tuto.IsTutoComplete( level.sTutoName ) );
 
-		bIncrement = true;
-		while( ( step = tuto.GetNextMetaTutoStep( out sLevelName, out nAngle, MetaTutoStep.Context.Flag, ref bIncrement ) ) != null )
-			Assert.Equal( MetaTutoType.Flag, step.eType );
-		Assert.True( tuto.IsMetaTutorialFinished() );
+		game.TestMetaTutoStep( MetaTutoStep.Context.EndCoreloop );
 		foreach( TutoManager.FlagType eFlag in new[] { TutoManager.FlagType.FirstSteps, TutoManager.FlagType.UnlockGoals, TutoManager.FlagType.UnlockQuests,
 			TutoManager.FlagType.UnlockCollection, TutoManager.FlagType.UnlockLeaderboardSolo, TutoManager.FlagType.UnlockLeaderboardWorld,
 			TutoManager.FlagType.UnlockStats, TutoManager.FlagType.UnlockPerks } )
 			Assert.True( tuto.HasReachedFlag( eFlag ), eFlag.ToString() );
-		Assert.Empty( GameBoot.errors );
+		Assert.Equal( "UnlockShuffle", tuto.sLaunchTutoName );
+		MetaTuto metaTuto = (MetaTuto)typeof( TutoManager ).GetField( "m_metaTuto", BindingFlags.NonPublic | BindingFlags.Instance ).GetValue( tuto );
+		var menuSteps = (List<MetaTutoMenu.MenuStep>)typeof( MetaTutoMenu ).GetField( "m_steps", BindingFlags.NonPublic | BindingFlags.Instance ).GetValue( metaTuto.GetMenuTuto( tuto.sLaunchTutoName ) );
+		Assert.Equal( MetaTutoMenu.MenuStepType.Unlock, Assert.Single( menuSteps ).eType );
+		Assert.Equal( "Shuffle", menuSteps[ 0 ].sParam );
+		Assert.False( tuto.bShuffleUnlocked );
+
+		Application.logMessageReceived -= onLog;
+		Assert.Equal( 3, stops.Count );	// to the launch menu, to the grid, back to the launch menu
+		Assert.All( stops, sStack => Assert.Contains( "GameSingleton.OnMetaTutoStepApplied", sStack ) );
+		Assert.Equal( stops.Count, GameBoot.errors.Count );
 	}
 
 	//------------------------------------------------------------------ J1 card ids
