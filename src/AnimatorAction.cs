@@ -14,6 +14,8 @@ public class AnimatorAction : MonoBehaviour
 		// dropped.
 		m_nAnimIndex = 0;
 		m_cbk = cbk;
+		if (m_animator == null)
+			m_animator = GetComponent<Animator>();
 		m_animator.Play(sStateName);
 	}
 
@@ -30,8 +32,8 @@ public class AnimatorAction : MonoBehaviour
 
 	private void Start()
 	{
-		// The animator is only fetched in Start, so calling Play before Start has run finds no
-		// animator.
+		// The animator is fetched in Start, or earlier by Play if Play is called before Start has
+		// run.
 		m_animator = GetComponent<Animator>();
 	}
 }
