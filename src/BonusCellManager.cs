@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 public class BonusCellManager<TEnum>
 {
@@ -253,9 +254,9 @@ public class PointsCellManager : BonusCellManager<GameEnums.BonusType>
 			{
 				m_bonusStructQueue = new Queue<LevelGoals.BonusStruct>();
 			}
-			// The forced bonus goes after the level's bonuses, so GetNextBonus only returns it
-			// once those are used.
-			m_bonusStructQueue.Enqueue( forcedBonus.m_bonusData );
+			// The forced bonus goes before the level's bonuses, so the start-up code places it
+			// on the forced cell.
+			m_bonusStructQueue = new Queue<LevelGoals.BonusStruct>( new[] { forcedBonus.m_bonusData }.Concat( m_bonusStructQueue ) );
 			m_nForcedBonusCellId = forcedBonus.m_nCellId;
 		}
 
@@ -312,6 +313,7 @@ public class PointsCellManager : BonusCellManager<GameEnums.BonusType>
 					// next cell.
 					if (m_cells[i].nMoves <= 0)
 					{
+						m_cellsModel.UpdateBonusCell(m_cells[i].nId, CellModel.BonusType.None);
 						m_cells.RemoveAt(i--);
 					}
 				}
