@@ -15,7 +15,7 @@ public class CardCoreloopView : MonoBehaviour
 	private CardModel m_card;	// nullable
 
 	// ===============================================================================
-	public int nPowerCount { get { return (m_card != null) ? m_card.GetCurrentPowerCount(0) : 0; } }
+	public int nPowerCount { get { return (m_card != null) ? Mathf.Min(m_card.GetCurrentPowerCount(0), m_powerupViewArray.Length) : 0; } }
 
 	// ===============================================================================
 	public void Init(CardModel card, CardPowerupCoreloopView.OnPowerTriggeredCbk onPowerTriggeredCbk)
