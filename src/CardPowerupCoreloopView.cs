@@ -188,6 +188,9 @@ public class CardPowerupCoreloopView : MonoBehaviour {
 	public void SetProgressEmpty(float fAnimDuration, bool bError = false) {
 		if (!gameObject.activeInHierarchy) return;
 		// The half-second delay lets the full or error animation start before the ring drains.
+		if (m_fillRoutine != null) {
+			StopCoroutine(m_fillRoutine);
+		}
 		m_fillRoutine = StartCoroutine(FillRoutine(0f, fAnimDuration, 0.5f));
 		TriggerAnim(bError ? "GaugeError" : "GaugeFull");
 		if (bError) {
