@@ -33,10 +33,8 @@ public class CellGlowView : MonoBehaviour
 	/// <param name="fPercent">Anim's percentage</param>
 	public void SetAnimFramePercent(float fPercent)
 	{
-		// Play takes a normalized time, so scaling by the clip length assumes a clip of about one
-		// second.
-		float fAnimLen = SelreniaTools.GetClipLengthOfAnimator(m_anim, ANIM_GLOW_NAME);
-		m_anim.Play(ANIM_GLOW_NAME, 0, fPercent * fAnimLen);
+		// Play takes a normalized time, so the percentage is divided by 100.
+		m_anim.Play(ANIM_GLOW_NAME, 0, fPercent / 100f);
 	}
 
 	#endregion
