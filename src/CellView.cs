@@ -840,9 +840,12 @@ public class CellView : BaseView<CellModel> {
                 }
                     break;
                 case GameEnums.CellSpecialState.FreezeGenerator: {
-                    // The waiting data is kept for the freeze generator, so each later neighbour
-                    // triggers Die again.
-                    m_cellFreezeGeneratorView.SetState(CellFreezeGeneratorView.GeneratorState.Die);
+                    // The waiting data is cleared once the freeze generator dies, so later
+                    // neighbours do not trigger Die again.
+                    if (m_cellFreezeGeneratorView != null) {
+                        m_cellFreezeGeneratorView.SetState(CellFreezeGeneratorView.GeneratorState.Die);
+                    }
+                    m_waitingData = null;
                 }
                     break;
                 case GameEnums.CellSpecialState.PoisonBomb:
