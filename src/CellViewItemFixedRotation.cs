@@ -24,6 +24,9 @@ public class CellViewItemFixedRotation : MonoBehaviour
         transform.localRotation = Quaternion.identity;
         if (m_parentGridView != null)
         {
+            // Takes the grid's unrotated world orientation so it matches items enabled earlier.
+            Transform gridTransform = m_parentGridView.transform;
+            transform.rotation = gridTransform.rotation * Quaternion.Inverse(gridTransform.localRotation);
             m_parentGridView.OnRotation += OnRotation;
         }
     }
