@@ -22,6 +22,7 @@ public class ChangeColorFeedback : MonoBehaviour
 	private Animator					m_animator;
 	private Coroutine					m_animationRoutine;
 	private ConstantColorPalette		m_constantPalette;
+	private Material					m_shadowMaterial;
 
 	public ChangeColorFeedback SelectColor(int nColorId, Color color)
 	{
@@ -38,7 +39,7 @@ public class ChangeColorFeedback : MonoBehaviour
 			m_fakeCell.SetColorTile(m_constantPalette.GetColorTile(cellColor));
 			m_fakeCell.gameObject.SetActive(true);
 			m_textShadow.outlineColor = color;
-			m_textShadow.fontSharedMaterial.SetColor(ShaderUtilities.ID_UnderlayColor, color);
+			m_shadowMaterial.SetColor(ShaderUtilities.ID_UnderlayColor, color);
 			m_text.text = lwSingletonMonoBehaviour<GameSingleton>.instance.langManager.GetString(m_message);
 			m_textShadow.text = m_text.text;
 			gameObject.SetActive(true);
@@ -70,12 +71,19 @@ public class ChangeColorFeedback : MonoBehaviour
 		fakeCellAnimator.enabled = false;
 		m_fakeCell.gameObject.SetActive(false);
 		m_constantPalette = lwSingletonMonoBehaviour<GameSingleton>.instance.constantColorPalette;
+		m_shadowMaterial = new Material(m_textShadow.fontSharedMaterial);
+		m_textShadow.fontSharedMaterial = m_shadowMaterial;
 	}
 
 	private void OnDestroy()
 	{
 		m_constantPalette = null;
 		m_animator = null;
+		if (m_shadowMaterial != null)
+		{
+			Destroy(m_shadowMaterial);
+			m_shadowMaterial = null;
+		}
 	}
 
 	private IEnumerator DeactivateGameObjectWhenAnimationsHaveEnded()
