@@ -278,7 +278,7 @@ public class ChestRewardManager : ILoadLevelDesignFile
 			}
 
 			// Add a card for each skill upgrade
-			for (int idx = 0; idx < nBonusCardsPerChest; ++idx)
+			for (int idx = 0; idx < nBonusCardsPerChest && gameItems.Length > 0; ++idx)
 			{
 				// Pick a card...
 				int nUnknownIndex = UnityEngine.Random.Range (0, nTotalRelativeProba);
