@@ -71,8 +71,8 @@ public class ClassicTimeCounterWarningState : StateMachineBehaviour
                 xPosition = position0.x;
             }
 
-            // Rows are averaged between rowIndex and the next row: height 4 gives rows 1 and 2,
-            // height 5 gives rows 2 and 3.
+            // For an even height, rows are averaged between rowIndex and the next row: height 4
+            // gives rows 1 and 2; for odd height 5, row 2 is the centre.
             int rowIndex = (int)gridModel.cellArray.nHeight / 2;
             if (gridModel.cellArray.nHeight % 2 == 0)
             {
@@ -84,7 +84,7 @@ public class ClassicTimeCounterWarningState : StateMachineBehaviour
             int normalIndex = (int)(gridModel.cellArray.nWidth * rowIndex);
             var position2 = cellArrayView.GetCellPosition(normalIndex);
             var position3 = cellArrayView.GetCellPosition((int)(normalIndex + gridModel.cellArray.nWidth));
-            float yPosition = (position2.y + position3.y) / 2f;
+            float yPosition = gridModel.cellArray.nHeight % 2 == 0 ? (position2.y + position3.y) / 2f : position2.y;
 
             m_transformToMove.position = new Vector2(xPosition, yPosition);
         }
