@@ -183,7 +183,7 @@ public class ClueArrayModel : lwBase
 			{
 				OnOldCell(cellIndex);
 			}
-			else if(m_cells[cellIndex].colorIndex == m_color)
+			else if(m_cells[cellIndex].colorIndex == m_color && !m_cells[cellIndex].IsHole())
 			{
 				OnNewCell(cellIndex);
 			}
