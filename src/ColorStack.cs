@@ -478,6 +478,11 @@ public class ColorStack : MonoBehaviour
 
             StartCoroutine(SelreniaTools.Delay(m_fDelayToShowTilde, () =>
             {
+                if (m_nCount - m_nEndCount != 0 || !m_bIsVisible)
+                {
+                    return;
+                }
+
                 if (m_magnet != null)
                 {
                     m_magnet.gameObject.SetActive(false);
