@@ -39,8 +39,8 @@ public class CountdownTimer : MonoBehaviour {
 		m_sTextId = sTextId;
 		m_nEndOfOffer = nEndOfOffer;
 
-		// Callbacks accumulate across repeated Init calls until DisableAndDisplay or a removal
-		// clears them.
+		// Callbacks accumulate across repeated Init calls until the timer ends, DisableAndDisplay
+		// or a removal clears them.
 		m_cbkEndOfTimer += cbkEndOfTimer;
 		WriteTimer();
 		// The first text is written right away, then refreshed every second after a one-second
@@ -71,7 +71,9 @@ public class CountdownTimer : MonoBehaviour {
 	void OnTimerEnded() {
 
 		if (m_cbkEndOfTimer != null) {
-			m_cbkEndOfTimer();
+			Action cbkEnded = m_cbkEndOfTimer;
+			m_cbkEndOfTimer = null;
+			cbkEnded();
         }
         // With no method name, this cancels every Invoke on this behaviour, not only UpdateTimer.
         CancelInvoke();
