@@ -83,6 +83,7 @@ public class CurrencyCounter : MonoBehaviour
 	void OnDisable()
 	{
 		m_currencyAnimations.Clear();
+		m_bIsInAnimation = false;
 		if( lwSingletonMonoBehaviour<GameSingleton>.IsInstanceValid() )
 		{
 			UpdateCurrency();
