@@ -363,6 +363,8 @@ public class CurtainsTransition : MonoBehaviour {
 
         if (bShow)
         {
+            m_imgLoadingBackground.enabled = true;
+            m_imgLoadingFill.enabled = true;
             if (m_bIsSplashScreen)
             {
                 m_imgLoadingFill.fillAmount = 0.33f; // Don't know why but in splash screen case it's default 33%...
@@ -389,6 +391,8 @@ public class CurtainsTransition : MonoBehaviour {
                 cgFade = m_cgFadeToMenu;
             }break;
         }
+        if (bShow && cgFade != null)
+            cgFade.gameObject.SetActive(true);
         AnimationCurve animEase = AnimationCurve.EaseInOut(0f, 0f, 1f, 1f);
         float fStartTime = Time.time;
         float fEndTime = Time.time + m_fFadeTransitionTime;
@@ -609,12 +613,18 @@ public class CurtainsTransition : MonoBehaviour {
         {
             int nCount = m_wipeDataArray.Length;
             int nWipedObjectCount = 0;
+            WipeData.State eTargetState = bShow ? WipeData.State.Idle : WipeData.State.Hidden;
+            for (int i = 0; i < nCount; i++)
+            {
+                if (m_wipeDataArray[i].m_eState == eTargetState)
+                    nWipedObjectCount++;
+            }
 
             float fTime = Time.time;
 
             // Each tile is counted once, when its state first flips, so the loop ends only after
-            // every tile has passed its delay; tiles already in the target state are never
-            // counted, so a repeat call with no state change would not end this loop.
+            // every tile has passed its delay; tiles already in the target state are counted
+            // up front, so a repeat call with no state change ends at once.
             while (nWipedObjectCount < nCount)
             {
                 float fElapsedTime = Time.time - fTime;
