@@ -161,6 +161,11 @@ public class DifficultyRangeManager : ILoadLevelDesignFile
 						m_rqChestTypes[nI] = new RandomQueue( m_nChestOccurrences == null ? null : m_nChestOccurrences[nI] );
 						m_rqChestTypes[nI].Deserialize( kSerializedAttributes [ nI + 1 ] );
 					}	
+					for ( int nI = 0; nI < m_rqChestTypes.Length; ++nI )
+					{
+						if ( m_rqChestTypes[nI] == null )
+							m_rqChestTypes[nI] = new RandomQueue( m_nChestOccurrences[nI] );
+					}
 				}
 			}
 
@@ -172,6 +177,7 @@ public class DifficultyRangeManager : ILoadLevelDesignFile
 		catch (Exception e)
 		{
 			Debug.LogError("DifficultyRange " + e.Message + "\n\nData-" + sData);
+			ResetRandomQueues();
 		}
 	}
 }
