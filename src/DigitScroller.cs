@@ -55,8 +55,8 @@ public class DigitScroller : MonoBehaviour
                 m_rtRoot.anchoredPosition += new Vector2(0, -DIGIT_DISTANCE * nLoops);
             }
 
-            // C# % keeps the sign, so going below 0 can give a negative digit here.
-            nCurrentDigit = (nCurrentDigit - nLoops) % 10;
+            // C# % keeps the sign, so 10 is added before the second % to wrap below 0 back to 9.
+            nCurrentDigit = ((nCurrentDigit - nLoops) % 10 + 10) % 10;
             m_txtBottomDigit.text = nCurrentDigit.ToString();
             m_txtTopDigit.text = ((nCurrentDigit + 1) % 10).ToString();
 
