@@ -38,8 +38,8 @@ public class EmptyCardMetaGameView : MonoBehaviour {
 		m_cbkClick				= cbkClick;
 		m_cbkLevelUpComplete	= cbkLevelUpComplete;
 		m_cardMetagameViewPool	= cardMetagameViewPool;
-		// Stored as a magnitude; OnScrollChanged divides by it, so a zero extremity (single-column
-		// tier) yields an infinite or NaN ratio.
+		// Stored as a magnitude; OnScrollChanged divides by it, and a zero extremity (single-column
+		// tier) is treated as the midpoint ratio.
 		m_fPosExtremity			= Mathf.Abs(fPosExtremity);
 
 		// Captured once at Init; scrolling offsets are always reapplied from this base, never
@@ -94,7 +94,7 @@ public class EmptyCardMetaGameView : MonoBehaviour {
 		float	fPosX		= m_vDefaultPos.x + fPosMax;
 		// Maps x from [-max, +max] to ratio [0, 1]; e.g. max 346, x -346 gives 0, x 346 gives 1. A
 		// negative scale offset mirrors it so the widening pushes cards the other way.
-		float	fRatio		= 0.5f * fPosX / fPosMax;
+		float	fRatio		= (fPosMax > 0.0f) ? 0.5f * fPosX / fPosMax : 0.5f;
 		if (fPosScaleOffset < 0.0f)
 			fRatio = 1.0f - fRatio;
 		m_rtSelf.anchoredPosition += new Vector2(fExtOffset * fRatio, 0.0f);
