@@ -135,8 +135,8 @@ public class ErrorManager : lwBaseBehaviour {
                 break;
             case GameEnums.ErrorType.TooBigBlock:
                 m_lastTooBigBlockErrorData = (ErrorDataTools.TooBigBlockErrorData)data;
-                // This reads the stored TooFar data rather than the data just received.
-                bInRow = m_lastTooFarErrorData.bInRow;
+                // This reads the TooBigBlock data just received.
+                bInRow = m_lastTooBigBlockErrorData.bInRow;
                 break;
             case GameEnums.ErrorType.ExtremGrayedClue:
                 m_lastExtremGrayedClueErrorData = (ErrorDataTools.ExtremGrayedClueErrorData)data;
