@@ -243,16 +243,15 @@ public class FlowLayout : LayoutGroup
     }
 
     /// <summary>
-    /// The result is the signed distance from start to stop. A negative direction gives a negative
-    /// space, for example 10 - 190 = -180.
+    /// The result is the distance from start to stop measured along the direction, for example
+    /// (10 - 190) * -1 = 180.
     /// </summary>
     private static float CalculateAvailableSpaceOnAxis(int axisDirection, float startOffset, float stopOffset)
     {
         // compute how many space we can use on axis
-        float mainAxisAvailableSpace = stopOffset - startOffset;
-        // The space is cleared only when its sign disagrees with the direction, so a leftward or
-        // downward flow keeps its negative value.
-        if (mainAxisAvailableSpace * axisDirection < 0)
+        float mainAxisAvailableSpace = (stopOffset - startOffset) * axisDirection;
+        // The space is cleared when it is negative along the direction.
+        if (mainAxisAvailableSpace < 0)
         {
             mainAxisAvailableSpace = 0; // case of children at the other side of the panel
         }
@@ -302,7 +301,7 @@ public class FlowLayout : LayoutGroup
             }
 
             // add the size
-            currentMainAxisSize += spacing[0] + childrenSizes[i].x;
+            currentMainAxisSize += (nbElementAdded > 0 ? spacing[0] : 0.0f) + childrenSizes[i].x;
             secundaryAxisCurrentLineHeight = Mathf.Max(secundaryAxisCurrentLineHeight, childrenSizes[i].y);
             ++nbElementAdded;
         }
@@ -393,7 +392,7 @@ public class FlowLayout : LayoutGroup
             List<int> iChildrenOnCurrentLine = new List<int>();
 
             // add elements of line
-            while ((iChildrenProcessed < rectChildren.Count) && ((iChildrenOnCurrentLine.Count == 0) || (currentLineOffset + childrenSizes[iChildrenProcessed][mainAxis] <= mainAxisAvailableSpace)))
+            while ((iChildrenProcessed < rectChildren.Count) && ((iChildrenOnCurrentLine.Count == 0) || (currentLineOffset + m_spacing[mainAxis] + childrenSizes[iChildrenProcessed].x <= mainAxisAvailableSpace)))
             {
                 // For negative directions the line is built reversed, so the positioning loop
                 // below can always walk forward from the start offset.
@@ -411,8 +410,8 @@ public class FlowLayout : LayoutGroup
                 {
                     currentLineOffset += m_spacing[mainAxis]; // have a spacing
                 }
-                currentLineOffset += childrenSizes[iChildrenProcessed][mainAxis];
-                currentLineMaxRequestedOffsetOnSecondaryAxis = Mathf.Max(currentLineMaxRequestedOffsetOnSecondaryAxis, childrenSizes[iChildrenProcessed][secundaryAxis]);
+                currentLineOffset += childrenSizes[iChildrenProcessed].x;
+                currentLineMaxRequestedOffsetOnSecondaryAxis = Mathf.Max(currentLineMaxRequestedOffsetOnSecondaryAxis, childrenSizes[iChildrenProcessed].y);
 
                 // next child
                 iChildrenProcessed += 1;
@@ -428,7 +427,7 @@ public class FlowLayout : LayoutGroup
                 for (int i = 0; i < iChildrenOnCurrentLine.Count; ++i)
                 {
                     RectTransform child = rectChildren[iChildrenOnCurrentLine[i]];
-                    Vector2 childSize = childrenSizes[iChildrenOnCurrentLine[i]];
+                    Vector2 childSize = GetSpacingVector(mainAxis, childrenSizes[iChildrenOnCurrentLine[i]]);
 
                     // state that we manage child their transform
                     m_Tracker.Add(this, child, DrivenTransformProperties.Anchors
