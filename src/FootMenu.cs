@@ -116,6 +116,9 @@ public class FootMenu : MonoBehaviour
     //-------------------------------------------------------------------------
     public void UpdateMultiNotification()
     {
+        if( m_goMultiNotification == null )
+            return;
+
         GameSingleton      sGame    = GameSingleton.instance;
         m_goMultiNotification.SetActive( sGame.tutoManager.IsMultiUnlocked() && sGame.dailyRewardManager.HasDailyRewards() );
     }
@@ -413,13 +416,12 @@ public class FootMenu : MonoBehaviour
             lwTools.SetParent( instance.transform, m_goMultiNotification.transform, Vector2.zero, Vector3.one );
         }
         
+        // The animator is fetched before the notification updates, which reach m_animator.
+        m_animator = GetComponent<Animator>();
+
         UpdateShopNotification();
         UpdateCollectionNotifications();
         UpdateQuestsNotification();
-
-        // The animator is fetched last, so anything in Awake above reaching m_animator (such as
-        // the shop notification path) runs before it is assigned.
-        m_animator = GetComponent<Animator>();
     }
     //-------------------------------------------------------------------------
     void Start()
