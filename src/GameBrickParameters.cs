@@ -1,5 +1,6 @@
 using System;
 using System.Text;
+using System.Globalization;
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -154,7 +155,7 @@ public class FreezeParameterData : GameBrickParameters
 			}
 
 			// Reliefmap.
-			m_reliefMapFillingRate = float.Parse(dataSplit[1]);
+			m_reliefMapFillingRate = float.Parse(dataSplit[1], CultureInfo.InvariantCulture);
 		}
 	}
 
@@ -174,7 +175,7 @@ public class FreezeParameterData : GameBrickParameters
 			deserializationString.Append(i < m_freezeDetails.nLength - 1 ? "|" : ";");
 		}
 
-		deserializationString.Append(m_reliefMapFillingRate);
+		deserializationString.Append(m_reliefMapFillingRate.ToString(CultureInfo.InvariantCulture));
 		return deserializationString.ToString();
 	}
 
