@@ -66,7 +66,7 @@ public class GameInputs : MonoBehaviour
                     vPos = touch.position;
                     // Release clears the tracking, so a later Began in the same frame can start a
                     // new Press.
-                    if (touch.phase == TouchPhase.Ended)
+                    if ((touch.phase == TouchPhase.Ended) || (touch.phase == TouchPhase.Canceled))
                     {
                         eInputType = MouseInputType.Release;
                         m_nTouchId = -1;
