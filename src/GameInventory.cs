@@ -752,7 +752,7 @@ public class GameInventory
 					if (nItemCountInventory==nItemCountServer)
 					{
 						//now check local int values vs server int values
-						for(int i=0;i<nItemCountInventory;i++)
+						foreach(int i in localItemSet.GetDictionary().Keys)
 						{
 							//normal energy is time based, so it may differ from the server
 							if(t==(int)ItemType.Energy&&i==(int)Energy.Normal)
