@@ -2318,6 +2318,15 @@ public class GameManager : lwBaseBehaviour
 			cellAvailableFlag |= CellModel.FreeFlags.AllowLocked;
 		}
 
+		// A random reveal gets both searches in one list.
+		if( eType == BonusFreeCellType.RandomReveal && nSolutionCount > 0 && nCount - nSolutionCount > 0 )
+		{
+			Action<List<int>> finalAction = nResultAction;
+			List<int> nMergedCells = new List<int>();
+			int nPendingCount = 2;
+			nResultAction = result => { nMergedCells.AddRange( result ); if( --nPendingCount == 0 ) finalAction( nMergedCells ); };
+		}
+
 		// Seek Present Solution
 		if( nSolutionCount > 0 )
 		{
@@ -3202,7 +3211,7 @@ public class GameManager : lwBaseBehaviour
 
 			if( modifList != null && ! bIsInLastColor )
 			{
-				TriggerModifListEffects( cellList[i], cellList.Count, ref modifListCopy );
+				TriggerModifListEffects( cellList[i], nCellCount - i, ref modifListCopy );
 			}
 
 			if( fDelayBetweenTiles > 0 )
@@ -3244,9 +3253,9 @@ public class GameManager : lwBaseBehaviour
 				switch( state.previousSpecialState )
 				{
 					case GameEnums.CellSpecialState.Pattern:
-						// This compares a cell id with the drawn count minus 1, not an index
-						// within the move.
-						if( cellIdDrawn == cellsDrawnCount - 1 )
+						// cellsDrawnCount counts the cells left in the move, this one included,
+						// so the points come with the last cell drawn.
+						if( cellsDrawnCount == 1 )
 						{
 							DisplayAndAddScore(
 								GameParams.BRICKS_PATTERN_VALUE,
@@ -4304,14 +4313,15 @@ public class GameManager : lwBaseBehaviour
 	private IEnumerator RotateGridRoutine( float fDelay = 0f, float fDeltaTime = 0f )
 	{
 		// A pending warning rotation is cancelled before the real one starts, so the two never
-		// drive the grid at the same time. m_bIsRotatingGrid being true is taken as proof that
-		// m_preRotateGridRoutine is the running one.
-		if(m_bIsRotatingGrid)
+		// drive the grid at the same time. A full rotation still running is waited for.
+		if(m_bIsRotatingGrid && m_preRotateGridRoutine != null)
 		{
 			StopCoroutine(m_preRotateGridRoutine);
 			m_preRotateGridRoutine = null;
 			m_bIsRotatingGrid = false;
 		}
+
+		while( m_bIsRotatingGrid ) yield return null;
 
 		m_bIsRotatingGrid				= true;
 		if( fDelay > 0f )
