@@ -288,6 +288,10 @@ public class GameMenu : lwBaseBehaviour
         {
           m_popupMenuList[ i ].DestroyMe();
         }
+        if( m_popupMenuList.Count > 0 && m_nNotInteractiveCounter > 0 )
+        {
+          --m_nNotInteractiveCounter;
+        }
         m_popupMenuList.Clear();
       }
 
