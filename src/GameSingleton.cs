@@ -3144,7 +3144,7 @@ public class GameSingleton : lwSingletonMonoBehaviour<GameSingleton>
 			{
 				// A tooltip of another type comes from another prefab, so it is rebuilt. One of
 				// the same type is reused and reset.
-				DestroyImmediate( m_tooltip );
+				DestroyImmediate( m_tooltip.transform.root.gameObject );
 				m_tooltip = null;
 			}
 			else
