@@ -186,7 +186,7 @@ public class GridBorderMesh {
                         }
                     case BorderWay.Right: {
                             int nHeight = next1 / m_nWidth;
-                            if ((nHeight == 0 && bIncrease) || (nHeight == m_nHeight-1 && !bIncrease)) {
+                            if ((nHeight == 0 && !bIncrease) || (nHeight >= m_nHeight && bIncrease)) {
                                 way = bIncrease ? BorderWay.Down : BorderWay.Up;
                                 bIncrease = false;
                             }
@@ -195,7 +195,7 @@ public class GridBorderMesh {
                     case BorderWay.Down: {
                             int nWidthPos = next1 % m_nWidth;
                             if ((nWidthPos == 0 && bIncrease) || (nWidthPos == m_nWidth-1 && !bIncrease)) {
-                                way = bIncrease ? BorderWay.Left : BorderWay.Right;
+                                way = bIncrease ? BorderWay.Right : BorderWay.Left;
                                 bIncrease = false;
                             }
                             break;
@@ -206,7 +206,7 @@ public class GridBorderMesh {
                             // sides, because next1 here moves by whole rows. It can go past the
                             // last row (index >= width*height) or below zero.
                             if ((nHeight >= m_nHeight && bIncrease) || (next1 < 0 && !bIncrease)) {
-                                way = bIncrease ? BorderWay.Up : BorderWay.Down;
+                                way = bIncrease ? BorderWay.Down : BorderWay.Up;
                                 bIncrease = true;
                             }
                             break;
@@ -229,18 +229,18 @@ public class GridBorderMesh {
                                 break;
                             }
                         case BorderWay.Right: {
-                                way = bIncrease ? BorderWay.Left : BorderWay.Right;
+                                way = bIncrease ? BorderWay.Up : BorderWay.Down;
                                 bIncrease = true;
                                 break;
                             }
                         case BorderWay.Down: {
                                 way = bIncrease ? BorderWay.Left : BorderWay.Right;
-                                bIncrease = false;
+                                bIncrease = true;
                                 break;
                             }
                         case BorderWay.Left: {
                                 way = bIncrease ? BorderWay.Up : BorderWay.Down;
-                                bIncrease = true;
+                                bIncrease = false;
                                 break;
                             }
                     }
@@ -262,17 +262,17 @@ public class GridBorderMesh {
                                 break;
                             }
                         case BorderWay.Right: {
-                                way = bIncrease ? BorderWay.Right : BorderWay.Left;
+                                way = bIncrease ? BorderWay.Down : BorderWay.Up;
                                 bIncrease = false;
                                 break;
                             }
                         case BorderWay.Down: {
                                 way = bIncrease ? BorderWay.Right : BorderWay.Left;
-                                bIncrease = true;
+                                bIncrease = false;
                                 break;
                             }
                         case BorderWay.Left: {
-                                way = bIncrease ? BorderWay.Left : BorderWay.Right;
+                                way = bIncrease ? BorderWay.Down : BorderWay.Up;
                                 bIncrease = true;
                                 break;
                             }
