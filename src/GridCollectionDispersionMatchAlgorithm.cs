@@ -154,8 +154,8 @@ public static class GridCollectionDispersionMatchAlgorithm
                 else
                 {
                     // The criteria ask for this type but no grid cell of this type met any slot,
-                    // so the grid cannot fit.
-                    bSolvable = false;
+                    // so the grid cannot fit unless every slot of this type is optional.
+                    bSolvable = !searchSlotList.Exists(slot => slot.isMandatory);
                     // A type in the criteria dispersion set doesn't have been found in the grid dispersion set.
                 }
             }
@@ -308,10 +308,9 @@ public static class GridCollectionDispersionMatchAlgorithm
         List<int> cellIndexList = new List<int>(a_cellIndexReferences.Keys);
         List<List<int>> searchSlotReferenceList = new List<List<int>>(a_cellIndexReferences.Values);
 
-        // This loop stops at the first cell that makes no change, since it only continues while
-        // the result is something other than NoChanges. Cells beyond that one wait for the outer
-        // loop in Reduce to call again.
-        for (int i = 0; i < cellIndexList.Count && result != ReductionResult.NoChanges; ++i)
+        // This loop visits every cell and stops early only when the result is NoMatch. The outer
+        // loop in Reduce calls again while changes are made.
+        for (int i = 0; i < cellIndexList.Count && result != ReductionResult.NoMatch; ++i)
         {
             // A cell that lost all its slots gives NoMatch here, even though the final check only
             // counts slots and would not fail on a leftover cell.
