@@ -448,7 +448,7 @@ public partial class GridController : lwBase
 
 	private IEnumerator SimuDrawCellsRoutine(float fDelayBetweenCells, bool bUpdateScore)
 	{
-		if (m_lastMoveResult != null)
+		if (m_lastMoveResult != null && m_lastMoveResult.m_bIsValid)
 		{
 			DrawnData drawnData			= new DrawnData();
 			drawnData.SetDrawnList(new List<int>(m_lastMoveResult.m_nDrawnCells));
