@@ -897,6 +897,16 @@ public partial class GridView : BaseView<GridModel>
 
             m_tutoViewsDico.Clear();
         }
+
+        if (m_tutoViewsRoutine != null)
+        {
+            foreach (KeyValuePair<string, Coroutine> kv in m_tutoViewsRoutine)
+            {
+                StopCoroutine(kv.Value);
+            }
+
+            m_tutoViewsRoutine.Clear();
+        }
     }
 
     public ClueColorView GetClueColorView(byte nColorId)
