@@ -482,6 +482,7 @@ public class KiviatDiagram : MonoBehaviour
         // The loop exits before the coefficient reaches 1, so this snaps to the exact end values.
         // With fDuration <= 0 this is the only update.
         CommitAnimation();
+        m_animRoutine = null;
 
         if (onEndAnimationAction != null)
             onEndAnimationAction();
