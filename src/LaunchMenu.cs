@@ -972,7 +972,7 @@ public class LaunchMenu : GameMenu
 	//-------------------------------------------------------
 	private void SetQuestNotifIcon(bool bActive)
 	{
-		m_animatorQuestNotifIcon.SetBool(ms_questNotifAnimationBoolean, false);
+		m_animatorQuestNotifIcon.SetBool(ms_questNotifAnimationBoolean, bActive);
 	}
 
 	//-------------------------------------------------------
