@@ -696,7 +696,7 @@ public class LeaderboardMenu : GameMenu, IPooledScrollRectManager
 		float fsrHeight = m_srPlayers.GetComponent<RectTransform>().rect.height;
 		float fContentHeight = m_srPlayers.content.rect.height;
 		// Normalized position where 1 is the top; aims to center the self row in the viewport.
-		m_srPlayers.verticalNormalizedPosition = (fContentHeight + fSelfPosition - fsrHeight * 0.5f) / (fContentHeight - fsrHeight);
+		m_srPlayers.verticalNormalizedPosition = (fContentHeight - fSelfPosition - fsrHeight * 0.5f) / (fContentHeight - fsrHeight);
 	}
 
 	PlayerRankView GetItemPrefab()
