@@ -174,7 +174,7 @@ public static class Level
             foreach( Options optionIter in Enum.GetValues(typeof(Options)) )
             {
                 OptionData data;
-                if( m_dataDictionary.TryGetValue( optionIter, out data ) )
+                if( ( xOptions & optionIter ) != 0 && m_dataDictionary.TryGetValue( optionIter, out data ) )
                 {
                     dataArray.Add( data );
                 }
