@@ -192,9 +192,9 @@ public class LevelTransitionManager : MonoBehaviour
 			animHudHeader.enabled = true;
 
 			while(tutoMgr.tutoAnimation != null && !tutoMgr.tutoAnimation.bIsAnimationUpdated) yield return null;
-			// Throws if tutoAnimation became null during the wait, because the loop above also
+			// Skipped if tutoAnimation became null during the wait, because the loop above also
 			// ends on null.
-			tutoMgr.tutoAnimation.ExecuteCommand("FadeOut");
+			if(tutoMgr.tutoAnimation != null) tutoMgr.tutoAnimation.ExecuteCommand("FadeOut");
 
 			yield return new WaitForSeconds(0.2f);
 			// The grid is shown 0.2 s after the tutorial fade-out starts.
