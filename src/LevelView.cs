@@ -220,9 +220,9 @@ public class LevelView : BaseView<LevelModel>
 	{
 		ColorPaletteGenerator generator = null;
 
-		// With -1 the count is 3, or the length of colors; otherwise it is capped at
-		// colors.Length. Example: count 5 with 4 colors gives 4.
-		nColorCount = nColorCount == -1 ? (colors == null ? 3 : colors.Length) : (colors == null ? nColorCount : Mathf.Min(colors.Length, nColorCount));
+		// With -1 the count is 3, or the length of colors; otherwise the given count is
+		// kept. Example: count 5 with 4 colors gives 5.
+		nColorCount = nColorCount == -1 ? (colors == null ? 3 : colors.Length) : nColorCount;
 		
 		// Ok already elements
 		if(colors != null && colors.Length == nColorCount)
