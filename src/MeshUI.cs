@@ -40,6 +40,8 @@ public class MeshUI : UIBehaviour
         m_mesh = mesh;
         // Copies the mesh so UV, vertex and colour edits never change the shared source asset.
         m_meshCopy = Instantiate(m_mesh);
+        if (material != m_material)
+            m_matCopy = null;
         m_material = material;
         m_bAdjustToRectTransform = bAdjust;
         m_v2MeshSize = new Vector2(fMeshSizeX, fMeshSizeY);
