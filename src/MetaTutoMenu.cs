@@ -220,7 +220,7 @@ public class MetaTutoMenu
                         {
                             if (m_sParam == "All")
                                 tooltip.ForceClose();
-                            else
+                            else if (tooltip.m_rtTooltip != null)
                                 tooltip.m_rtTooltip.gameObject.SetActive(false);
                         }
                     }
