@@ -56,7 +56,11 @@ public class MoveToFrontTool : MonoBehaviour
 		// The layer is saved so SetToBack can restore it.
 		m_previousLayer = gameObject.layer;
 		gameObject.layer = LayerMask.NameToLayer("UI");
+		Canvas existingCanvas = GetComponent<Canvas>();
+		GraphicRaycaster existingRaycaster = GetComponent<GraphicRaycaster>();
         SelreniaTools.SetSorting(gameObject, sLayer, 1, true);
+		if (existingCanvas == null) m_canvas = GetComponent<Canvas>();
+		if (existingRaycaster == null) m_raycaster = GetComponent<GraphicRaycaster>();
     }
 
 	void SetToBack()
@@ -71,8 +75,8 @@ public class MoveToFrontTool : MonoBehaviour
 		if (m_bKillCanvas)
 		{
 			m_bKillCanvas = false;
-			// Only the canvas and raycaster kept in these fields are removed; nothing in this
-			// class assigns them.
+			// Only the canvas and raycaster kept in these fields are removed; they are the ones
+			// added when the element was brought to front.
 			if (m_raycaster != null)
 			{
 				Destroy(m_raycaster);
