@@ -27,6 +27,13 @@ public class NumberScroller : MonoBehaviour
             // Once digits exist, a zero-duration scroll from the previous value updates them to
             // nNumber.
             Scroll(nNumber - 1, nNumber, 0f);
+
+            // Digits above the new number's length are set as well.
+            int nCovered = 0;
+            for (int n = nNumber; n > 0; n /= 10)
+                nCovered++;
+            for (int i = nCovered; i < m_digits.Count; i++)
+                StartCoroutine(m_digits[i].Scroll(nNumber - 1, nNumber, 0f));
         }
         else
         {
