@@ -242,10 +242,12 @@ public class ObjectivesMenu : GameMenu
         // progress and are drawn as empty quest items.
         int count = Mathf.Max(progressList.Count, MAX_QUESTS);
 
-        // The array is sized only when it is null, so the slot count is fixed until DestroyItems
-        // clears it.
+        // The array is sized when it is null and grown when more slots are needed, keeping the
+        // existing widgets until DestroyItems clears it.
         if(m_items == null)
             m_items = new ObjectiveItem[count];
+        else if(m_items.Length < count)
+            System.Array.Resize(ref m_items, count);
 
         for(int i = 0; i < count; i++)
         {
