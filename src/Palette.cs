@@ -33,7 +33,7 @@ public class Palette : lwBase
         // The copy gets its own array, so later sorting of one palette does not affect the other.
         m_colorArray = new Color[ model.GetColorCount( ) ] ;
 
-        // A byte counter is enough for the at most 7 colors a built palette has, but it would wrap
+        // A byte counter is enough for the few colors a built palette has, but it would wrap
         // and loop forever past 255 colors.
         for ( byte i = 0 ; i < m_colorArray.Length ; i ++ )
         {
@@ -144,8 +144,8 @@ public class Palette : lwBase
     {
         //construct a color palette by extracting the used colors
         const int MAX_NUM_PALETTECOLORS = 7;
-        // Fixed capacity of 7. An eighth distinct cell color would index past the end and throw.
-        Color [] TempColorArray = new Color[MAX_NUM_PALETTECOLORS] ;
+        // Capacity covers every source color, since distinct cell colors cannot outnumber them.
+        Color [] TempColorArray = new Color[ Mathf.Max ( MAX_NUM_PALETTECOLORS , colorArray.Length ) ] ;
         byte NumUsedColors = 0 ;
         for ( int row = 0 ; row < cellArray.nHeight ; row ++ )
         {
