@@ -112,7 +112,7 @@ public class PlayerRankView : MonoBehaviour
                 bShowScore = false;
         }
         
-		m_gridView.gameObject.SetActive(bShowScore);
+		m_gridView.gameObject.SetActive(bShowCard && bShowScore);
         if (bShowCard && bShowScore)
         {
             m_gridView.Init(card, false, 296.0f);
