@@ -235,8 +235,8 @@ public class PowerUpDragHandler : UIBehaviour, IBeginDragHandler, IDragHandler, 
     {
         if(bError == true)
         {
-            m_dragObject.SetActive(false);
-            // The Animator is looked up on a hidden object, and this object must contain an
+            m_dragObject.SetActive(true);
+            // The Animator is looked up on the shown object, and this object must contain an
             // Animator or the call fails.
             m_dragObject.GetComponentInChildren<Animator>().SetTrigger("OnError");
 
