@@ -52,11 +52,15 @@ public class ProfileMenu : GameMenu
     /// <param name="param">Initial parameters to pass</param>
     public override void Init(object param)
     {
-        // Only skill-rank animation data opens the Perks tab. Any other param is ignored and no
-        // initialization happens here.
+        // Only skill-rank animation data opens the Perks tab. Any other param is ignored and the
+        // Stats tab is opened by default.
         if (param is SkillRankMenu.StartAnimationData)
         {
             Init(Tab.Perks, param );
+        }
+        else
+        {
+            Init(Tab.Stats);
         }
     }
 
