@@ -35,6 +35,21 @@ public class ScoreCounterBase : UIBehaviour
 			m_counterRoutine = StartCoroutine(UpdateScoreVisualRoutine());
 	}
 
+	protected override void OnEnable()
+	{
+		base.OnEnable();
+
+		if (m_isScoreUpdated && m_counterRoutine == null && gameObject.activeInHierarchy)
+			m_counterRoutine = StartCoroutine(UpdateScoreVisualRoutine());
+	}
+
+	protected override void OnDisable()
+	{
+		base.OnDisable();
+
+		m_counterRoutine = null;
+	}
+
 
 	protected override void Awake()
 	{
