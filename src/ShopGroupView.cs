@@ -180,14 +180,14 @@ public class ShopGroupView : MonoBehaviour
 
                 if(kvp.Value.Count == 0)
                 {
-                    // A row emptied of items is removed; the group goes once no rows remain, which
-                    // includes the hidden template entry.
+                    // A row emptied of items is removed; the group goes once only the hidden
+                    // template entry remains.
                     Destroy(kvp.Key);
 
                     // Removing during foreach is only possible because of the break that follows.
                     m_rowsDic.Remove(kvp.Key);
 
-                    if(m_rowsDic.Count == 0)
+                    if(m_rowsDic.Count == 0 || (m_rowsDic.Count == 1 && m_rowsDic.ContainsKey(m_goRow)))
                     {
                         Destroy(gameObject);
                     }
