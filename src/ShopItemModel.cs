@@ -162,9 +162,9 @@ public abstract class ShopItemModel
             else
             {
                 int nItemValue = m_shopItemInfo.itemsSpend[0].nValue;
-                // With bPromotion on a sale, the internal price shown is the non-sale value, so
+                // Without bPromotion on a sale, the internal price shown is the non-sale value, so
                 // the pair of calls can show old and new prices.
-                if (bPromotion && m_shopItemInfo.IsOnSale())
+                if (!bPromotion && m_shopItemInfo.IsOnSale())
                 {
                     nItemValue = m_shopItemInfo.itemsSpend[0].nNonSaleValue;
                 }
