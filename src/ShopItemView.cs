@@ -93,7 +93,7 @@ public class ShopItemView : MonoBehaviour
             m_imgItem.sprite = spriteItem;
         }
 
-        if (spriteItem == null)
+        if (spriteItem == null && m_imgItem != null)
         {
             m_imgItem.enabled = false;
         }
@@ -169,7 +169,7 @@ public class ShopItemView : MonoBehaviour
 				ShopAdData adData = m_pGame.shop.GetAdDatas()[m_nAdDataRollId];
 				SetInteractible( adData.bAvailable );
 			}
-			else
+			else if (m_goAdNotification != null)
 			{
 				m_goAdNotification.SetActive(false);
 			}
@@ -253,7 +253,10 @@ public class ShopItemView : MonoBehaviour
 		{
 			m_pGame.footMenu.EnableSpecialOffer(ShopManager.SpecialOfferType.ShopAd, true);
 		}
-		// A full Init registers the inventory, price and language callbacks again on each renewal.
+		// A full Init registers the inventory, price and language callbacks again, so they are removed first.
+		m_pGame.inventory.RemoveCallback(OnInventoryChanged);
+		m_pGame.payment.RemovePriceInfoCallback(OnPriceInfo);
+		m_pGame.langManager.m_onLanguageChangedEvent -= WriteLanguageDependantTexts;
 		Init(adData.shopInfo, m_shopContext, m_groupView, m_nAdDataRollId);
 	}
 
