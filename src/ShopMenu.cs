@@ -366,7 +366,7 @@ public class ShopMenu : GameMenu
 
 						// When no tier bundle is displayable anymore but one was remembered, the
 						// Bundles group is rebuilt once to drop it and the key is cleared.
-						if (!bRefresh[i] && !string.IsNullOrEmpty (m_sCurrentTierBundleDisplayed)) {
+						if (!bRefresh[i] && !string.IsNullOrEmpty (m_sCurrentTierBundleDisplayed) && !m_pGame.shop.CanDisplayTierBundle ()) {
 							bRefresh [i] = true;
 							m_sCurrentTierBundleDisplayed = null;
 						}
