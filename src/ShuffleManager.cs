@@ -613,6 +613,9 @@ public class ShuffleManager
 
 					ForceCardModel((int)m_nCardId);
 					SetupLevelOptions();
+					if (m_levelModel != null) {
+						m_levelModel.optionsDataDictionary = m_levelOptions;
+					}
 				}
 			}
 		}
