@@ -787,11 +787,11 @@ public class ShuffleRuleManager : ILoadLevelDesignFile
 			}
 			
 			// The rate is a percentage: a draw in 0..99 below the rate removes the previously
-			// dealt card from the pool, even when it was the only one left.
+			// dealt card from the pool, unless the pool holds only one card.
 			if(UnityEngine.Random.Range(0, 100) < nRate)
 			{
 				int nTotalShuffleCount = ruleContext.shuffleResults.Count;
-				if(nTotalShuffleCount > 0)
+				if(nTotalShuffleCount > 0 && ruleContext.availableCards.Count > 1)
 				{
 					CardModel lastCardModel = ruleContext.shuffleResults[nTotalShuffleCount - 1].cardModel;
 					RemoveAvailableCard(ruleContext, lastCardModel);
