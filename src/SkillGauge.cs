@@ -47,6 +47,8 @@ public class SkillGauge : MonoBehaviour
 
     List<KeyValuePair<int, int>> m_animationDataList = new List<KeyValuePair<int, int>>();
 
+    SoundItem m_sExpHeaderLoop;
+
     /// <summary>
     /// Stops running animations and destroys leftover FX children, iterating backwards so removal
     /// does not shift pending indices.
@@ -54,6 +56,14 @@ public class SkillGauge : MonoBehaviour
     public void Reset()
     {
         StopAllCoroutines();
+        StopLoopSound();
+        if (m_bIsInAnimation)
+        {
+            m_bIsInAnimation = false;
+            GameSingleton.instance.SetEventSystemEnabled(true);
+            UpdateValue();
+        }
+        m_animationDataList.Clear();
 
         int nChildCount = m_fxHolder.childCount;
         if (nChildCount > 0)
@@ -98,10 +108,12 @@ public class SkillGauge : MonoBehaviour
             pGame.skillRankManager.onSkillPointsUpdatedEvent -= this.OnSkillPointsUpdated;
             lwLanguageManager languageManager = pGame.langManager;
             languageManager.m_onLanguageChangedEvent -= this.OnLanguageChanged;
+            StopLoopSound();
             // Disabling stops the coroutine before it re-enables input, so input is restored here
             // and the label snaps to the real value.
             if (m_bIsInAnimation)
             {
+                m_bIsInAnimation = false;
                 pGame.SetEventSystemEnabled(true);
                 UpdateValue();
             }
@@ -242,11 +254,11 @@ public class SkillGauge : MonoBehaviour
                     {
                         if (sExpHeaderLoop == null && nStopPoints > nStartValue)
                         {
-                            sExpHeaderLoop = pGame.sound.PlayMenuUI(SoundManager.Menu.ExpToHeaderLoop, true, true);
+                            sExpHeaderLoop = m_sExpHeaderLoop = pGame.sound.PlayMenuUI(SoundManager.Menu.ExpToHeaderLoop, true, true);
                         }
                         else if (sExpHeaderLoop == null && nStopPoints < nStartValue)
                         {
-                            sExpHeaderLoop = pGame.sound.PlayMenuUI(SoundManager.Menu.ExpDecreaseLoop, true, true);
+                            sExpHeaderLoop = m_sExpHeaderLoop = pGame.sound.PlayMenuUI(SoundManager.Menu.ExpDecreaseLoop, true, true);
                         }
                     }
                     float incrementationInterpolation = Mathf.Clamp01(labelElapsedTime / m_incrementationDuration);
@@ -285,6 +297,7 @@ public class SkillGauge : MonoBehaviour
             if(sExpHeaderLoop != null)
             {
                 sExpHeaderLoop.Stop();
+                m_sExpHeaderLoop = null;
             }
 
             // The entry is removed only after it is finished, so during playback the list is never
@@ -301,8 +314,8 @@ public class SkillGauge : MonoBehaviour
             pGame.sound.PlayMenuUI(SoundManager.Menu.ExpDecreaseEnd, false, true);
         }
 
-        // Requires currentMenu to be non-null here, although it is checked again below.
-        if(pGame.context.currentMenu.GetPopup <ProfileMenu>() == null &&
+        // A missing current menu counts as no profile popup being open.
+        if((pGame.context.currentMenu == null || pGame.context.currentMenu.GetPopup <ProfileMenu>() == null) &&
             pGame.tutoManager.bShuffleUnlocked &&
             nStopRankIndex != nStartRankIndex)
         {
@@ -319,6 +332,15 @@ public class SkillGauge : MonoBehaviour
 
         m_bIsInAnimation = false;
         pGame.SetEventSystemEnabled(true);
+    }
+
+    void StopLoopSound()
+    {
+        if (m_sExpHeaderLoop != null)
+        {
+            m_sExpHeaderLoop.Stop();
+            m_sExpHeaderLoop = null;
+        }
     }
 
     void OnFxUpdateAnimationEnd()
