@@ -205,6 +205,7 @@ public class SkillRankMenu : ProfileMenuChild
             // unsubscribing.
             GameSingleton.instance.skillRankManager.onSkillPointsUpdatedEvent -= new SkillRankManager.OnSkillPointsUpdated(this.OnSkillPointsUpdated);
         }
+        this.m_skillUpdateRoutine = null;
         base.OnDisable();
     }
 
