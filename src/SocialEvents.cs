@@ -22,6 +22,8 @@ public class SocialEvents : MonoBehaviour
 		}
 	}
 
+	void Start() { OnStart(); }
+
 	void OnStart() {
 		if(GameSingleton.instance.social.bLoggedIn) {
 			m_onStartLogged.Invoke();
