@@ -656,10 +656,10 @@ namespace Solver
                                     if (cellInBlockCounter > 0)
                                         clueIndex++;
                                     cellInBlockCounter = 0;
-                                    // These resets are per run. skipRestOfTheBlock is not reset
-                                    // here, so once it is set it stays set for the remaining cells
-                                    // of this pass.
+                                    // These resets are per run, so skipRestOfTheBlock applies
+                                    // only to the cells of the run just closed.
                                     cellDrawnInBlockIndex = -1;
+                                    skipRestOfTheBlock = false;
                                     previousDrawnCellMentalDraw = null;
                                 }
                                 cellIndex++;
@@ -791,6 +791,7 @@ namespace Solver
                                         clueIndex--;
                                     cellInBlockCounter = 0;
                                     cellDrawnInBlockIndex = -1;
+                                    skipRestOfTheBlock = false;
                                     previousDrawnCellMentalDraw = null;
                                 }
                                 cellIndex--;
