@@ -88,7 +88,18 @@ namespace Solver
                         {
                             // At a fork, every child is grafted separately against the children of
                             // the matching trunk node.
+                            int matchedIndex = trunk[correspondingIndex].thisIndex;
                             trunk = trunk[correspondingIndex].childrenIndexes.ConvertAll(item => m_internalArray[item]);
+                            if (trunk.Count == 0)
+                            {
+                                for (int childId = 0; childId < cursor.childrenIndexes.Count; ++childId)
+                                {
+                                    int graftIndex = m_internalArray.Length;
+                                    Array.Resize(ref m_internalArray, graftIndex + ComputeTreeSize(otherTree.m_internalArray, cursor.childrenIndexes[childId]));
+                                    OperationIndexer.AffectTree(this, otherTree, cursor.childrenIndexes[childId], ref graftIndex, matchedIndex);
+                                }
+                                return true;
+                            }
 
                             bool result = false;
                             for (int childId = 0; childId < cursor.childrenIndexes.Count; ++childId)
@@ -101,10 +112,9 @@ namespace Solver
                         else
                         {
                             cursor = otherTree.m_internalArray[cursor.childrenIndexes[0]];
-                            trunk = trunk[correspondingIndex].childrenIndexes.ConvertAll(item => m_internalArray[item]);
-                            // The index into the new trunk list is reused here, so it must also
-                            // exist in that list.
+                            // The matched node becomes the parent for a graft below it.
                             correspondingParentIndexInTrunk = trunk[correspondingIndex].thisIndex;
+                            trunk = trunk[correspondingIndex].childrenIndexes.ConvertAll(item => m_internalArray[item]);
                         }
                     }
                     else
