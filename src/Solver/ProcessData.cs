@@ -416,7 +416,7 @@ namespace Solver
                     else if (cell.colorIndex == drawOperation.color && cell.isDrawn == false && cell.IsCellFree(drawOperation.color, CellModel.FreeFlags.None) == true)
                     {
                         // The cell is available for drawing.
-                        if (memoryHierarchy < 0 || memoryHierarchy < m_maxMemoryHierarchy)
+                        if (memoryHierarchy < 0 || memoryHierarchy <= m_maxMemoryHierarchy)
                         {
                             hasDrawn = true;
 
@@ -637,10 +637,10 @@ namespace Solver
             {
                 int maxHierarchy = 0;
 
-                // The last entry is skipped because it is the operation whose depth is being
-                // computed. The scan stops early once the cap is reached, since no greater value
+                // Every entry is read, since the operation whose depth is being computed is not on
+                // the stack. The scan stops early once the cap is reached, since no greater value
                 // is needed.
-                for (int operationIndex = 0; maxHierarchy < m_maxMemoryHierarchy && operationIndex < m_operationsStack.Count - 1; ++operationIndex)
+                for (int operationIndex = 0; maxHierarchy < m_maxMemoryHierarchy && operationIndex < m_operationsStack.Count; ++operationIndex)
                 {
                     if (m_operationsStack[operationIndex] is MentalDrawOperation)
                     {
