@@ -101,8 +101,12 @@ public class TicketCounter : CurrencyCounter
             return;
         }
 
-        // Runs before the flag is set below, so a pending hide from an earlier show happens here.
+        // Runs before the flag is set below, so a pending hide from an earlier, finished show happens
+        // here; while earlier gains are still animating the hide stays pending.
+        bool bKeepHide = m_bHideAfterAnimation && m_currencyAnimations.Count > 0;
+        m_bHideAfterAnimation &= !bKeepHide;
         UpdateCurrency();
+        m_bHideAfterAnimation |= bKeepHide;
 
         m_currencyAnimations.Add(new System.Collections.Generic.KeyValuePair<int, int>(startValue, diff));
         // Only the first queued change starts the coroutine and decides whether to reveal the
