@@ -110,6 +110,8 @@ public class TierCollectionView : MonoBehaviour {
 	public float OnScrollChanged(RectTransform rContainer, float fPosScaleOffset, int nFocusedTierIndex, float fPosOffset) {
 		// Update transform
 		UpdateTierWidth(fPosScaleOffset, nFocusedTierIndex, fPosOffset);
+		if (nFocusedTierIndex == m_nTierIndex)
+			fPosOffset = (m_fDefaultWidth - m_rtSelf.sizeDelta.x) * 0.5f;
 
 		// Update group alpha (visible or not)
 		bool bShow = SelreniaTools.Overlap(rContainer, m_rtSelf, 100.0f);
@@ -126,7 +128,7 @@ public class TierCollectionView : MonoBehaviour {
 				m_emptyCardViewArray[i].OnScrollChanged(rContainer, (nFocusedTierIndex == m_nTierIndex) ? fPosScaleOffset : 0.0f);
 		}
 
-		// Returned unchanged; UpdateTierWidth only alters its own copy.
+		// The focused tier returns its computed offset; other tiers return the one passed in.
 		return fPosOffset;
 	}
 
