@@ -28,6 +28,7 @@ public class TooltippableBase : Selectable, IBeginDragHandler, IDragHandler, IEn
 
 	protected override void Awake() {
 		base.Awake();
+		this.m_parentScrollRect = base.GetComponentInParent<ScrollRect>();
 		// Without a valid game singleton the texts stay unresolved and no language-change handler
 		// is added.
 		if (lwSingletonMonoBehaviour<GameSingleton>.IsInstanceValid()) {
@@ -64,8 +65,8 @@ public class TooltippableBase : Selectable, IBeginDragHandler, IDragHandler, IEn
 
 	protected override void OnTransformParentChanged() {
 		base.OnTransformParentChanged();
-		// Cached here only, so the ScrollRect is found again whenever the element is moved under a
-		// new parent.
+		// Cached in Awake and here, so the ScrollRect is found again whenever the element is moved
+		// under a new parent.
 		this.m_parentScrollRect = base.GetComponentInParent<ScrollRect>();
 	}
 
