@@ -233,9 +233,9 @@ public class TreasureHuntModel
     
     int nCellindex = 0;
     // Decoded cells past the grid size are ignored. If sGridData was null or empty,
-    // sGridData.Length is evaluated on it as it stands, and the Free fill below covers the whole
+    // no cell is read here, and the Free fill below covers the whole
     // grid.
-    int nCellCount = Mathf.Min(sGridData.Length,  m_eGridDataArray.Length);
+    int nCellCount = string.IsNullOrEmpty(sGridData) ? 0 : Mathf.Min(sGridData.Length,  m_eGridDataArray.Length);
     for (int i = 0; i < nCellCount; ++i)
     {
       // Each decoded character is a digit, so subtracting '0' gives the status enum value.
