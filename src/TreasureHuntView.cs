@@ -574,9 +574,9 @@ public class TreasureHuntView
         // The clamp keeps the pool's centre at least half a pool from the top and left edge. For
         // example, with 10 blocks it is (10 - 1) / 2 = 4.
         int nLimitYMin = (s_nBlocksCellsHeightCount - 1) / 2;
-        int nLimitYMax = m_model.nHeight - nLimitYMin;
+        int nLimitYMax = m_model.nHeight / m_menu.nZoomedCardHeight - nLimitYMin;
         int nLimitXMin = (s_nBlocksCellsWidthCount - 1) / 2;
-        int nLimitXMax = m_model.nWidth - nLimitXMin;
+        int nLimitXMax = m_model.nWidth / m_menu.nZoomedCardWidth - nLimitXMin;
 
         // These are measured in blocks, not cells, since the cell is divided by the number of
         // cards per block.
