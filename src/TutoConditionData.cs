@@ -320,7 +320,7 @@ public class TutoConditionData
         {
             return false;
         }
-        float fMaxError = float.Parse(this.m_sParam);
+        float fMaxError = float.Parse(this.m_sParam, System.Globalization.CultureInfo.InvariantCulture);
         // -1 means there is no average yet, and it never satisfies the condition even when the
         // threshold is above it.
         return fAverageError != -1f && fAverageError <= fMaxError;
