@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 
 public class TutoGridStep
@@ -466,9 +467,9 @@ public class TutoGridStep
         {
             if (!m_exitConditions[i].m_bDone && m_exitConditions[i].m_type == TutoConditionData.TutoConditionType.Timer)
             {
-                // The condition param must be a float string. float.Parse uses the current culture
+                // The condition param must be a float string. float.Parse uses the invariant culture
                 // and throws on bad input.
-                TutoTimerData data = new TutoTimerData(float.Parse(m_exitConditions[i].m_sParam));
+                TutoTimerData data = new TutoTimerData(float.Parse(m_exitConditions[i].m_sParam, CultureInfo.InvariantCulture));
                 CallEvent(TutoManager.TutorialEvent.STEP_TIMER, m_visualGridStepData.m_sId, m_nStepId, data);
                 break;
             }
