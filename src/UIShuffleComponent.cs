@@ -155,6 +155,11 @@ public class UIShuffleComponent : UIBehaviour
 		{
 			WakeUp();
 		}
+		// Deactivating the object stops the shuffle routine, so it starts again here.
+		if(m_bShuffling)
+		{
+			StartCoroutine(ShuffleAnimationRoutine());
+		}
 	}
 	
 	protected override void OnDestroy()
