@@ -80,8 +80,9 @@ public class WinBonusScView : MonoBehaviour
 
 			yield return null;
 		}
-		// The final value is the last counted one; the loop may end before reaching nValue
+		// The final value is always nValue; the loop may end before reaching it
 		// exactly.
+		nCurrentCoinValue						= nValue;
 		m_textBonus.text						= "+ " + nCurrentCoinValue;
 
 		//	Animation end
