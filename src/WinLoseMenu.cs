@@ -260,8 +260,17 @@ public class WinLoseMenu : GameMenu
 
             // Any command other than RETRY, or a missing simulator, leaves through the Menu exit
             // after half a second.
-            Invoke("OnMenu", 0.5f);
+            Invoke("OnMenuSimulation", 0.5f);
         }
+    }
+
+    /**
+    * @fn OnMenuSimulation()
+    * @brief parameterless Menu exit used by the simulation
+    */
+    private void OnMenuSimulation()
+    {
+        OnMenu(CurtainsTransition.AnimType.Swipe);
     }
     #endregion
 }
