@@ -18,19 +18,21 @@ public sealed class lwEvent<t_Arg0, t_Arg1> : lwEventBase<System.Action<t_Arg0, 
 	/// <param name="arg0">Argument 0.</param>
 	/// <param name="arg1">Argument 1.</param>
 	public void Trigger(t_Arg0 arg0, t_Arg1 arg1) {
-		// The flag is set for the whole loop. It is not reset if a listener throws, so an
-		// exception leaves it stuck at true.
+		// The flag is set for the whole loop. It is reset in the finally block, so an
+		// exception from a listener does not leave it stuck at true.
 		this.isTriggering = true;
 
-		// Walks the listeners in the order the base enumerator gives them, which the summary
-		// describes as priority order.
-		var _enumerator = GetEnumerator();
-		while (_enumerator.MoveNext()) {
-			// Each entry is a priority-to-action pair, and only the action is invoked.
-			_enumerator.Current.Value(arg0, arg1);
+		try {
+			// Walks the listeners in the order the base enumerator gives them, which the summary
+			// describes as priority order.
+			var _enumerator = GetEnumerator();
+			while (_enumerator.MoveNext()) {
+				// Each entry is a priority-to-action pair, and only the action is invoked.
+				_enumerator.Current.Value(arg0, arg1);
+			}
+		} finally {
+			this.isTriggering = false;
 		}
-
-		this.isTriggering = false;
 	}
 
 	/// <summary>
@@ -43,7 +45,7 @@ public sealed class lwEvent<t_Arg0, t_Arg1> : lwEventBase<System.Action<t_Arg0, 
 	public static lwEvent<t_Arg0, t_Arg1> operator +(lwEvent<t_Arg0, t_Arg1> operand, System.Collections.Generic.KeyValuePair<int, System.Action<t_Arg0, t_Arg1>> item) {
 		// Allows "evt += handler" on a null field: a new event is created and returned, so the
 		// caller's variable must take the result.
-		if (operand == null) {
+		if (ReferenceEquals(operand, null)) {
 			operand = new lwEvent<t_Arg0, t_Arg1>();
 		}
 
@@ -87,12 +89,14 @@ public sealed class lwEvent<t_Arg0, t_Arg1, t_Arg2> : lwEventBase<System.Action<
 		// Same pattern as the two-argument event. Keep these variants in step when changing one.
 		this.isTriggering = true;
 
-		var _enumerator = GetEnumerator();
-		while (_enumerator.MoveNext()) {
-			_enumerator.Current.Value(arg0, arg1, arg2);
+		try {
+			var _enumerator = GetEnumerator();
+			while (_enumerator.MoveNext()) {
+				_enumerator.Current.Value(arg0, arg1, arg2);
+			}
+		} finally {
+			this.isTriggering = false;
 		}
-
-		this.isTriggering = false;
 	}
 
 	public static lwEvent<t_Arg0, t_Arg1, t_Arg2> operator +(lwEvent<t_Arg0, t_Arg1, t_Arg2> operand, System.Action<t_Arg0, t_Arg1, t_Arg2> item) {
@@ -100,7 +104,7 @@ public sealed class lwEvent<t_Arg0, t_Arg1, t_Arg2> : lwEventBase<System.Action<
 	}
 
 	public static lwEvent<t_Arg0, t_Arg1, t_Arg2> operator +(lwEvent<t_Arg0, t_Arg1, t_Arg2> operand, System.Collections.Generic.KeyValuePair<int, System.Action<t_Arg0, t_Arg1, t_Arg2>> item) {
-		if (operand == null) {
+		if (ReferenceEquals(operand, null)) {
 			operand = new lwEvent<t_Arg0, t_Arg1, t_Arg2>();
 		}
 
@@ -137,12 +141,14 @@ public sealed class lwEvent<t_Arg0, t_Arg1, t_Arg2, t_Arg3> : lwEventBase<System
 		// Same pattern as the two-argument event. Keep these variants in step when changing one.
 		this.isTriggering = true;
 
-		var _enumerator = GetEnumerator();
-		while (_enumerator.MoveNext()) {
-			_enumerator.Current.Value(arg0, arg1, arg2, arg3);
+		try {
+			var _enumerator = GetEnumerator();
+			while (_enumerator.MoveNext()) {
+				_enumerator.Current.Value(arg0, arg1, arg2, arg3);
+			}
+		} finally {
+			this.isTriggering = false;
 		}
-
-		this.isTriggering = false;
 	}
 
 	public static lwEvent<t_Arg0, t_Arg1, t_Arg2, t_Arg3> operator +(lwEvent<t_Arg0, t_Arg1, t_Arg2, t_Arg3> operand, System.Action<t_Arg0, t_Arg1, t_Arg2, t_Arg3> item) {
@@ -150,7 +156,7 @@ public sealed class lwEvent<t_Arg0, t_Arg1, t_Arg2, t_Arg3> : lwEventBase<System
 	}
 
 	public static lwEvent<t_Arg0, t_Arg1, t_Arg2, t_Arg3> operator +(lwEvent<t_Arg0, t_Arg1, t_Arg2, t_Arg3> operand, System.Collections.Generic.KeyValuePair<int, System.Action<t_Arg0, t_Arg1, t_Arg2, t_Arg3>> item) {
-		if (operand == null) {
+		if (ReferenceEquals(operand, null)) {
 			operand = new lwEvent<t_Arg0, t_Arg1, t_Arg2, t_Arg3>();
 		}
 
