@@ -205,18 +205,23 @@ public sealed class lwEvent
     : lwEventBase<Action>
 {
     /// <summary>
-    /// If a listener throws, isTriggering stays true, so every later add or remove is queued and
-    /// never applied.
+    /// If a listener throws, isTriggering is still reset, so queued adds and removes are applied.
     /// </summary>
     public void Trigger()
     {
         isTriggering = true;
-        var iter = GetEnumerator();
-        while (iter.MoveNext())
+        try
         {
-            iter.Current.Value();
+            var iter = GetEnumerator();
+            while (iter.MoveNext())
+            {
+                iter.Current.Value();
+            }
         }
-        isTriggering = false;
+        finally
+        {
+            isTriggering = false;
+        }
     }
 
 
@@ -230,7 +235,7 @@ public sealed class lwEvent
     /// </summary>
     public static lwEvent operator +(lwEvent operand, KeyValuePair<int, Action> item)
     {
-        if (operand == null)
+        if (ReferenceEquals(operand, null))
         {
             operand = new lwEvent();
         }
@@ -270,12 +275,18 @@ public sealed class lwEvent<t_Arg0>
     public void Trigger(t_Arg0 arg0)
     {
         isTriggering = true;
-        var iter = GetEnumerator();
-        while (iter.MoveNext())
+        try
         {
-            iter.Current.Value(arg0);
+            var iter = GetEnumerator();
+            while (iter.MoveNext())
+            {
+                iter.Current.Value(arg0);
+            }
         }
-        isTriggering = false;
+        finally
+        {
+            isTriggering = false;
+        }
     }
 
 
@@ -286,7 +297,7 @@ public sealed class lwEvent<t_Arg0>
 
     public static lwEvent<t_Arg0> operator +(lwEvent<t_Arg0> operand, KeyValuePair<int, Action<t_Arg0>> item)
     {
-        if (operand == null)
+        if (ReferenceEquals(operand, null))
         {
             operand = new lwEvent<t_Arg0>();
         }
