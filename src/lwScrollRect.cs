@@ -13,6 +13,7 @@ public class lwScrollRect : ScrollRect
 	private RectTransform m_rtSelf;
 
 	private Vector2 m_vPrevScrollPos = new Vector2(-1,-1);
+	private bool m_bInitialized;
 
 	protected override void Start()
 	{
@@ -32,6 +33,7 @@ public class lwScrollRect : ScrollRect
 
 		m_scrollRect = GetComponent<RectTransform>().rect;
 		m_vScrollRectOffset = new Vector2(-m_scrollRect.size.x, m_scrollRect.size.y) * .5f;
+		m_bInitialized = true;
 
 		onValueChanged.AddListener(OnScroll);
 	}
@@ -59,7 +61,7 @@ public class lwScrollRect : ScrollRect
 
 	private void ClipChildren()
 	{
-		if (!m_bClipChildren)
+		if (!m_bClipChildren || !m_bInitialized)
 			return;
 
 		if (m_vPrevScrollPos.x == horizontalNormalizedPosition && m_vPrevScrollPos.y == verticalNormalizedPosition)
