@@ -72,7 +72,10 @@ public class PowerCellManager : BonusCellManager<int>
                 {
                     UpdateBonusCell(m_cells[i], CellAction.None);
                     if (m_cells[i].nMoves <= 0)
+                    {
+                        m_cellsModel.UpdateBonusCell(m_cells[i].nId, CellModel.BonusType.None);
                         m_cells.RemoveAt(i--);
+                    }
                 }
             }
         }
