@@ -256,7 +256,7 @@ public class DifficultyAdapter : ILoadLevelDesignFile
                 string[] csvValues = csvLines[i].Split(new char[] { ';' });
                 if (csvValues != null && csvValues.Length >= 3)
                 {
-                    this.m_levelAverageTimeDatas.Add(csvValues[0], new LevelAverageTimeData(float.Parse(csvValues[1]), float.Parse(csvValues[2])));
+                    this.m_levelAverageTimeDatas.Add(csvValues[0], new LevelAverageTimeData(float.Parse(csvValues[1], System.Globalization.CultureInfo.InvariantCulture), float.Parse(csvValues[2], System.Globalization.CultureInfo.InvariantCulture)));
                 }
             }
         }
