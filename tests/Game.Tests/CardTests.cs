@@ -167,6 +167,18 @@ public class CardTests
 	}
 
 	[Fact]
+	public void RepeatExclusionKeepsTheOnlyCardLeft()
+	{
+		ShuffleRuleManager rules = MetaCardData.Rules(
+			"<RULE eRuleType='ExcludeCardOnRepeatingCards'><PARAMS nManualShuffleRate='100' nAutomaticShuffleRates='[100]'/></RULE>" );
+		ShuffleRuleManager.RuleContext context = MetaCardData.Context( true, common );
+		context.shuffleResults.Add( MetaCardData.Result( common, true, 50, GameContext.GameResult.Win ) );
+		float[] fChestRates;
+
+		Assert.Same( common, MetaCardData.Apply( rules, context, out fChestRates ) );
+	}
+
+	[Fact]
 	public void RarityRateOfZeroIsNeverForced()
 	{
 		ShuffleRuleManager rules = MetaCardData.Rules(
@@ -303,6 +315,20 @@ public class CardTests
 		Assert.Equal( nExpectedCopies, items[ 0 ].nValue + items[ 1 ].nValue );
 		foreach( GameInventory.GameItem item in items )
 			Assert.Equal( CardAsset.Quality.Common, game.cardManager.GetCardModel( (uint)item.nIndex ).eQuality );
+	}
+
+	[Fact]
+	public void PerkBonusCardsNeedACardInTheChest()
+	{
+		GameSingleton game = MetaBoot.Start();
+		MetaBoot.UnlockStarterCards( game );
+		game.inventory.AddItemValue( GameInventory.ItemType.Skill, 0, 2000, GameInventory.ItemSource.Unknown );
+		game.chestRewardManager.LoadDefinitions( "<CARDS_RARITY><ITEM nTierId='0' sOccurences='60;30;8;2'/></CARDS_RARITY>"
+			+ "<CHEST_REWARD><CHEST nId='2' nTimeWait='60'><TIER nId='0'><ITEM eType='Currency' eIndex='Virtual' nValue='20' fParam='20'/></TIER></CHEST></CHEST_REWARD>" );
+
+		GameInventory.GameItem[] items = game.chestRewardManager.GetRewards( GameInventory.Chest.Rare );
+
+		Assert.Equal( GameInventory.ItemType.Currency, Assert.Single( items ).eType );
 	}
 
 	//------------------------------------------------------------------ J21 unlocks

@@ -538,4 +538,18 @@ public class GridTests
 			Assert.Equal( new[] { 50, 100, 150 }, points.nPointValues );
 		} );
 	}
+
+	// The treasure-hunt map outlines its selection with GridBorderMesh: a 2x2 block closes in one quad a side.
+	[Fact]
+	public void SelectionOutlineOfABlockClosesAroundIt()
+	{
+		GameBoot.Start();
+		GridBorderMesh border = new GridBorderMesh();
+		border.Init( new[] { 1, 1, 1, 1 }, 2, 2, 0.4f );
+
+		border.CreateBorders( 120f );
+
+		Assert.Empty( GameBoot.errors );
+		Assert.Equal( 16, border.borderMesh.vertices.Length );
+	}
 }

@@ -150,4 +150,20 @@ public class SaveTests
 		shop.BuyItem( "CardCommon", string.Empty, string.Empty, 0 );
 		Assert.Equal( nCoins - 100 - 200 - 300, game.inventory.GetItemValue( GameInventory.ItemType.Currency, (int)GameInventory.Currency.Virtual ) );
 	}
+
+	[Fact]
+	public void ChestQueuesOfANewRangeAreMadeWhenTheDefinitionsAreReloaded()
+	{
+		DifficultyRangeManager old = new DifficultyRangeManager();
+		old.LoadDefinitions( "name;rangeWeight;chestWeights\n0;1;1;1" );
+		string sSaved = old.Serialize();
+		DifficultyRangeManager ranges = new DifficultyRangeManager();
+		string sDefinitions = "name;rangeWeight;chestWeights\n0;1;1;1\n1;1;1;1";
+		ranges.LoadDefinitions( sDefinitions );
+		ranges.Deserialize( sSaved );
+
+		ranges.LoadDefinitions( sDefinitions );		// the reload after an asset-bundle update
+
+		Assert.InRange( ranges.GetNextChestType( 1, false ), 0, 1 );
+	}
 }
