@@ -76,10 +76,10 @@ public class BigValuesCounterStats : StatsItem
     {
         int scoreIndex = (int)scoreEnum;
         // Values are truncated, not rounded: 0.5 * 1999 shows as 999.
-        int fScore = (m_fGraphsValues != null && m_fGraphsValues.Length > scoreIndex)
+        int nScore = (m_fGraphsValues != null && m_fGraphsValues.Length > scoreIndex)
                    ? (int)(fRatio * m_fGraphsValues[scoreIndex])
                    : 0
                    ;
-        m_scoreTexts[scoreIndex].text = fScore.ToString();
+        m_scoreTexts[scoreIndex].text = nScore.ToString();
     }
 }

@@ -963,10 +963,10 @@ public sealed class ClassicHUD : HUD
                     {
                         // The congratulation shows only for grids flagged with no grey cells,
                         // unless the tutorial forces greyed cells.
-                        bool bIsGredGrid = lc_levelModel.gridModel.brickFlag.HasFlagNoGreyCells() && !lc_tutoManager.IsTutoBehavior(TutoManager.BooleanBehavior.TUTO_FORCE_GREYEDCELL);
+                        bool bIsNoGreyGrid = lc_levelModel.gridModel.brickFlag.HasFlagNoGreyCells() && !lc_tutoManager.IsTutoBehavior(TutoManager.BooleanBehavior.TUTO_FORCE_GREYEDCELL);
                         bool bIsTimeLimited = lc_levelModel.HasOptionsDefined(Level.Options.Timed);
 
-                        if (bIsGredGrid)
+                        if (bIsNoGreyGrid)
                         {
                             PlayTextCongrats(TextCongrats.Context.NoGrey, 1f);
                         }

@@ -226,8 +226,7 @@ public class FxManagerView : MonoBehaviour
 
 		yield return null;
 		{
-			int nCdt = nCount;
-			for (int i = 0; i < nCdt; ++i) {
+			for (int i = 0; i < nCount; ++i) {
 				m_FxPrefab[i] = lwAssetHolder.GetArrayAssetElement<FxBaseView>("ViewFX", i);
 				m_FxPool[i] = gameObject.AddComponent<lwObjectPool>();
 				// Any index past INIT_POOL_COUNT starts with an empty pool. GetViewFxInstance

@@ -2515,11 +2515,11 @@ public class GameManager : lwBaseBehaviour
 					bool bClues = true;
 					if( !string.IsNullOrEmpty(m_maskList[i].sParam ))
 					{
-						string[] vtmp = m_maskList[i].sParam.Split( new char[] { ':' } );
+						string[] sParts = m_maskList[i].sParam.Split( new char[] { ':' } );
 						// "CLUES:false" shows the grid without its clues.
-						if( vtmp.Length > 1 && vtmp[ 0 ].ToUpper() == "CLUES" )
+						if( sParts.Length > 1 && sParts[ 0 ].ToUpper() == "CLUES" )
 						{
-							bClues = lwParseTools.ParseBoolSafe( vtmp[ 1 ], bClues );
+							bClues = lwParseTools.ParseBoolSafe( sParts[ 1 ], bClues );
 						}
 					}
 
@@ -3314,11 +3314,11 @@ public class GameManager : lwBaseBehaviour
 		int nScore = m_pGame.stats.nScore;
 		// maxRange is the width of the band in which position-less score text wanders.
 		float maxRange = 500f;	
-		float nPoints = m_pointsCellManager.nPointValues[0] * 5;
+		float fPoints = m_pointsCellManager.nPointValues[0] * 5;
 		// Without a position, floating text is spread horizontally by the current score. It cycles
 		// over 5 times the lowest point value across a 500 unit band centred on 0, so consecutive
 		// popups don't stack. The score shifted by half a period starts the band at its middle.
-		float fX = v2Pos.HasValue ? v2Pos.Value.x : ((nScore + nPoints * 0.5f) % nPoints) * maxRange / nPoints - maxRange * 0.5f;
+		float fX = v2Pos.HasValue ? v2Pos.Value.x : ((nScore + fPoints * 0.5f) % fPoints) * maxRange / fPoints - maxRange * 0.5f;
 		// The vertical position also varies with the score, between 500 and 640 units: (score+300)
 		// mod 700, times 0.2.
 		float fY = v2Pos.HasValue ? v2Pos.Value.y : 500f + ((nScore + 300) % 700) * 0.2f;

@@ -94,17 +94,17 @@ public class GridShapeView : MonoBehaviour {
             
             // loop for close class border
             bool bBorderClosed = false;
-            bool bInsideCorner0 = true;
+            bool bIncrease = true;
             BorderWay eWayCurrent = eWayOrigin;
             int nCell0 = nCellOrigin;
-            // Starting on a Down edge, the trace walks towards higher indices; on the other sides
-            // it starts walking towards lower ones.
-            bool bIncrease = (eWayCurrent == BorderWay.Down);
+            // A trace that starts on a Down edge opens with the inside-corner flag set; on the
+            // other sides it opens with it cleared.
+            bool bInsideCorner0 = (eWayCurrent == BorderWay.Down);
             // The cap of 100 corners per outline guards against a trace that never returns to its
             // starting cell and side.
             for (int j = 0; bBorderClosed == false && j < 100; j++) {
                 // nCell0 is index of next corner cell
-                nCell0 = SearchNextCorner(cells, nCell0, nCellSize, m_border, ref bInsideCorner0, ref eWayCurrent, ref bIncrease);
+                nCell0 = SearchNextCorner(cells, nCell0, nCellSize, m_border, ref bIncrease, ref eWayCurrent, ref bInsideCorner0);
                 
                 // check if border is closed
                 bBorderClosed = (nCell0 == nCellOrigin && eWayCurrent == eWayOrigin);
@@ -408,7 +408,7 @@ public class GridShapeView : MonoBehaviour {
         int nYMax = Mathf.Max(nY1, nY2);
 
         // The border is a quarter of a cell thick, e.g. 40-unit cells give 10-unit borders.
-        float nBorderSize = fBORDERSIZE_CELLRATIO * nCellSize;
+        float fBorderSize = fBORDERSIZE_CELLRATIO * nCellSize;
         bool bIn0 = bInsideCorner0;
         bool bIn1 = bInsideCorner1;
         // The quad's two ends are listed in a fixed spatial order per side, so the start/end
@@ -430,33 +430,33 @@ public class GridShapeView : MonoBehaviour {
                 // Each outer vertex is pushed along the edge by the border size: inward for an
                 // inside corner (shortening the quad), outward for an outside one (so adjacent
                 // quads meet at a mitre).
-                avVerticies[1] = new Vector3(vU1.x + (bIn0 ? nBorderSize : -nBorderSize), vU1.y + nBorderSize, 0f);
+                avVerticies[1] = new Vector3(vU1.x + (bIn0 ? fBorderSize : -fBorderSize), vU1.y + fBorderSize, 0f);
                 avVerticies[2] = vU2;
-                avVerticies[3] = new Vector3(vU2.x + (bIn1 ? -nBorderSize : nBorderSize), vU2.y + nBorderSize, 0f);
+                avVerticies[3] = new Vector3(vU2.x + (bIn1 ? -fBorderSize : fBorderSize), vU2.y + fBorderSize, 0f);
                 break;
             case BorderWay.Down:
                 Vector3 vD1 = new Vector3(nXMin * (float)nCellSize, -(float)nCellSize * (1 + nYMax), 0f);
                 Vector3 vD2 = new Vector3((nXMax + 1) * (float)nCellSize, -(float)nCellSize * (1 + nYMax), 0f);
                 avVerticies[0] = vD2;
-                avVerticies[1] = new Vector3(vD2.x + (bIn0 ? -nBorderSize : nBorderSize), vD2.y - nBorderSize, 0f);
+                avVerticies[1] = new Vector3(vD2.x + (bIn0 ? -fBorderSize : fBorderSize), vD2.y - fBorderSize, 0f);
                 avVerticies[2] = vD1;
-                avVerticies[3] = new Vector3(vD1.x + (bIn1 ? nBorderSize : -nBorderSize), vD1.y - nBorderSize, 0f);
+                avVerticies[3] = new Vector3(vD1.x + (bIn1 ? fBorderSize : -fBorderSize), vD1.y - fBorderSize, 0f);
                 break;
             case BorderWay.Left:
                 Vector3 vL1 = new Vector3(nXMin * (float)nCellSize, -(float)nCellSize * nYMin, 0f);
                 Vector3 vL2 = new Vector3(nXMin * (float)nCellSize, -(float)nCellSize * (1f + nYMax), 0f);
                 avVerticies[0] = vL2;
-                avVerticies[1] = new Vector3(vL2.x - nBorderSize, vL2.y + (bIn0 ? nBorderSize : -nBorderSize), 0f);
+                avVerticies[1] = new Vector3(vL2.x - fBorderSize, vL2.y + (bIn0 ? fBorderSize : -fBorderSize), 0f);
                 avVerticies[2] = vL1;
-                avVerticies[3] = new Vector3(vL1.x - nBorderSize, vL1.y + (bIn1 ? -nBorderSize : nBorderSize), 0f);
+                avVerticies[3] = new Vector3(vL1.x - fBorderSize, vL1.y + (bIn1 ? -fBorderSize : fBorderSize), 0f);
                 break;
             case BorderWay.Right:
                 Vector3 vR1 = new Vector3((nXMax + 1) * (float)nCellSize, -(float)nCellSize * nYMin, 0f);
                 Vector3 vR2 = new Vector3((nXMax + 1) * (float)nCellSize, -(float)nCellSize * (1f + nYMax), 0f);
                 avVerticies[0] = vR1;
-                avVerticies[1] = new Vector3(vR1.x + nBorderSize, vR1.y + (bIn1 ? -nBorderSize : nBorderSize), 0f);
+                avVerticies[1] = new Vector3(vR1.x + fBorderSize, vR1.y + (bIn1 ? -fBorderSize : fBorderSize), 0f);
                 avVerticies[2] = vR2;
-                avVerticies[3] = new Vector3(vR2.x + nBorderSize, vR2.y + (bIn0 ? nBorderSize : -nBorderSize), 0f);
+                avVerticies[3] = new Vector3(vR2.x + fBorderSize, vR2.y + (bIn0 ? fBorderSize : -fBorderSize), 0f);
                 break;
         }
         // The UV layout here must match the one ChangeUv writes, four vertices per quad in the

@@ -573,12 +573,12 @@ public class LeaderboardMenu : GameMenu, IPooledScrollRectManager
 			}
 			else if (!leaderboard.HasItems(m_eMainLeaderboardType))
 			{
-				uint eact = (uint)UnbiasedTime.Instance.GetTimeSinceUnixEpochTime();
-				if (leaderboard.nWorldLeaderboardEndTime > eact)
+				uint nNow = (uint)UnbiasedTime.Instance.GetTimeSinceUnixEpochTime();
+				if (leaderboard.nWorldLeaderboardEndTime > nNow)
 				{
 					sMessage = m_pGame.langManager.GetString(m_noScoreLeaderboardMessage);
 				}
-				else if (leaderboard.nNextWorldLeaderboardStartTime <= eact)
+				else if (leaderboard.nNextWorldLeaderboardStartTime <= nNow)
 				{
 					sMessage = m_pGame.langManager.GetString(m_noCurrentLeaderboardMessage);
 				}

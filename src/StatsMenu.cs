@@ -280,14 +280,14 @@ public class StatsMenu : ProfileMenuChild
                 {
                     // The last bucket of m_nGridWithBricks is dropped; an array of length 1 gives
                     // zero gauges.
-                    int fValuesCount = playerStatsData.m_nGridWithBricks.Length - 1;        // -1 => exclude 0 bricks, 100% grids
+                    int nValuesCount = playerStatsData.m_nGridWithBricks.Length - 1;        // -1 => exclude 0 bricks, 100% grids
 
-                    fTextValues = new float[fValuesCount];
-                    fValues = new float[fValuesCount];
+                    fTextValues = new float[nValuesCount];
+                    fValues = new float[nValuesCount];
                     
                     float fTotalBricks = 0;
 
-                    for (int i = 0; i < fValuesCount; i++)
+                    for (int i = 0; i < nValuesCount; i++)
                     {
                         fTextValues[i] = playerStatsData.m_nGridWithBricks[i];
                         // Gauges are scaled to the largest bucket, not to the sum, so the fullest
@@ -296,7 +296,7 @@ public class StatsMenu : ProfileMenuChild
                             fTotalBricks = fTextValues[i];
                     }
 
-                    for(int i=0;i < fValuesCount;i++)
+                    for(int i=0;i < nValuesCount;i++)
                         fValues[i] = (fTotalBricks > 0) ? fTextValues[i] / fTotalBricks : 0f;
 
                     break;
