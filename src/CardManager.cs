@@ -39,7 +39,7 @@ public class CardManager
 		ReloadTierAsset(tierAssets);
 
         // setup available slots
-        uint nSlotCount = 4;
+        uint nSlotCount = GameConstants.CARD_DECK_SLOT_COUNT;
         // The deck always has four slots. Serialization, deserialization and the inventory handler
         // all bound their loops by this length.
         m_slots = new CardSlotModel[nSlotCount];

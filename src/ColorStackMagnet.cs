@@ -268,7 +268,7 @@ public class ColorStackMagnet : MonoBehaviour, IBeginDragHandler, IDragHandler, 
         {
             // Positions are mapped into a 1080x1920 reference canvas with a centred pivot. z is
             // kept so the tile stays on its own depth.
-            Vector2 refCanvaSize = new Vector2(1080.0f, 1920.0f);
+            Vector2 refCanvaSize = new Vector2(GameConstants.SCREEN_DEFAULT_WIDTH, GameConstants.SCREEN_DEFAULT_HEIGHT);
             Vector3 vPos = (Vector3)SelreniaTools.MouseToViewPortPosition(Input.mousePosition);
             vPos = (Vector3)SelreniaTools.ViewportToCanvasPosition(vPos, refCanvaSize, new Vector2(0.5f, 0.5f));
             vPos.z = transform.position.z;

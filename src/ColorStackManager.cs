@@ -302,7 +302,7 @@ public class ColorStackManager : MonoBehaviour
         {
             // Palette entry 7 never gets a stack, so stack ids and palette indices differ from 7
             // on. m_nPaletteIndexArray records the mapping.
-            if (i == 7)
+            if (i == GameConstants.COLOR_EMPTY)
             {
                 continue;
             }

@@ -220,7 +220,7 @@ public class FxManagerView : MonoBehaviour
 	/// bIsReady stays false until all 17 pools exist.
 	/// </summary>
 	IEnumerator Start() {
-		int nCount = 17;
+		int nCount = (int)GameEnums.ViewFxPrefab.Count;
 		m_FxPool = new lwObjectPool[nCount];
 		m_FxPrefab = new FxBaseView[nCount];
 

@@ -852,7 +852,7 @@ public class GameManager : lwBaseBehaviour
 			{
 				GridController.ColorEndData endColorData	= (GridController.ColorEndData)data;
 				
-				if( endColorData.nColorId != 7 )
+				if( endColorData.nColorId != GameConstants.COLOR_EMPTY )
 				{
 					var vWorldPos = (Vector3)cellsView.GetCellPosition( endColorData.nCell );
 					m_levelView.hud.colorStackMng.SetNumColorDone( endColorData.nColorId, vWorldPos, endColorData.bAutoChangeColor );
@@ -1772,7 +1772,7 @@ public class GameManager : lwBaseBehaviour
 
 		// Colour index 7 gets a distinct treatment here: no forced draw, a redraw of the error
 		// marks and a grid shake. COLR_END also skips the stack update for this index.
-		if ( nCellColor == 7 )
+		if ( nCellColor == GameConstants.COLOR_EMPTY )
 		{
 			// Redraw picross using last inited values. No Animation.
 			cellsView.UpdateErrorOnCells( cellsModel, errorData.nColorId, pal );

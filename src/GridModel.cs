@@ -47,7 +47,7 @@ public class GridModel : lwBase
         for (int i = 0; i < cellCount; i++)
         {
             CellModel cell = cellArray.GetCellModel(i);
-            if (cell.colorIndex != 7)
+            if (cell.colorIndex != GameConstants.COLOR_EMPTY)
             {
                 set.Add(cell.colorIndex);
             }
@@ -1075,7 +1075,7 @@ public class GridModel : lwBase
         for (int i = 0; i < m_cellArray.nArraySize; ++i)
         {
             CellModel cell = m_cellArray.GetCellModel(i);
-            if (cell.colorIndex != 7)
+            if (cell.colorIndex != GameConstants.COLOR_EMPTY)
             {
                 set.Add(cell.colorIndex);
             }

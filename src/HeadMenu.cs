@@ -143,7 +143,7 @@ public class HeadMenu : MonoBehaviour
                 int nID = GameSingleton.instance.network.nUserId;
                 // With no usable first name, a user id of zero or more gives a generated guest
                 // name, and a negative id falls back to "Guest".
-                sDisplayedName = nID >= 0 ? SelreniaTools.GetGuestName( nID ) : "Guest";
+                sDisplayedName = nID >= 0 ? SelreniaTools.GetGuestName( nID ) : GameConstants.GUEST_NAME;
             }
             m_playerName.text = sDisplayedName;
         }

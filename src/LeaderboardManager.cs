@@ -938,7 +938,7 @@ public class LeaderboardManager : ILoadLevelDesignFile
 
 	PlayerRankModel CreateFakeFriend()
 	{
-		return UpdateItem(-1, null, "Guest", 1, uint.MaxValue, -1, PlayerRankModel.Type.Friend);
+		return UpdateItem(-1, null, GameConstants.GUEST_NAME, 1, uint.MaxValue, -1, PlayerRankModel.Type.Friend);
 	}
 
 	void RefreshSelfName()

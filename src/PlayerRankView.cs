@@ -52,7 +52,7 @@ public class PlayerRankView : MonoBehaviour
 
 		// The gradient shows on a Guest row in the friends list. It also stops the self styling
 		// below, because activeInHierarchy is read right after this call.
-		m_imgGradient.gameObject.SetActive(eRankType == PlayerRankModel.Type.Friend && m_model.sName == "Guest");
+		m_imgGradient.gameObject.SetActive(eRankType == PlayerRankModel.Type.Friend && m_model.sName == GameConstants.GUEST_NAME);
 
 		if (m_model.nUserId == game.network.nUserId && !m_imgGradient.gameObject.activeInHierarchy)
 		{
