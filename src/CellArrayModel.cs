@@ -187,7 +187,7 @@ public class CellArrayModel : lwBase
     {
         // No bounds check: an x past the width wraps into the next row. GetCellDataAtPos checks
         // bounds.
-        int nIndex = (int)((int)nY * (int)m_nWidth + nX);
+        int nIndex = nY * (int)m_nWidth + nX;
         return GetCellModel(nIndex);
     }
 
@@ -215,7 +215,7 @@ public class CellArrayModel : lwBase
     {
         if(nX >= 0 && nX < nWidth && nY >= 0 && nY < nHeight)
         {
-            return GetCellModelCopy((int)((int)nY * (int)m_nWidth + nX));
+            return GetCellModelCopy(nY * (int)m_nWidth + nX);
         }
         return null;
     }
@@ -235,7 +235,7 @@ public class CellArrayModel : lwBase
     public int GetCellIndex(int nX, int nY)
     {
         int nIndex = nY * (int)m_nWidth + nX;
-        return (int)nIndex;
+        return nIndex;
     }
     
     //-----------------------------------------------------------------------
@@ -244,7 +244,7 @@ public class CellArrayModel : lwBase
         if (nIndex == -1)
             return -1;
             
-        int nCol = (int)nIndex % (int)m_nWidth;
+        int nCol = nIndex % (int)m_nWidth;
         return nCol;
     }
 
@@ -253,7 +253,7 @@ public class CellArrayModel : lwBase
     {
         if (nIndex == -1)
             return -1;
-        int nLine = (int)nIndex / (int)m_nWidth;
+        int nLine = nIndex / (int)m_nWidth;
         return nLine;
     }
 
@@ -400,7 +400,7 @@ public class CellArrayModel : lwBase
     {
         CellModel[] array = new CellModel[m_nHeight];
 
-        int startIndex = (int)(nColId);
+        int startIndex = nColId;
 
         for (int i = 0; i < m_nHeight; ++i)
         {

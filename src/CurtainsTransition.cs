@@ -780,7 +780,7 @@ public class CurtainsTransition : MonoBehaviour {
 
             // Take screenshot of next menu or move menu
             GameMenu currentMenu = m_pGame.context.currentMenu;
-            RectTransform rtNextMenu = currentMenu.m_rtPopupRoot as RectTransform;
+            RectTransform rtNextMenu = currentMenu.m_rtPopupRoot;
 
             // Put screenshot of new screen within the screen
             if (m_bScreenshotNextScreen && rtNextMenu != null)
@@ -1011,7 +1011,7 @@ public class CurtainsTransition : MonoBehaviour {
                   fEndTime = fStartTime + fAnimDuration,
                   fValue = 0f;
 
-            RectTransform rtNextMenu = m_pGame.context.currentMenu.m_rtPopupRoot as RectTransform;
+            RectTransform rtNextMenu = m_pGame.context.currentMenu.m_rtPopupRoot;
 
             if (rtNextMenu != null)
             {

@@ -96,7 +96,7 @@ public class FxTutoArrow : FxTutoHighlightView{
 		if ((nSpriteIdx >= 0) && (nSpriteIdx < m_spriteArray.Length))
 		{
 			m_arrowImage.sprite = m_spriteArray[nSpriteIdx];
-			RectTransform tr = (RectTransform)gameObject.GetComponent<RectTransform>();
+			RectTransform tr = gameObject.GetComponent<RectTransform>();
 			tr.sizeDelta = new Vector2(m_arrowImage.sprite.rect.width, m_arrowImage.sprite.rect.height);
 		}
 	}

@@ -156,7 +156,7 @@ public class FxTutoCellPendingManager : MonoBehaviour
 							nPrevious = nCellId;
 							// The counter shows only from the second step, with -1 while one cell
 							// or fewer is pending.
-							CallCounterEvent(nCurrent > 0, (nCellCount > 1) ? nCellCount : -1, (Vector3)vPos);
+							CallCounterEvent(nCurrent > 0, (nCellCount > 1) ? nCellCount : -1, vPos);
 							
 						}
 						

@@ -3467,15 +3467,15 @@ public class GameManager : lwBaseBehaviour
 
 			// Pour tester en cheatcode !
 			case GameEnums.CheatCodesList.BONUS_POINT:
-				m_pointsCellManager.GenerateBonusOnCells( 10, (GameEnums.BonusType) GameEnums.BonusType.Points, UnityEngine.Random.Range( 0, 3 ) );
+				m_pointsCellManager.GenerateBonusOnCells( 10, GameEnums.BonusType.Points, UnityEngine.Random.Range( 0, 3 ) );
 				break;
 
 			case GameEnums.CheatCodesList.BONUS_MUL:
-				m_pointsCellManager.GenerateBonusOnCells( 10, (GameEnums.BonusType) GameEnums.BonusType.Multipliers, UnityEngine.Random.Range( 0, 3 ) );
+				m_pointsCellManager.GenerateBonusOnCells( 10, GameEnums.BonusType.Multipliers, UnityEngine.Random.Range( 0, 3 ) );
 				break;
 
 			case GameEnums.CheatCodesList.BONUS_EXTRA:
-				m_pointsCellManager.GenerateBonusOnCells( 10, (GameEnums.BonusType) GameEnums.BonusType.Extra, UnityEngine.Random.Range( 0, 3 ) );
+				m_pointsCellManager.GenerateBonusOnCells( 10, GameEnums.BonusType.Extra, UnityEngine.Random.Range( 0, 3 ) );
 				break;
 
 			case GameEnums.CheatCodesList.HELP:

@@ -1721,7 +1721,7 @@ public class GameSingleton : lwSingletonMonoBehaviour<GameSingleton>
 	{
 		// The palette is picked by the save's color profile index, so the save must be loaded
 		// before this is called.
-		m_constantColorPalette = lwAssetHolder.GetArrayAssetElement<ConstantColorPalette>( "ConstantColorPalette", (int) m_gameSave.m_nColorProfile );
+		m_constantColorPalette = lwAssetHolder.GetArrayAssetElement<ConstantColorPalette>( "ConstantColorPalette", m_gameSave.m_nColorProfile );
 	}
 
 	private IEnumerator ReloadTexts(bool bJustCache = false) 

@@ -625,7 +625,7 @@ public class GridModel : lwBase
                             int cPos = (int)((cx + j) % nWidth + cy * nWidth);
                             if (cells[cPos].colorIndex == 0xFF)
                             {
-                                cells[cPos].colorIndex = (byte)colorFlag;
+                                cells[cPos].colorIndex = colorFlag;
                             }
                         }
                     }
@@ -638,7 +638,7 @@ public class GridModel : lwBase
                             int cPos = (int)(cx + (cy + k) % nHeight * nWidth);
                             if (cells[cPos].colorIndex == 0xFF)
                             {
-                                cells[cPos].colorIndex = (byte)colorFlag;
+                                cells[cPos].colorIndex = colorFlag;
                             }
                         }
                     }

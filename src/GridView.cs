@@ -788,7 +788,7 @@ public partial class GridView : BaseView<GridModel>
                                 sSteps += "," + data.nValidSteps[i];
                             }
                             TutoGridStep.TutoBlockAnimation block = new TutoGridStep.TutoBlockAnimation(data.bInRow, data.nSeqId, data.nClue, sSteps, (int)data.nColorId);
-                            newTutoView.SetBlockAnimation(m_fxManagerView, (int)nLength, m_nCellSize, m_cellArray, block, palette.GetColor((byte)data.nColorId));
+                            newTutoView.SetBlockAnimation(m_fxManagerView, (int)nLength, m_nCellSize, m_cellArray, block, palette.GetColor(data.nColorId));
                         }
                         break;
                     }

@@ -153,7 +153,7 @@ public class Palette : lwBase
             {
                 CellModel cellModel = cellArray.GetCellModel ( col , row );
                 //does this cell color already exist in the fixed sized palette?
-                Color CellColor = ( Color ) ( colorArray [ cellModel.colorIndex ] );
+                Color CellColor = colorArray [ cellModel.colorIndex ];
                 // Colors are compared as 8-bit RGB, so cells whose colors differ only below 8-bit
                 // precision or in alpha share one palette entry.
                 uint uiCellColorRGB888 = SelreniaTools.ToRGB888 ( CellColor ) ;
@@ -161,7 +161,7 @@ public class Palette : lwBase
                 byte PaletteColorId = NumUsedColors ;
                 for ( byte j = 0 ; j < NumUsedColors ; j ++ )
                 {
-                    if ( SelreniaTools.ToRGB888 ( ( Color ) TempColorArray [ j ] ) == uiCellColorRGB888 )
+                    if ( SelreniaTools.ToRGB888 ( TempColorArray [ j ] ) == uiCellColorRGB888 )
                     {
                         PaletteColorId = j ;
                         break;
@@ -182,7 +182,7 @@ public class Palette : lwBase
         // Trims to the used count, for example 4 distinct colors gives a 4-entry palette.
         for ( byte i = 0 ; i < NumUsedColors ; i ++ )
         {
-            PaletteColorArray [ i ] = ( Color ) TempColorArray [ i ] ;
+            PaletteColorArray [ i ] = TempColorArray [ i ] ;
         }
         return PaletteColorArray ;
     }

@@ -152,6 +152,6 @@ public class RewardsMenu : MonoBehaviour
         }
 
         lineItem.Init(rewardModel);
-        DisplayRewards(rewardModel.m_itemRewards, (RectTransform)lineItem.rtRewards, lineItem.fAnchor, m_fRewardWidth);
+        DisplayRewards(rewardModel.m_itemRewards, lineItem.rtRewards, lineItem.fAnchor, m_fRewardWidth);
     }
 }

@@ -256,7 +256,7 @@ public class ScoreCounterBase : UIBehaviour
 
 		for (byte digit = 0; digit < digitCount; digit++)
 		{
-			m_currentDisplayedScore.Add(CreateDigitTextObject((byte)digit, GetDigit((byte)digit, score)));
+			m_currentDisplayedScore.Add(CreateDigitTextObject(digit, GetDigit(digit, score)));
 			Animator animator = m_currentDisplayedScore[digit].GetComponent<Animator>();
 			if (animator != null)
 			{

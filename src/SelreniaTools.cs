@@ -792,10 +792,9 @@ public static class SelreniaTools
 	
 	private static Color[] ReduceColorArray(Color[] colors, int nW, int nH, int nFactor)
 	{
-		// Casting an int division to int changes nothing; the remainder columns and rows are
-		// skipped.
-		int nReducedW = (int)(nW / nFactor);
-		int nReducedH = (int)(nH / nFactor);
+		// The remainder columns and rows are skipped.
+		int nReducedW = nW / nFactor;
+		int nReducedH = nH / nFactor;
 		Color[] reducedColors = new Color[nReducedW*nReducedH];
 		Color cumul = Color.clear;
 		int nNewIndex, ii, jj, nPixCumul;

@@ -240,7 +240,7 @@ public class SocialMenu : GameMenu
             for (int friendIndex = 0; friendIndex < count; ++friendIndex)
             {
                 // Every line uses the first prefab of the "Social" asset array.
-                GameObject   pLinePrefab = (GameObject)lwAssetHolder.GetArrayAssetElement<GameObject>("Social", 0);
+                GameObject   pLinePrefab = lwAssetHolder.GetArrayAssetElement<GameObject>("Social", 0);
                 GameObject   pLineGo = (GameObject)Instantiate(pLinePrefab, Vector3.zero, Quaternion.identity);
 				pLineGo.transform.SetParent(m_trContent);
 				// Reset after reparenting so the parent's scale does not carry over to the line.

@@ -130,7 +130,7 @@ public class SolverConfigAsset : ScriptableObject {
 		}
 	}
 
-	public int GetTacticPoolCount(Solver.TacticPoolList poolList) { return ((int)m_poolLists[poolList].m_pools.Length); }
+	public int GetTacticPoolCount(Solver.TacticPoolList poolList) { return m_poolLists[poolList].m_pools.Length; }
 
 	public int GetTacticPoolId(Solver.TacticPoolList poolList, Solver.Tactic tactic) { return (m_poolLists[poolList].GetPoolId(tactic)); }
 

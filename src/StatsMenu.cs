@@ -259,17 +259,17 @@ public class StatsMenu : ProfileMenuChild
                     fTextValues[1] = (playerStatsData.m_nGridsPlayed != 0) ? (float)(playerStatsData.m_fTotalGridGameTime / playerStatsData.m_nGridsPlayed) : 0;
                     // Time per level is clamped into the configured range then inverted, so faster
                     // play fills more; the range ends must differ or the division is by zero.
-                    float fClampedTimePerLevel = Mathf.Clamp((float)fTextValues[1], m_statsParams.m_vAvgTimeRange.x, m_statsParams.m_vAvgTimeRange.y);
+                    float fClampedTimePerLevel = Mathf.Clamp(fTextValues[1], m_statsParams.m_vAvgTimeRange.x, m_statsParams.m_vAvgTimeRange.y);
                     fValues[1] = 1f - (fClampedTimePerLevel - m_statsParams.m_vAvgTimeRange.x) / (m_statsParams.m_vAvgTimeRange.y - m_statsParams.m_vAvgTimeRange.x);
 
                     // COLOR CHANGE     // color change count / nb grids played
                     fTextValues[2] = (playerStatsData.m_nGridsPlayed != 0) ? (float)playerStatsData.m_nColorChange / playerStatsData.m_nGridsPlayed : 0;
-                    float fClampedColorChange = Mathf.Clamp((float)fTextValues[2], m_statsParams.m_vAvgColorChangeRange.x, m_statsParams.m_vAvgColorChangeRange.y);
+                    float fClampedColorChange = Mathf.Clamp(fTextValues[2], m_statsParams.m_vAvgColorChangeRange.x, m_statsParams.m_vAvgColorChangeRange.y);
                     fValues[2] = 1f - (fClampedColorChange - m_statsParams.m_vAvgColorChangeRange.x) / (m_statsParams.m_vAvgColorChangeRange.y - m_statsParams.m_vAvgColorChangeRange.x);
 
                     // CELL REVEAL PER MOVE     // reveal cells / total moves
                     fTextValues[3] = (playerStatsData.m_nMoves != 0) ? (float)playerStatsData.m_nCellsRevealed / playerStatsData.m_nMoves : 0;
-                    float fClampedCellReveal = Mathf.Clamp((float)fTextValues[3], m_statsParams.m_vAvgCellsInOneMoveRange.x, m_statsParams.m_vAvgCellsInOneMoveRange.y);
+                    float fClampedCellReveal = Mathf.Clamp(fTextValues[3], m_statsParams.m_vAvgCellsInOneMoveRange.x, m_statsParams.m_vAvgCellsInOneMoveRange.y);
                     // Unlike time and colour changes, more cells per move fills more, so this one
                     // is not inverted.
                     fValues[3] = (fClampedCellReveal - m_statsParams.m_vAvgCellsInOneMoveRange.x) / (m_statsParams.m_vAvgCellsInOneMoveRange.y - m_statsParams.m_vAvgCellsInOneMoveRange.x);

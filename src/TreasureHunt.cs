@@ -340,10 +340,10 @@ public class TreasureHuntModel
             treasureHuntMessage = new THMessageNewGrid(eDeltaMessageTime); 
             break;
           case TreasureMessageType.TreasureHuntCompletion:
-            treasureHuntMessage = new THMessageCompletion(eDeltaMessageTime, (Dictionary<string, System.Object>)lwDicTools.GetValueDictionary(dicMessage, "aParams")); 
+            treasureHuntMessage = new THMessageCompletion(eDeltaMessageTime, lwDicTools.GetValueDictionary(dicMessage, "aParams")); 
             break;
           case TreasureMessageType.MainTreasureDiscovered:
-            treasureHuntMessage = new THMessageDiscovered(eDeltaMessageTime, (Dictionary<string, System.Object>)lwDicTools.GetValueDictionary(dicMessage, "aParams")); 
+            treasureHuntMessage = new THMessageDiscovered(eDeltaMessageTime, lwDicTools.GetValueDictionary(dicMessage, "aParams")); 
             break;
         }
 

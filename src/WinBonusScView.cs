@@ -70,7 +70,7 @@ public class WinBonusScView : MonoBehaviour
 		{
 			float	fRatio					= ( Time.time - fTime ) / fDuration;
 			// Rounds the share of elapsed time, so 50 coins at half the duration show "+ 25".
-			int		nNewCoinValue			= (int)Mathf.RoundToInt( fRatio * nValue );
+			int		nNewCoinValue			= Mathf.RoundToInt( fRatio * nValue );
 
 			if ( nNewCoinValue != nCurrentCoinValue )
 			{

@@ -166,7 +166,7 @@ public class XpManager : ILoadLevelDesignFile
 					CardAsset.Quality eRarity = CardAsset.Quality.Common;
 					string sValue = _xmlReader.GetAttribute("eRarity", eRarity.ToString());
 					eRarity = lwParseTools.ParseEnumSafe<CardAsset.Quality>(sValue, CardAsset.Quality.Common);
-					int nValue = (int)_xmlReader.GetAttributeInt("nValue", 0);
+					int nValue = _xmlReader.GetAttributeInt("nValue", 0);
 					// An unparsable eRarity falls back to Common, so it overwrites the Common
 					// value.
 					m_xpGainedPerRarityCard[(int)eRarity] = nValue;

@@ -741,7 +741,7 @@ namespace Solver
                 /// </summary>
                 internal void Set(int a_crossIndexer, Operation[] a_operations)
                 {
-                    CrossOperation crossOperation = (Operation)a_operations[a_operations.Length - 1] as CrossOperation;
+                    CrossOperation crossOperation = a_operations[a_operations.Length - 1] as CrossOperation;
 
                     this.m_memoryHierarchy = crossOperation.memoryHierarchy;
                     this.m_crossIndex = a_crossIndexer;
