@@ -57,13 +57,12 @@ public class ClassicTimeCounterWarningState : StateMachineBehaviour
             // For an even width, e.g. 4, index 2 and index 1 are averaged to land between the two
             // middle columns; for odd width 5, column 2 is the centre.
             int columnIndex = (int)gridModel.cellArray.nWidth / 2;
-            int index = columnIndex;
-            var position0 = cellArrayView.GetCellPosition(index);
+            var position0 = cellArrayView.GetCellPosition(columnIndex);
 
             float xPosition;
             if (gridModel.cellArray.nWidth % 2 == 0)
             {
-                var position1 = cellArrayView.GetCellPosition(index - 1);
+                var position1 = cellArrayView.GetCellPosition(columnIndex - 1);
                 xPosition = (position0.x + position1.x) / 2f;
             }
             else

@@ -88,8 +88,7 @@ public class ColorStackMagnet : MonoBehaviour, IBeginDragHandler, IDragHandler, 
                 if (fTimeNow - m_fDragTimer > fDRAG_LATENCY)
                 {
                     m_fDragTimer = fTimeNow;
-                    Vector3 v3Tmp = ComputeCurrentPosition();
-                    gameObject.transform.position = v3Tmp;
+                    gameObject.transform.position = ComputeCurrentPosition();
                     CallEvent(HUD.DragEvents.Drag, Input.mousePosition);
                 }
             }
