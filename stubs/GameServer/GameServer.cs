@@ -1,6 +1,6 @@
 // Stands in for the game's own server (the one src/NetworkManager.cs talks to through lwNetJSONRPC): JSON-RPC 2.0
 // over HTTP POST at GAME_SERVER_URL (default lwBuildSettings.DEFAULT_SERVER_URL, the loopback), answering the methods
-// of NetworkManager.RequestMethod with the fields the game's handlers read (../shared/server-protocol.md). Users are
+// of NetworkManager.RequestMethod with the fields the game's handlers read. Users are
 // kept in memory; the daily reward, the world leaderboard, the treasure hunt and the quests come from
 // GameServerData.json beside it. No rule of a real server beyond keeping and returning what the game sent.
 // Start: dotnet run --project stubs/GameServer      (tests start it in-process: new GameServer( sUrl, LoadData() ))

@@ -1,4 +1,4 @@
-// Tests of the card-side meta rules: shuffle rules (J1), cards (J8), chest rewards (J9) and tier unlocks (J21).
+// Tests of the card-side meta rules: shuffle rules, cards, chest rewards and tier unlocks.
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -95,7 +95,7 @@ public class CardTests
 	readonly CardModel rare = new CardModel( MetaCardData.Card( 2, CardAsset.Quality.Rare, 150, 250, GameEnums.GridBrick.Bomb ), 1, 0 );
 	readonly CardModel epic = new CardModel( MetaCardData.Card( 3, CardAsset.Quality.Epic, 0, 100, GameEnums.GridBrick.Bomb ), 1, 1 );
 
-	//------------------------------------------------------------------ J1 shuffle rules
+	//------------------------------------------------------------------ shuffle rules
 	[Fact]
 	public void NoRulesDealEveryCardWithItsOwnChestRates()
 	{
@@ -251,7 +251,7 @@ public class CardTests
 		Assert.Equal( 0, quest.nShuffleCount );
 	}
 
-	//------------------------------------------------------------------ J8 cards
+	//------------------------------------------------------------------ cards
 	[Fact]
 	public void CopiesCountTowardTheNextLevelOnlyAndTheUpgradeCountFollows()
 	{
@@ -273,7 +273,7 @@ public class CardTests
 		Assert.Equal( int.MaxValue, card.GetCurrentCardsRequired( 1 ) );
 	}
 
-	//------------------------------------------------------------------ J9 chest rewards
+	//------------------------------------------------------------------ chest rewards
 	[Theory]
 	[InlineData( 0, true )]		// enough chests opened: the first card is the Common not owned yet
 	[InlineData( 5, false )]	// too few chests opened: the two owned Commons
@@ -331,7 +331,7 @@ public class CardTests
 		Assert.Equal( GameInventory.ItemType.Currency, Assert.Single( items ).eType );
 	}
 
-	//------------------------------------------------------------------ J21 unlocks
+	//------------------------------------------------------------------ unlocks
 	[Fact]
 	public void UnlockingTheNextTierThroughARewardGivesOneOfItsLowestQualityCards()
 	{

@@ -1,6 +1,6 @@
-// The jobs that the shipped data (Resources/) makes happen in play: meta and grid tutorial (J6), card ids (J1),
-// power-ups (J4), XP level-up (J11), score goals (J2), smart messages (J5), achievement (J12), tier and deck-slot
-// unlocks (J21), shop offers (J7), colour profile (J17).
+// The jobs that the shipped data (Resources/) makes happen in play: meta and grid tutorial, card ids,
+// power-ups, XP level-up, score goals, smart messages, achievement, tier and deck-slot
+// unlocks, shop offers, colour profile.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -41,7 +41,7 @@ public class DataTests
 		return ctrl;
 	}
 
-	//------------------------------------------------------------------ J6 tutorials
+	//------------------------------------------------------------------ tutorials
 	// A new player, through GameSingleton.TestMetaTutoStep in the contexts the game calls it in: the first launch
 	// (GameState MAIN_MENU) gives card 1 and starts the treasure-hunt timer; the launch menu's start takes no step;
 	// the Play button sets the grid tutorial with that card, played to the win; back from the grid
@@ -108,7 +108,7 @@ public class DataTests
 		Assert.Equal( stops.Count, GameBoot.errors.Count );
 	}
 
-	//------------------------------------------------------------------ J1 card ids
+	//------------------------------------------------------------------ card ids
 	// Id 0 is "no card" (GetUnlockedCards' default exclusion): every starter card is in the list the shuffle deals from.
 	[Fact]
 	public void EveryUnlockedStarterCardCanBeDealt()
@@ -119,7 +119,7 @@ public class DataTests
 		Assert.Equal( game.cardManager.GetUnlockedCardsCount(), game.cardManager.GetUnlockedCards().Length );
 	}
 
-	//------------------------------------------------------------------ J4 power-ups
+	//------------------------------------------------------------------ power-ups
 	// The card GameManager deals by default (ForceCardModel(1)): drawing its power pace fills each power.
 	[Fact]
 	public void DrawingTheDefaultCardsPaceFillsEachOfItsPowers()
@@ -137,7 +137,7 @@ public class DataTests
 		Assert.Equal( new[] { GameEnums.Power.Reveal, GameEnums.Power.Shield }, new[] { card.GetCurrentPowerType( 0 ), card.GetCurrentPowerType( 1 ) } );
 	}
 
-	//------------------------------------------------------------------ J11 XP
+	//------------------------------------------------------------------ XP
 	[Fact]
 	public void ChestExperienceLevelsThePlayerUpAndTheLevelGivesItsReward()
 	{
@@ -158,7 +158,7 @@ public class DataTests
 		Assert.True( game.inventory.GetItemValue( GameInventory.ItemType.Currency, (int)GameInventory.Currency.Real ) > nGems );
 	}
 
-	//------------------------------------------------------------------ J2 score goals
+	//------------------------------------------------------------------ score goals
 	// GameContext.SetCurrentLevelModel with a card of the second tier: the SCORE_GOAL formula gives each medal its
 	// goal, and a multiplier cell left at the end converts at its rarity's value (GameManager.ConvertBonusIntoPoints).
 	[Fact]
@@ -179,7 +179,7 @@ public class DataTests
 			b => Assert.True( GameParams.SCORE_SYSTEM.nMultiplierConvertPointValue[ b.m_nRarityBonus ] > 0 ) );
 	}
 
-	//------------------------------------------------------------------ J5 smart messages
+	//------------------------------------------------------------------ smart messages
 	// A move the solver explains after a good draw (GridController's FEEDBACK, on while the SMART_MESSAGE cheat has
 	// it on: nothing else sets GameContext.bAllowSmartMessage) has a text for each tactic used.
 	[Fact]
@@ -208,7 +208,7 @@ public class DataTests
 		}
 	}
 
-	//------------------------------------------------------------------ J12 objectives
+	//------------------------------------------------------------------ objectives
 	// A new player, no server: the save's load (Init 1413) seeds the achievement; its progress is saved and read back
 	// once, after a restart, and it completes with won levels.
 	[Fact]
@@ -230,7 +230,7 @@ public class DataTests
 		Assert.Single( game.objectives.SerializeProgress( false ).Split( '|' ), e => e.StartsWith( "a1#" ) );
 	}
 
-	//------------------------------------------------------------------ J21 unlocks
+	//------------------------------------------------------------------ unlocks
 	// The last card of the first tier from a chest: the unique-card rules open the second tier (with one of its
 	// cards) and a deck slot.
 	[Fact]
@@ -249,7 +249,7 @@ public class DataTests
 		Assert.False( game.cardManager.GetSlotModel( 0 ).bLocked );
 	}
 
-	//------------------------------------------------------------------ J7 shop
+	//------------------------------------------------------------------ shop
 	// The shop menu's groups and the shuffle shop: each offer builds its model, one of each kind.
 	[Fact]
 	public void TheShopListHasAnOfferOfEveryKindTheShopBuilds()
@@ -268,7 +268,7 @@ public class DataTests
 		Assert.Equal( 9, kinds.Count );
 	}
 
-	//------------------------------------------------------------------ J17 colour profile
+	//------------------------------------------------------------------ colour profile
 	// ColorProfileSelectionPopup.OnValidationClicked: the chosen profile is saved and its palette reloaded.
 	[Fact]
 	public void ChoosingTheSecondColourProfileLoadsItsPalette()

@@ -1,4 +1,4 @@
-// Grid rules (J2 core loop, J3 special cells) and the grid format, on the grids Resources/GridCollection ships.
+// Grid rules (core loop, special cells) and the grid format, on the grids Resources/GridCollection ships.
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
@@ -63,7 +63,7 @@ public class GridTests
 	}
 
 	//--------------------------------------------------------------------------------------------
-	// J2: a level copied from a stored grid is played colour by colour to the win; a wrong cell is an error.
+	// A level copied from a stored grid is played colour by colour to the win; a wrong cell is an error.
 	[Fact]
 	public void PlayingAStoredGridColourByColourEndsInAWin()
 	{
@@ -95,7 +95,7 @@ public class GridTests
 	}
 
 	//--------------------------------------------------------------------------------------------
-	// J2 draw rule per cell (colour 0 current): wrong colour is an error, a cell greyed for the colour
+	// Draw rule per cell (colour 0 current): wrong colour is an error, a cell greyed for the colour
 	// is skipped unless the level has the no-grey option, a pattern cell is refused, the right colour draws.
 	[Theory]
 	[InlineData( 11, false, false, true, false )]	// colour 2 cell in an open row/column: error
@@ -119,7 +119,7 @@ public class GridTests
 	}
 
 	//--------------------------------------------------------------------------------------------
-	// J2 grey cells: drawing the only colour 0 cell of columns 1-3 finishes them for colour 0, their free
+	// Grey cells: drawing the only colour 0 cell of columns 1-3 finishes them for colour 0, their free
 	// cells are locked (LOCK), and a wrong draw there is then skipped instead of counted as an error.
 	[Fact]
 	public void FinishingAColumnForTheColourGreysItsOtherCells()
@@ -138,7 +138,7 @@ public class GridTests
 	}
 
 	//--------------------------------------------------------------------------------------------
-	// J4 last-colour mode: with the level's last-colour option, choosing the one colour left starts it
+	// Last-colour mode: with the level's last-colour option, choosing the one colour left starts it
 	// (LAST_COLOR_MODE, play stops for GameManager's fill); without the option play goes on.
 	[Theory]
 	[InlineData( true )]
@@ -164,7 +164,7 @@ public class GridTests
 	}
 
 	//--------------------------------------------------------------------------------------------
-	// J3 Pattern brick: pattern cells refuse draws; drawing everything else raises WIN_PATTERN, not WIN;
+	// Pattern brick: pattern cells refuse draws; drawing everything else raises WIN_PATTERN, not WIN;
 	// once the pattern is broken (GameManager.BreakPatternRoutine: RemovePatternOnCells) the last cells win.
 	[Fact]
 	public void PatternGridWinsOnlyAfterThePatternIsBroken()
@@ -243,7 +243,7 @@ public class GridTests
 	}
 
 	//--------------------------------------------------------------------------------------------
-	// J3: an ice generator read from the grid bytes spawns ice, as GameManager.UpdateGenerators does after a move.
+	// An ice generator read from the grid bytes spawns ice, as GameManager.UpdateGenerators does after a move.
 	[Fact]
 	public void StoredIceGeneratorSpawnsIceOnAnEmptyCell()
 	{
@@ -262,7 +262,7 @@ public class GridTests
 	}
 
 	//--------------------------------------------------------------------------------------------
-	// J3: drawing next to ice takes one health per neighbour drawn; drawing a game-over bomb's cell defuses it.
+	// Drawing next to ice takes one health per neighbour drawn; drawing a game-over bomb's cell defuses it.
 	[Fact]
 	public void DrawingNextToIceChipsItAndDrawingABombCellDefusesIt()
 	{
@@ -285,7 +285,7 @@ public class GridTests
 	}
 
 	//--------------------------------------------------------------------------------------------
-	// J3: each counted move lowers every bomb's countdown; a bomb at 1 goes off with its own malus.
+	// Each counted move lowers every bomb's countdown; a bomb at 1 goes off with its own malus.
 	[Theory]
 	[InlineData( GameEnums.CellSpecialState.Bomb, GameEnums.SpecialMalusType.Fatal )]
 	[InlineData( GameEnums.CellSpecialState.PoisonBomb, GameEnums.SpecialMalusType.Poison )]
@@ -311,7 +311,7 @@ public class GridTests
 	}
 
 	//--------------------------------------------------------------------------------------------
-	// J3 in a grid tutorial: a step's <BRICKS eCellState Param="cell-value,..."/> puts bricks on cells
+	// In a grid tutorial: a step's <BRICKS eCellState Param="cell-value,..."/> puts bricks on cells
 	// (GameManager 3645 -> CellArrayModel.UpdateSpecialStateFromTuto); Count clears them.
 	[Theory]
 	[InlineData( "Freeze", "12-2,13-1", GameEnums.CellSpecialState.Freeze )]
@@ -342,7 +342,7 @@ public class GridTests
 	}
 
 	//--------------------------------------------------------------------------------------------
-	// J1/J2: a card turns its grid (RotateAndFlip) and the clues turn with the cells: they match the clues
+	// A card turns its grid (RotateAndFlip) and the clues turn with the cells: they match the clues
 	// rebuilt from the turned cells, and the cells land where FindSwapIndex says.
 	[Theory]
 	[InlineData( 90, false, false )]
@@ -377,7 +377,7 @@ public class GridTests
 	}
 
 	//--------------------------------------------------------------------------------------------
-	// J1 grid search: criteria match on size, colour and difficulty bounds, bricks and tactics
+	// Grid search: criteria match on size, colour and difficulty bounds, bricks and tactics
 	// (shipped 5x5: colours 3,4,5,3,4,5; difficulty 34,23,27,11,24,30; no bricks).
 	[Fact]
 	public void CollectionCriteriaFilterOnSizeColoursDifficultyBricksAndTactics()
@@ -466,7 +466,7 @@ public class GridTests
 	}
 
 	//--------------------------------------------------------------------------------------------
-	// J2 score goals: each medal's goal is the SCORE_GOAL formula over the level's symbols (playable cells,
+	// Score goals: each medal's goal is the SCORE_GOAL formula over the level's symbols (playable cells,
 	// card points, the medal's card factor, the rolled bonus totals); the timer is the TIMED_LEVEL formula;
 	// a score gets the best medal it reaches.
 	[Fact]
@@ -490,7 +490,7 @@ public class GridTests
 	}
 
 	//--------------------------------------------------------------------------------------------
-	// J3 Timed brick: the played copy of a level keeps its Timed option; the timer is the TIMED_LEVEL formula,
+	// Timed brick: the played copy of a level keeps its Timed option; the timer is the TIMED_LEVEL formula,
 	// or the option's duration when the formula gives no time, or 100 s when neither does.
 	[Theory]
 	[InlineData( "GRID_WIDTH * 2", 90f, 10f )]
@@ -514,7 +514,7 @@ public class GridTests
 	}
 
 	//--------------------------------------------------------------------------------------------
-	// J4 bonus cells: LevelGoals rolls one bonus per point pace, multiplier pace and extra pace plus the start
+	// Bonus cells: LevelGoals rolls one bonus per point pace, multiplier pace and extra pace plus the start
 	// cells, interleaved by pace (points first on ties), and PointsCellManager hands them out in that order,
 	// then plain points.
 	[Fact]

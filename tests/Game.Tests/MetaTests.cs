@@ -1,4 +1,4 @@
-// Tests of the meta game's managers: shuffle, cards, chests, XP, objectives, skill rank, unlocks (jobs J1, J8, J9, J11, J12, J15, J21).
+// Tests of the meta game's managers: shuffle, cards, chests, XP, objectives, skill rank, unlocks.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -57,7 +57,7 @@ public static class MetaBoot
 
 public class MetaTests
 {
-	//------------------------------------------------------------------ J21 unlocks
+	//------------------------------------------------------------------ unlocks
 	[Fact]
 	public void FirstLaunchUnlockGrantsTierCardOneOnceAndOpensTierZero()
 	{
@@ -74,7 +74,7 @@ public class MetaTests
 		Assert.Empty( GameBoot.errors );
 	}
 
-	//------------------------------------------------------------------ J1 shuffle
+	//------------------------------------------------------------------ shuffle
 	[Fact]
 	public void ShuffleChoosesAnUnlockedCardItsChestAndALevel()
 	{
@@ -92,7 +92,7 @@ public class MetaTests
 		Assert.Empty( GameBoot.errors );
 	}
 
-	//------------------------------------------------------------------ J8 cards
+	//------------------------------------------------------------------ cards
 	[Fact]
 	public void CardRewardUnlocksACardAndLevelUpSpendsItsCopies()
 	{
@@ -113,7 +113,7 @@ public class MetaTests
 		Assert.Equal( 1, card.nOccurrencesCount );
 	}
 
-	//------------------------------------------------------------------ J9 chests
+	//------------------------------------------------------------------ chests
 	[Fact]
 	public void ChestSlotsFillUpAndAStartedTimerGoesFromWaitingToReady()
 	{
@@ -160,7 +160,7 @@ public class MetaTests
 		Assert.Null( game.chestRewardManager.GetRewards( GameInventory.Chest.Legendary ) );
 	}
 
-	//------------------------------------------------------------------ J11 XP
+	//------------------------------------------------------------------ XP
 	[Fact]
 	public void XpLevelsLoadToLevelOneAndLevelUpReachesTheNextThreshold()
 	{
@@ -180,7 +180,7 @@ public class MetaTests
 		Assert.False( xp.CanLevelUp() );
 	}
 
-	//------------------------------------------------------------------ J12 objectives
+	//------------------------------------------------------------------ objectives
 	[Fact]
 	public void QuestProgressCompletesOnceAtItsAmount()
 	{
@@ -200,7 +200,7 @@ public class MetaTests
 		Assert.Equal( new[] { "q1" }, completed );
 	}
 
-	//------------------------------------------------------------------ J15 skill rank
+	//------------------------------------------------------------------ skill rank
 	[Fact]
 	public void WinningTheShuffledGridAddsTheSkillPointsOfItsGrade()
 	{
@@ -220,7 +220,7 @@ public class MetaTests
 		Assert.Equal( 1500 + nAdded, game.skillRankManager.GetCurrentSkill() );
 	}
 
-	//------------------------------------------------------------------ J1 + J15: an unfinished grid
+	//------------------------------------------------------------------ an unfinished grid
 	[Fact]
 	public void ShuffleAfterAnUnfinishedGridCostsSkillAndKeepsTheHistory()
 	{
@@ -275,7 +275,7 @@ public class MetaTests
 		Assert.Equal( nExpectedNextIn < 0 ? 0u : nNow + (uint)nExpectedNextIn, nNextTimer );
 	}
 
-	//------------------------------------------------------------------ J11 XP
+	//------------------------------------------------------------------ XP
 	const string XP_LEVELS = "<XP_LEVELS><LEVELDEF nLevel='1' nXP='0'/>"
 		+ "<LEVELDEF nLevel='2' nXP='100'><REWARD eType='Currency' eIndex='Virtual' nValue='50'/><REWARD eType='DeckSlot' nIndex='1' nValue='1'/></LEVELDEF>"
 		+ "<LEVELDEF nLevel='3' nXP='300' sRankTitleId='title_3'/><XPRARITY eRarity='Rare' nValue='25'/></XP_LEVELS>";
@@ -319,7 +319,7 @@ public class MetaTests
 		Assert.Equal( 0.25f, game.xpManager.GetEarnedRatioXP() );
 	}
 
-	//------------------------------------------------------------------ J12 objectives
+	//------------------------------------------------------------------ objectives
 	const string OBJECTIVES = "<OBJECTIVES>"
 		+ "<QUEST sId='q1' eType='WinLevel'><WinLevel nAmount='1'/><REWARD eType='Chest' eIndex='Common' nValue='1'/></QUEST>"
 		+ "<QUEST sId='q2' eType='WinLevel'><WinLevel nAmount='1'/><REWARD eType='Chest' eIndex='Common' nValue='1'/></QUEST>"
@@ -387,7 +387,7 @@ public class MetaTests
 		Assert.StartsWith( "q1#1#", loaded.SerializeProgress( true ) );
 	}
 
-	//------------------------------------------------------------------ J15 skill rank
+	//------------------------------------------------------------------ skill rank
 	[Theory]
 	[InlineData( 0u, 10u, new[] { -6, 6, 10, 16 } )]		// skill 0 raised to the range minimum 100: ratio 1, first item
 	[InlineData( 1000u, 250u, new[] { -1, 11, 17, 26 } )]	// ratio 2.5: the item of ratio 2

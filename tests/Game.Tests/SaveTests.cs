@@ -1,4 +1,4 @@
-// Tests of the save (J19): GameSave through lwGameSave's file under GAME_DATA_PATH, and the managers' parts of it.
+// Tests of the save: GameSave through lwGameSave's file under GAME_DATA_PATH, and the managers' parts of it.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -7,7 +7,7 @@ using Xunit;
 
 public class SaveTests
 {
-	//------------------------------------------------------------------ J19 save / load
+	//------------------------------------------------------------------ save / load
 	[Fact]
 	public void SavedValuesAreReadBackByANewLoad()
 	{

@@ -1,4 +1,4 @@
-// Tests of the server-fed jobs (J10 network and daily reward, J13 leaderboards, treasure hunt, quests) against the game
+// Tests of the server-fed jobs (network and daily reward, leaderboards, treasure hunt, quests) against the game
 // server's stand-in (stubs/GameServer) started in-process on a free loopback port.
 using System.Collections.Generic;
 using System.Text.Json.Nodes;
@@ -34,7 +34,7 @@ public class ServerTests
 		return msg;
 	}
 
-	//------------------------------------------------------------------ J10 login
+	//------------------------------------------------------------------ login
 	// The first login makes the user (bNewUser), the next finds it again; the profile the game sent comes back into the
 	// save, the chest slots sent end their sync (0, not in flight 2), and the offline actions the server counted are dropped.
 	[Fact]
@@ -92,7 +92,7 @@ public class ServerTests
 		}
 	}
 
-	//------------------------------------------------------------------ J10 daily reward
+	//------------------------------------------------------------------ daily reward
 	// A claim sent before any login is refused for its session: being mandatory it waits behind a new login, which
 	// brings the daily items, and goes again with the new session. A second claim within the period is denied.
 	[Fact]
@@ -124,7 +124,7 @@ public class ServerTests
 		}
 	}
 
-	//------------------------------------------------------------------ J13 leaderboards
+	//------------------------------------------------------------------ leaderboards
 	// A level's score ranks the player first on the world board; when the board's period is over the game's online
 	// event stops, it asks for its rewards and gets the one of its rank band.
 	[Fact]

@@ -1,6 +1,6 @@
-// Slips that gave a wrong result in a job: notifications (J20), game-over bomb points (J3), block merging of the
-// solver (J5), card upgrade tracking (J8), floats saved under a comma-decimal
-// culture (J16, J3 Timed).
+// Slips that gave a wrong result in a job: notifications, game-over bomb points, block merging of the
+// solver, card upgrade tracking, floats saved under a comma-decimal
+// culture (stats, Timed brick).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -19,7 +19,7 @@ public class SlipTests
 		target.GetType().GetField( sField, ANY ).SetValue( target, value );
 	}
 
-	//------------------------------------------------------------------ J20 notifications
+	//------------------------------------------------------------------ notifications
 	// With a quest in progress the quest reminder has the has-quest wording; a daily reward already due is not scheduled.
 	[Fact]
 	public void PauseSchedulesTheHasQuestWordingAndNoDailyRewardAlreadyDue()
@@ -39,7 +39,7 @@ public class SlipTests
 		Assert.DoesNotContain( LocalNotif.Scheduled, n => n.Id == (int)NotifManager.NotifType.Daily );
 	}
 
-	//------------------------------------------------------------------ J3 game-over bomb
+	//------------------------------------------------------------------ game-over bomb
 	// Drawing a game-over bomb's cell clears it (CellArrayModel.DrawnCells); the draw effect then pays its countdown.
 	[Fact]
 	public void DrawnGameOverBombPaysItsCountdownInPoints()
@@ -72,7 +72,7 @@ public class SlipTests
 		Assert.Equal( GameParams.BRICKS_BOMB_VALUE * 3, game.stats.nScore );
 	}
 
-	//------------------------------------------------------------------ J5 solver block merging
+	//------------------------------------------------------------------ solver block merging
 	// Row 0 of 7x5: blocks at 0, 2, 4, 6; holes at 1 and 5 join their neighbours, cell 3 is free and splits them.
 	[Fact]
 	public void MergingKeepsAJoinMadeBeforeTheLastRun()
@@ -101,7 +101,7 @@ public class SlipTests
 		Assert.Equal( new[] { "0+3", "4+3" }, merged );
 	}
 
-	//------------------------------------------------------------------ J8 card upgrade tracking
+	//------------------------------------------------------------------ card upgrade tracking
 	// The upgrade bought is tracked with the price paid (card 1, level 0 to 1: 20 coins), not the next level's.
 	[Fact]
 	public void CardUpgradeIsTrackedWithThePricePaid()
@@ -130,7 +130,7 @@ public class SlipTests
 		Assert.Equal( 20, typeof( EventStreamItemOutEvent ).GetField( "item_amount", ANY ).GetValue( (EventStreamItemOutEvent)tracked ) );
 	}
 
-	//------------------------------------------------------------------ J16 stats, J3 Timed
+	//------------------------------------------------------------------ stats, Timed
 	// Under a comma-decimal culture the saved play time and a Timed level's duration read back as written.
 	[Fact]
 	public void FloatsWrittenUnderACommaCultureReadBack()

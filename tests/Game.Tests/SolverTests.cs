@@ -1,4 +1,4 @@
-// The solver (J5 hints and smart messages, J2 error classification, J4 bonus placement, grid difficulty)
+// The solver (hints and smart messages, error classification, bonus placement, grid difficulty)
 // on the grids Resources/GridCollection ships.
 using System.Collections.Generic;
 using System.Linq;
@@ -19,7 +19,7 @@ public class SolverTests
 	}
 
 	//--------------------------------------------------------------------------------------------
-	// J5: the hint (next step) for a colour names undrawn cells of that colour only, leaves the grid
+	// The hint (next step) for a colour names undrawn cells of that colour only, leaves the grid
 	// untouched, and the smart message (FindStepResolution) explains those same cells with the same tactics.
 	[Fact]
 	public void NextStepHintIsAValidMoveThatFindStepResolutionExplains()
@@ -42,7 +42,7 @@ public class SolverTests
 	}
 
 	//--------------------------------------------------------------------------------------------
-	// J2 error path: GridController asks the solver for a move in the current colour only; with the colour
+	// Error path: GridController asks the solver for a move in the current colour only; with the colour
 	// done there is none, and ErrorDataTools classifies the error as "change colour". With a colour left to
 	// play, a move exists and it is a random error with a solution.
 	[Theory]
@@ -135,7 +135,7 @@ public class SolverTests
 	}
 
 	//--------------------------------------------------------------------------------------------
-	// J4 bonus placement (USE_SOLVER_TO_PLACE_BONUS): ComputeBonusFreeCellIdFromReliefResult takes the free
+	// Bonus placement (USE_SOLVER_TO_PLACE_BONUS): ComputeBonusFreeCellIdFromReliefResult takes the free
 	// cells that the relief map reaches in one move before any other.
 	[Fact]
 	public void BonusCellsGoFirstOnCellsTheNextMoveReaches()
