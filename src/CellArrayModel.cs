@@ -1360,9 +1360,9 @@ public class CellArrayModel : lwBase
                 drawCellId.Add(i);
         }
 
-        // At least one cell is erased, even at a 0 percent share. Example: 0.25 of 10 drawn cells
-        // erases 2. With no drawn cells this still asks for one draw from an empty pool.
-        int count = Mathf.Max(1, (int)(fPercent * drawCellId.Count));
+        // At least one cell is erased, even at a 0 percent share, when any is drawn. Example: 0.25
+        // of 10 drawn cells erases 2.
+        int count = Mathf.Min(drawCellId.Count, Mathf.Max(1, (int)(fPercent * drawCellId.Count)));
 
         lwRndArray rnd = new lwRndArray((uint)drawCellId.Count);
         List<int> eraseList = new List<int>();

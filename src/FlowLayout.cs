@@ -450,8 +450,8 @@ public class FlowLayout : LayoutGroup
                     // position on secundary axis
                     elementOffset[secundaryAxis] =
                             layoutSize[secundaryAxis] * (1.0f - anchorMin[secundaryAxis])
-                            - (rectTransform.rect.size[secundaryAxis] - secundaryAxisStartOffset) - currentSecondaryAxisOffset
-                            - childSize[secundaryAxis] * 0.5f;
+                            - (rectTransform.rect.size[secundaryAxis] - secundaryAxisStartOffset)
+                            + secundaryAxisDirection * (currentSecondaryAxisOffset + childSize[secundaryAxis] * 0.5f);
                     // Adds spacing once for each earlier child on the same line.
                     elementOffset[mainAxis] += i * m_spacing[mainAxis];
 

@@ -38,10 +38,10 @@ public class FxLastColorJumper : FxBaseView {
 		float tmp = m_vOrtho.y;
 		if (m_vOrtho.x < 0f) {
 			m_vOrtho.y = -m_vOrtho.x;
-			m_vOrtho.x = -tmp;
+			m_vOrtho.x = tmp;
 		} else {
 			m_vOrtho.y = m_vOrtho.x;
-			m_vOrtho.x = tmp;
+			m_vOrtho.x = -tmp;
 		}
 
 		if (m_particlesToColorArray != null) {

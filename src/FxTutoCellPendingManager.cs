@@ -81,8 +81,7 @@ public class FxTutoCellPendingManager : MonoBehaviour
 		float fDelayTime = m_fDuration / Mathf.Max(1,GetValidCellCount(m_pendingCellList) - 1);
 		float fNewBlockTime = m_fWaitTime + m_fDelayTime;
 		// Each -1 entry adds a wait-plus-delay pause, so the total grows by that much per entry.
-		// This runs on every restart, so the duration keeps growing.
-		m_fDuration = m_fDuration + (GetReleaseCount(m_pendingCellList) * fNewBlockTime);
+		float fDuration = m_fDuration + (GetReleaseCount(m_pendingCellList) * fNewBlockTime);
 		int nCurrent = -1;
 		lwObjectPool pool = m_fxManagerView.GetFxPool(GameEnums.ViewFxPrefab.TutoCellPending);
 		int nCount = m_pendingCellList.Count;
@@ -128,8 +127,8 @@ public class FxTutoCellPendingManager : MonoBehaviour
 								{
 									// Earlier cells pulse longer, so all cells end together; the
 									// 0.01 floor keeps the time positive.
-									float fBumpTime = Mathf.Max(0.01f, (m_fDuration + m_fWaitTime) - (nCurrent * fDelayTime));
-									float fWaitTime = ((m_fDuration + m_fWaitTime + m_fDelayTime) - fBumpTime);
+									float fBumpTime = Mathf.Max(0.01f, (fDuration + m_fWaitTime) - (nCurrent * fDelayTime));
+									float fWaitTime = ((fDuration + m_fWaitTime + m_fDelayTime) - fBumpTime);
 									GameObject obj = pool.GetInstance(vPos, m_fxManagerView.tutoTr);
 									if (obj != null)
 									{
@@ -137,7 +136,7 @@ public class FxTutoCellPendingManager : MonoBehaviour
 										obj.transform.SetAsFirstSibling();
 										obj.transform.localScale = Vector3.one;
 										FxTutoCellPending fx = obj.GetComponent<FxTutoCellPending>();
-										fx.Init(new FxBaseView.OnEndFx(m_fxManagerView.OnEndFx), GameEnums.ViewFxPrefab.TutoCellPending, new FxTutoCellPending.FxtutoCellPendingData(fWaitTime, m_fDuration, fBumpTime, m_fHideTime, m_nCellSize, m_color, nCellId, nCurrent == 0));
+										fx.Init(new FxBaseView.OnEndFx(m_fxManagerView.OnEndFx), GameEnums.ViewFxPrefab.TutoCellPending, new FxTutoCellPending.FxtutoCellPendingData(fWaitTime, fDuration, fBumpTime, m_fHideTime, m_nCellSize, m_color, nCellId, nCurrent == 0));
 										m_cellsList.Add(fx);
 										nCellCount++;
 									}

@@ -824,6 +824,14 @@ public class GameSave
 		}
 	}
 	
+	public void RemoveLastTreasureHuntLeaderboardClaimed()
+	{
+		if (m_leaderboardsTreasureHuntClaimed.Count > 0)
+		{
+			m_leaderboardsTreasureHuntClaimed.RemoveAt(m_leaderboardsTreasureHuntClaimed.Count - 1);
+		}
+	}
+	
 	/// <summary>
 	/// The platform is fixed to GooglePlay here, whatever the device is.
 	/// </summary>

@@ -40,11 +40,10 @@ public class HiddenClueIntro : BrickHUDIntroComponent
     {
         Vector2 sideFxTargetPosition;
         Vector2 topFxTargetPosition;
-        ComputeTargetsPosition(out sideFxTargetPosition, out topFxTargetPosition);
 
-        // Targets are computed before this frame, from the layout as it stood when the routine
-        // started.
         yield return null; // wait for local layout update
+
+        ComputeTargetsPosition(out sideFxTargetPosition, out topFxTargetPosition);
 
         m_sideFx.gameObject.SetActive(true);
         m_topFx.gameObject.SetActive(true);

@@ -94,7 +94,18 @@ public class KiviatDiagram : MonoBehaviour
 
     public float fOpacity
     {
-        set { m_fOpacity = value; }
+        set
+        {
+            m_fOpacity = value;
+            // A mesh already built by Awake is recoloured, as callers may set this after it.
+            if (m_bKgMesh != null)
+            {
+                Color[] vColor = m_bKgMesh.colors;
+                for (int i = 0; i < vColor.Length; i++)
+                    vColor[i].a = m_fOpacity;
+                m_bKgMesh.colors = vColor;
+            }
+        }
     }
 
     public Mesh bkgMesh

@@ -32,8 +32,8 @@ public class KiviatDiagramUI : MonoBehaviour
             m_kiviat.onUpdateBorder = (OnUpdateBorder);
             m_kiviat.onUpdateInnerLines = (OnUpdateInnerLines);
             m_kiviat.onUpdateValue = (OnUpdateValue);
-            // Opacity is baked into vertex colors when the diagram's Awake builds its mesh.
-            // Setting it later does not recolor.
+            // Opacity is baked into vertex colors when the diagram's Awake builds its mesh; set
+            // after that, it recolors the mesh.
             m_kiviat.fOpacity = .7f;
 
             int nEdgeCount = m_kiviat.nEdgeCount;

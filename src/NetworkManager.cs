@@ -1132,7 +1132,7 @@ using UnityEngine;
 			{
 				int nItemsGet = msg.GetParamInt32("nItemsGet");
 				m_pGame.offlineActions.RemovePending(OfflineActionManager.ActionType.ItemAdd, nItemsGet);
-				m_pGame.save.RemoveLastLeaderboardClaimed();
+				m_pGame.save.RemoveLastTreasureHuntLeaderboardClaimed();
 				m_pGame.Save(GameSave.Context.OnTreasureHuntLeaderboardClaimRewards);
 			}
 		}

@@ -332,13 +332,7 @@ public class ScrollRectPoolExtension : UIBehaviour, ILayoutSelfController, ILayo
 							rt.anchoredPosition = new Vector2( rtReferenceItem.anchoredPosition.x - m_fSizes[m_nTopIndex], 0 );
 							rt.offsetMin = new Vector2( rt.offsetMin.x, 0 );
 							rt.offsetMax = new Vector2( rt.offsetMax.x, 0 );
-							
-							// Unlike the vertical branch, the horizontal branch never resizes the
-							// item placed at index zero.
-							if( m_nTopIndex != 0 )
-							{
-								rt.sizeDelta = new Vector2( m_fSizes[m_nTopIndex], rt.sizeDelta.y );
-							}
+							rt.sizeDelta = new Vector2( m_fSizes[m_nTopIndex], rt.sizeDelta.y );
 						}
 	
 						// Is the index in the viewport now?

@@ -593,9 +593,8 @@ namespace Solver
                     {
                         endIndex = firstIndex - 1;
                         currentCellCount = Mathf.Max(currentCellCount, sequence.clues[i].value);
-                        // Moves the lower bound left by the clue plus its gap, less the cell
-                        // already counted.
-                        nextCellCount -= sequence.clues[i].value - 1;
+                        // Moves the lower bound left by the clue plus its gap.
+                        nextCellCount -= sequence.clues[i].value + 1;
                         i--;
                     }
                 }
@@ -952,7 +951,7 @@ namespace Solver
                             currentRequest = processData.currentStep.memoryEngine.CreateRequest(sequence.key, Tactic.SplitByDeadCell);
                             rootbranch = currentRequest.CreateChildBranch<Solver.MemoryEngine.Or>();
                         }
-                        rootbranch.CreateChildLeaf<Solver.MemoryEngine.Draw>(processData, sequence.color, cm.id);
+                        rootbranch.CreateChildLeaf<Solver.MemoryEngine.Draw>(processData, cm.colorIndex, cm.id);
                     }
                 }
             }

@@ -98,8 +98,8 @@ namespace Solver
         #endregion Arrays
 
         /// <summary>
-        /// Bubble sort driven by the sequence comparer. Only a comparison result above 1 swaps a
-        /// pair, so results of exactly 1 or 0 leave the pair in place.
+        /// Bubble sort driven by the sequence comparer. A positive result swaps a pair, together
+        /// with its additional split operations when there are any.
         /// </summary>
         internal static void SortSubSequences(ProcessData processData, ref Sequence[] subSequences, ref Operation[][] additionalSplitOperations)
         {
@@ -115,11 +115,17 @@ namespace Solver
                 for (int index = 0; index < subSequences.Length - 1; index++)
                 {
                     int comparison = processData.sequenceComparer.DoCompare(subSequences[index], subSequences[index + 1]);
-                    if (comparison > 1)
+                    if (comparison > 0)
                     {
                         Sequence saveSubSequence = subSequences[index];
                         subSequences[index] = subSequences[index + 1];
                         subSequences[index + 1] = saveSubSequence;
+                        if (additionalSplitOperations != null)
+                        {
+                            Operation[] saveOperations = additionalSplitOperations[index];
+                            additionalSplitOperations[index] = additionalSplitOperations[index + 1];
+                            additionalSplitOperations[index + 1] = saveOperations;
+                        }
 
                         isSortingStillNecessary = true;
                     }

@@ -552,4 +552,13 @@ public class GridTests
 		Assert.Empty( GameBoot.errors );
 		Assert.Equal( 16, border.borderMesh.vertices.Length );
 	}
+
+	// Erasing a share of the drawn cells on a grid with nothing drawn erases nothing.
+	[Fact]
+	public void ErasingAShareOfAGridWithNothingDrawnErasesNothing()
+	{
+		GridModel grid = LoadGrid( 0, GRID_5X5_04 );
+
+		Assert.Empty( grid.cellArray.EraseCells( 0.5f ) );
+	}
 }

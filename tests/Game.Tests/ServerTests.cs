@@ -191,6 +191,13 @@ public class ServerTests
 			Assert.True( ServBoot.RunFor( () => game.treasureHuntController.bHasCurrentGrid ) );
 			Assert.Equal( 1, game.treasureHuntController.GetTreasureMainReward( TreasureType.BigChest ).m_nTotalFoundByPlayer );
 			Assert.Empty( GameBoot.errors );
+
+			// The hunt board's claim, once answered, is taken off its own pending list, not off the world board's (the
+			// leaderboard manager's answer to it then needs the current menu, which comes from a prefab).
+			game.save.AddLeaderboardClaimed( 1, 0 );
+			game.network.TreasureHuntLeaderboardClaimRewards( nHuntId );
+			Assert.True( ServBoot.RunFor( () => game.save.m_leaderboardsTreasureHuntClaimed.Count == 0 ) );
+			Assert.Single( game.save.m_leaderboardsClaimed );
 		}
 	}
 

@@ -1,6 +1,6 @@
 // Slips that gave a wrong result in a job: notifications, game-over bomb points, block merging of the
 // solver, card upgrade tracking, floats saved under a comma-decimal
-// culture (stats, Timed brick).
+// culture (stats, Timed brick), the last-colour jump arc, the stats diagram's opacity, the flow layout's lines.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -156,5 +156,71 @@ public class SlipTests
 		{
 			CultureInfo.CurrentCulture = culture;
 		}
+	}
+
+	//------------------------------------------------------------------ last colour
+	// The marker jumping to the last colour bows off its path, square to it, even when the path is diagonal.
+	[Fact]
+	public void LastColourJumpArcsSquareToADiagonalPath()
+	{
+		GameBoot.Start();
+		FxLastColorJumper jumper = new GameObject( "Jumper", typeof( RectTransform ) ).AddComponent<FxLastColorJumper>();
+		jumper.Init( null, GameEnums.ViewFxPrefab.LastColorJumper, new FxLastColorJumper.fxLastColorJumperData( Vector2.zero, new Vector2( 100, 100 ), Color.white, 1.0f ) );
+
+		EngineLoop.RunUntil( () => false, 30 );
+
+		Vector2 vPos = jumper.GetComponent<RectTransform>().anchoredPosition;
+		Assert.InRange( vPos.x + vPos.y, 50f, 150f );				// along the path: about half way
+		Assert.InRange( vPos.y - vPos.x, 400f, 430f );			// across it: the 300-unit bump, up and to the left
+	}
+
+	//------------------------------------------------------------------ stats
+	// The stats diagram's UI sets the opacity in its Awake; a diagram that built its mesh first takes it too.
+	[Fact]
+	public void StatsDiagramTakesTheOpacityOfItsUIAfterItsMeshIsBuilt()
+	{
+		GameBoot.Start();
+		KiviatDiagram kiviat = new GameObject( "Kiviat" ).AddComponent<KiviatDiagram>();
+		GameObject goUI = new GameObject( "KiviatUI" );
+		goUI.SetActive( false );
+		KiviatDiagramUI ui = goUI.AddComponent<KiviatDiagramUI>();
+		Set( ui, "m_kiviat", kiviat );
+		Set( ui, "m_edgeImagePrefab", new GameObject( "Edge", typeof( RectTransform ) ).AddComponent<Image>() );
+
+		goUI.SetActive( true );
+
+		Assert.Equal( 9, kiviat.bkgMesh.colors.Length );
+		Assert.All( kiviat.bkgMesh.colors, c => Assert.Equal( .7f, c.a, 3 ) );
+	}
+
+	//------------------------------------------------------------------ flow layout
+	// Going right then up, the first line sits on the bottom edge and the next one stacks above it.
+	[Fact]
+	public void FlowLayoutGoingUpStacksItsLinesUpward()
+	{
+		GameBoot.Start();
+		GameObject root = new GameObject( "Flow", typeof( RectTransform ) );
+		( (RectTransform)root.transform ).sizeDelta = new Vector2( 200, 200 );
+		FlowLayout flow = root.AddComponent<FlowLayout>();
+		Set( flow, "m_direction", Enum.Parse( typeof( FlowLayout ).GetNestedType( "Direction", ANY ), "GoRightThenGoUp" ) );
+		RectTransform[] children = new RectTransform[ 3 ];
+		for( int i = 0; i < children.Length; i++ )
+		{
+			LayoutElement element = new GameObject( "Child" + i, typeof( RectTransform ) ).AddComponent<LayoutElement>();
+			element.preferredWidth = 80;
+			element.preferredHeight = 50;
+			children[ i ] = (RectTransform)element.transform;
+			children[ i ].SetParent( root.transform );
+		}
+
+		flow.CalculateLayoutInputHorizontal();
+		flow.CalculateLayoutInputVertical();
+		flow.SetLayoutHorizontal();
+		flow.SetLayoutVertical();
+
+		// Children are anchored top-left: the bottom edge is at -200, a line's centre half its height above.
+		Assert.Equal( -175f, children[ 0 ].anchoredPosition.y );
+		Assert.Equal( -175f, children[ 1 ].anchoredPosition.y );
+		Assert.Equal( -125f, children[ 2 ].anchoredPosition.y );
 	}
 }
